@@ -1,0 +1,983 @@
+using Microsoft.VisualBasic;
+using System;
+using System.Diagnostics;
+using System.IO.Ports;
+using System.Management;
+
+namespace LANTEREX
+{
+    public partial class ComLANTEREX
+    {
+        #region Private Methods
+
+        /// <summary>
+        /// Runs the log-on request (ID "20") and fills clsMem with the response code, message and
+        /// Result. When Settings.flgWaitRes is set, the work goes to TCP_KeyLogOn1 instead and the
+        /// serial steps below are skipped.
+        /// </summary>
+        private clsMembers BELTERIX_KeyLogOn(clsMembers clsMem,bool flgXml)
+        {
+            // This branch returns before the try/finally below, so SetxmlResData is not called for
+            // it. Any exception from TCP_KeyLogOn1 or SetResData is discarded, and the caller gets
+            // clsMem as it stood when the exception was thrown.
+            if (Settings.flgWaitRes == true)
+            {
+                try
+                {
+                    clsMem = TCP_KeyLogOn1(clsMem,flgXml);
+                    SetResData( clsMem);
+                }
+                catch (Exception e)
+                {
+                }
+                return clsMem;
+            }
+
+                // Stays false unless Close_Port succeeds. It is copied into clsMem.Result only
+                // after the finally block.
+                bool Result = false;
+                string BELTERIX_ID = "20";
+                try
+                {
+                Trace("BELTERIX_POSLogOn Starts", clsMem.BELTERIX_TID);
+                // The response fields must be cleared before ValidateLicense runs. ValidateLicense
+                // writes into BELTERIX_RespMess by ref, so clearing afterwards would wipe its
+                // message.
+                ClearResData(ref clsMem);
+                    if (!ValidateLicense(ref clsMem.BELTERIX_RespMess) )
+                    {
+                        clsMem.BELTERIX_RespCode = "Z1";
+                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        // Settings are loaded once and cached in flgSysConfig. If loading fails,
+                        // the flag stays false, so the next request tries again, and this call
+                        // reports Z2 without touching the port.
+                        if (!flgSysConfig)
+                        {
+                        if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                        else 
+                        { 
+                            clsMem.BELTERIX_RespCode = "Z2";
+                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            SetError(ref  clsMem);
+                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                           
+                        }
+
+                        if (flgSysConfig)
+                        {
+                        // Open_Port takes the port by ref and may replace Serial_Port. Every later
+                        // send, read and close uses that same field.
+                        if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                            Trace("BELTERIX_POSLogOn Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                        else
+                        {
+                            // The packet is the request ID followed by a comma-terminated field
+                            // list. The "{0}" placeholder is left in the string as it is passed to
+                            // SendReqPkt.
+                            string ReqPkt = BELTERIX_ID + ",{0}," ;
+
+
+                            // Settings.Delay is handed to SendReqPkt with every send. A send
+                            // failure sets Z7 and skips reading the response.
+                            if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                                Trace("BELTERIX_POSLogOn Exchange pos error.", clsMem.BELTERIX_TID);
+                                Result = false;
+                            }
+                            else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                                Trace("BELTERIX_POSLogOn process error.", clsMem.BELTERIX_TID);
+                                Result = false;
+                            }
+
+                        }
+
+                        // Close_Port is reached whenever settings are loaded, even if the port
+                        // failed to open or the exchange failed, so the port is released on all of
+                        // those paths. It is not reached when the licence check or settings load
+                        // fails, because the port was never opened.
+                        if (!Close_Port(ref Serial_Port, Result))
+                        {
+                            Trace("BELTERIX_POSLogOn Disconnect Err", clsMem.BELTERIX_TID);
+                        }
+                        else
+                        {
+                        Result = true;
+                        Trace("BELTERIX_POSLogOn Success", clsMem.BELTERIX_TID);
+                        }
+                        }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    // Any exception in the serial path is reported as code "99" with the exception
+                    // message. The full stack goes to the trace log only.
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref clsMem);
+                    Trace("BELTERIX_POSLogOn :" + excep.ToString(), clsMem.BELTERIX_TID);
+
+                }
+            finally
+            {
+                // This runs on success, on every error code and after the catch, so the XML
+                // response data is always written for the serial path, keyed by the request ID
+                // "20".
+                SetxmlResData(BELTERIX_ID, ref  clsMem);
+            }
+                clsMem.Result = Result;
+
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Reads the terminal and merchant IDs (request "22"). This method keeps its outcome in
+        /// clsMem.Result directly rather than in a local flag. Its ResPktProcess call does not pass
+        /// an XML flag.
+        /// </summary>
+        private clsMembers BELTERIX_GetTidMid(clsMembers clsMem)
+        {
+
+                // As in the other requests, the flgWaitRes path returns early, skips SetxmlResData
+                // and discards exceptions.
+                if (Settings.flgWaitRes == true)
+                {
+                try
+                {
+                    clsMem = TCP_GetTidMid1(clsMem);
+                    SetResData(clsMem);
+                }
+                catch (Exception e)
+                { 
+                }
+                return clsMem;
+                }
+
+            string BELTERIX_ID = "22";
+
+            try
+                {
+                Trace("BELTERIX_GetTidMid Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode="Z1";
+                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        if (!flgSysConfig == true)
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                            else
+                            {
+                                clsMem.BELTERIX_RespCode = "Z2";
+                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                SetError(ref  clsMem);
+                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            }
+                        }
+
+                        if (flgSysConfig)
+                        {
+                        if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                            // The value formed here is replaced on the next line. The packet
+                            // actually sent is just "22,", with no placeholder field.
+                            string ReqPkt =  BELTERIX_ID + ",{0}," ;
+
+                        ReqPkt = BELTERIX_ID + ",";
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_GetTidMid Exchange pos error.", clsMem.BELTERIX_TID);
+                            clsMem.Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem))
+                        {
+                            Trace("BELTERIX_GetTidMid process error.", clsMem.BELTERIX_TID);
+                            clsMem.Result = false;
+                        }
+                    }
+
+                // This overload of Close_Port also receives clsMem by ref, so closing can update
+                // the response fields.
+                if (!Close_Port(ref Serial_Port, clsMem.Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_GetTidMid Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    clsMem.Result = true;
+                    Trace("BELTERIX_GetTidMid Success", clsMem.BELTERIX_TID);
+                    }
+                        }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref clsMem);
+                    Trace("BELTERIX_GetTidMid :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+            finally 
+            {
+                // Written on every serial path, including after an exception, keyed by "22".
+                SetxmlResData(BELTERIX_ID, ref clsMem);
+            }
+
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Asks the terminal to reprint a receipt (request "21"), identified by
+        /// BELTERIX_OrgionalRcptNum.
+        /// </summary>
+        private clsMembers BELTERIX_GetReprint(clsMembers clsMem,bool flgXml)
+        {
+                if (Settings.flgWaitRes ==true)
+                {
+                try
+                {
+                    clsMem = TCP_GetReprint1(clsMem, flgXml);
+                    SetResData(clsMem);
+                }
+                catch (Exception e)
+                { 
+                }
+                return clsMem;
+                }
+
+            bool Result = false;
+                string BELTERIX_ID = "21";
+
+                try
+                {
+                Trace("BELTERIX_GetReprint Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode="Z1";
+                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        // Same load-once settings rule as the other requests: a failed load is
+                        // retried on the next call.
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                            else 
+                            { 
+                                clsMem.BELTERIX_RespCode="Z2";
+                                clsMem.BELTERIX_RespMess="Error on Load settings.";
+                                SetError(ref  clsMem);
+                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_GetReprint Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                            // The receipt number is placed between commas with no padding or
+                            // checks here. For example, receipt 000123 gives "21,000123,", and an
+                            // empty number gives "21,,".
+                            string ReqPkt = BELTERIX_ID + "," + clsMem.BELTERIX_OrgionalRcptNum + ",";
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_GetReprint Exchange pos error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                            Trace("BELTERIX_GetReprint process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                // Reached even when the send or process step failed, so the port is closed after a
+                // failed reprint as well.
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_GetReprint Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_GetReprint Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError(ref clsMem);
+                    Trace("BELTERIX_GetReprint :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+
+            finally
+            {
+                SetxmlResData(BELTERIX_ID, ref clsMem);
+            }
+
+            // This assignment comes after the finally block, so it also runs after an exception
+            // has been caught.
+            clsMem.Result = Result;
+
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Sends the chosen currency-conversion option to the terminal (request "I01"). Unlike the
+        /// numbered requests, its XML data is keyed by CVFI_Imd_RptType2, not by the request ID.
+        /// </summary>
+        private clsMembers BELTERIX_SelectedDCCOffer(clsMembers clsMem, bool flgXml)
+        {
+                if (Settings.flgWaitRes == true)
+                {
+            try
+            {
+                    clsMem = TCP_SelectDCCOffer1(clsMem, flgXml);
+                    // In this path the XML data is written before SetResData. The instalment
+                    // methods below do these two steps in the opposite order.
+                    SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                    SetResData(clsMem);
+            }
+            catch (Exception e)
+            {
+            }
+                    return clsMem;
+                }
+
+            // Assigned only in the branch where the port opened, so it is never read unassigned.
+            string ReqPkt;
+                bool Result = false;
+                string BELTERIX_ID = "I01";  
+                try
+                {
+                Trace("BELTERIX_GetDCCOffer Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode="Z1";
+                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                            else
+                            {
+                                clsMem.BELTERIX_RespCode = "Z2";
+                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                SetError(ref  clsMem);
+                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                        // Fields here are separated by MessageFs instead of a comma, and the
+                        // packet ends with a separator. For example, I01, AddInInfo1 "A" and
+                        // opt-in "Y" give "I01" Fs "A" Fs "Y" Fs. A null or empty field still
+                        // leaves its separator in place.
+                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_DCC_OptIn + MessageFs.ToString();
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_GetDCCOffer Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                            Trace("BELTERIX_GetDCCOffer process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_GetDCCOffer Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_GetDCCOffer Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref  clsMem);
+                    Trace("BELTERIX_GetDCCOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+            finally
+            {
+                // The key is CVFI_Imd_RptType2, matching the flgWaitRes path above, rather than
+                // BELTERIX_ID.
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            }
+
+            clsMem.Result = Result;
+
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Sends the chosen instalment-plan tenor (request "I02") using BELTERIX_EPP_TenorIndex. It
+        /// has the same field layout and XML key as the currency-conversion request.
+        /// </summary>
+        private clsMembers BELTERIX_SelectEPPOffer(clsMembers clsMem, bool flgXml)
+        {
+                if (Settings.flgWaitRes == true)
+                {
+            try
+            {
+                    clsMem = TCP_SelectEPPOffer1(clsMem, flgXml);
+                    SetResData(clsMem);
+                    // This is the same key used in the finally block below, so both paths store
+                    // the response under one key.
+                    SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            }
+            catch (Exception e)
+            {
+            }
+                    return clsMem;
+                }
+
+            string ReqPkt;
+                bool Result = false;
+                string BELTERIX_ID = "I02";
+
+                try
+                {
+                Trace("BELTERIX_GetEPPOffer Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode="Z1";
+                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                        else
+                        {
+                            clsMem.BELTERIX_RespCode = "Z2";
+                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            SetError(ref  clsMem);
+                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        // The layout is the same as the confirm request (I03): ID, AddInInfo1,
+                        // tenor index, each followed by MessageFs. Only the ID tells the two
+                        // requests apart.
+                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPP_TenorIndex + MessageFs.ToString();
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_GetEPPOffer Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                            Trace("BELTERIX_GetEPPOffer process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_GetEPPOffer Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_GetEPPOffer Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref  clsMem);
+                    Trace("BELTERIX_GetEPPOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+            finally
+            {
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            }
+
+            clsMem.Result = Result;
+
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Confirms the instalment offer (request "I03"). It sends the same fields as the select
+        /// request, so the tenor index must still hold the value chosen earlier.
+        /// </summary>
+        private clsMembers BELTERIX_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
+        {
+                if (Settings.flgWaitRes == true)
+                {
+            try
+            {
+                    clsMem = TCP_ConfirmEPPOffer1(clsMem, flgXml);
+                    SetResData(clsMem);
+                    // The flgWaitRes path calls the single-argument SetxmlResData on a local copy
+                    // of CVFI_Imd_RptType2 passed by ref, so any change that call makes to it does
+                    // not reach the field.
+                    string CVFI = CVFI_Imd_RptType2;
+                    SetxmlResData(ref  CVFI);
+            }
+            catch (Exception e)
+            {
+            }
+                    return clsMem;
+                }
+
+
+            string ReqPkt;
+                bool Result = false;
+                string BELTERIX_ID = "I03";
+
+                try
+                {
+                Trace("BELTERIX_ConfirmEPPOffer Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode = "Z1";
+                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                    SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                            else
+                            {
+                                clsMem.BELTERIX_RespCode = "Z2";
+                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                SetError(ref  clsMem);
+                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_ConfirmEPPOffer Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                        // The packet is identical to I02 apart from the ID, and it uses the tenor
+                        // index the caller leaves in clsMem.
+                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPP_TenorIndex + MessageFs.ToString();
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_ConfirmEPPOffer Exchange pos error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                            Trace("BELTERIX_ConfirmEPPOffer process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_ConfirmEPPOffer Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_ConfirmEPPOffer Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref  clsMem);
+                    Trace("BELTERIX_ConfirmEPPOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+            finally
+            {
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            }
+
+            clsMem.Result = Result;
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Sends the instalment merchant invoice number (request "I04") with AddInInfo1. As with
+        /// I03, the flgWaitRes path writes XML through a local copy of CVFI_Imd_RptType2.
+        /// </summary>
+        private clsMembers BELTERIX_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
+        {
+                if (Settings.flgWaitRes == true)
+                {
+            try
+            {
+                    clsMem = TCP_EPPMerchantInvoice1(clsMem,flgXml);
+                    SetResData(clsMem);
+                    string CVFI = CVFI_Imd_RptType2;
+                    SetxmlResData(ref  CVFI);
+            }
+            catch (Exception e)
+            {
+            }
+                    return clsMem;
+                }
+
+
+               string ReqPkt;
+                bool Result = false;
+                string BELTERIX_ID = "I04";
+                try
+                {
+                Trace("BELTERIX_EPPMerchantInvoice Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode = "Z1";
+                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+
+                    }
+                    else
+                    {
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                        else
+                        {
+                            clsMem.BELTERIX_RespCode = "Z2";
+                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            SetError(ref  clsMem);
+                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_EPPMerchantInvoice Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                        // The layout is "I04", then AddInInfo1, then BELTERIX_EPPMerchantInvoiceNo,
+                        // each followed by MessageFs. The invoice number is sent exactly as given.
+                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPPMerchantInvoiceNo + MessageFs.ToString();
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_EPPMerchantInvoice Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem,flgXml))
+                        {
+                            Trace("BELTERIX_EPPMerchantInvoice process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_EPPMerchantInvoice Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_EPPMerchantInvoice Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref  clsMem);
+                    Trace("BELTERIX_EPPMerchantInvoice :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+                finally
+                {
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                }
+
+            clsMem.Result = Result;
+            return clsMem;
+        }
+
+        /// <summary>
+        /// Reads terminal information (request "23"). This is the only request here that checks the
+        /// terminal ID and runs BELTERIX_InitTrans before sending.
+        /// </summary>
+        private clsMembers BELTERIX_GetTerminalInfo(clsMembers clsMem, bool flgXml)
+        {
+                if (Settings.flgWaitRes == true)
+                {
+            try
+            {
+                    clsMem = TCP_GetTerminalInfo1(clsMem, flgXml);
+                    SetResData(clsMem);
+            }
+            catch (Exception e)
+            {
+            }
+                    return clsMem;
+                }
+
+
+            // Starts empty because the packet is built only after BELTERIX_InitTrans succeeds.
+            string ReqPkt="";
+                bool Result = false;
+                string BELTERIX_ID = "23";
+
+                try
+                {
+                Trace("BELTERIX_GetTerminalInfo Starts", clsMem.BELTERIX_TID);
+                ClearResData(ref clsMem);
+                    if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    {
+                        clsMem.BELTERIX_RespCode = "Z1";
+                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        SetError(ref  clsMem);
+                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                        if (!(flgSysConfig == true))
+                        {
+                            if (LoadSettings()==true)
+                            {
+                                flgSysConfig = true;
+                            }
+                            else
+                            {
+                                clsMem.BELTERIX_RespCode = "Z2";
+                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                SetError(ref  clsMem);
+                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            }
+                           
+                        }
+
+                    if (flgSysConfig)
+                    {
+                    // ValidateTid runs before the port is opened, so a missing terminal number
+                    // gives Z3 without touching the serial line. Because it takes the TID by ref,
+                    // it may change the TID used in later trace lines.
+                    if (!ValidateTid(ref clsMem.BELTERIX_TID))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z3";
+                            clsMem.BELTERIX_RespMess = "Terminal Number Missing";
+                            SetError(ref  clsMem);
+                        Trace("BELTERIX_GetTerminalInfo Err :" + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
+                        {
+                            clsMem.BELTERIX_RespCode = "Z6";
+                            clsMem.BELTERIX_RespMess = "Port Error";
+                        Trace("BELTERIX_GetAuth Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                    }
+                    else
+                        {
+                        // The timestamp is set before BELTERIX_InitTrans, which receives clsMem.
+                        // The "MMddHHmm" format has no year or seconds; for example, 14 March at
+                        // 15:30 gives "03141530".
+                        clsMem.BELTERIX_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
+
+                        // If BELTERIX_InitTrans fails, nothing is sent, no error code is set here,
+                        // and control still reaches Close_Port.
+                        if(BELTERIX_InitTrans(ref Serial_Port, ref clsMem))
+                        {
+                            ReqPkt = BELTERIX_ID + ",{0},";
+
+                        if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
+                            {
+                                clsMem.BELTERIX_RespCode = "Z7";
+                                clsMem.BELTERIX_RespMess = "Send Error";
+                                SetError(ref  clsMem);
+                            Trace("BELTERIX_GetTerminalInfo Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Result = false;
+                            }
+                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        {
+                            Trace("BELTERIX_GetTerminalInfo process error.", clsMem.BELTERIX_TID);
+                            Result = false;
+                        }
+                    }
+
+                    }
+                    
+                // Reached only after the TID check passes, and whether or not the port opened or
+                // BELTERIX_InitTrans succeeded.
+                if (!Close_Port(ref Serial_Port, Result, ref clsMem))
+                    {
+                        Trace("BELTERIX_GetTerminalInfo Disconnect Err", clsMem.BELTERIX_TID);
+                    }
+                    else
+                    {
+                    Result = true;
+                    Trace("BELTERIX_GetTerminalInfo Success", clsMem.BELTERIX_TID);
+                    }
+                    }
+                    }
+                    }
+
+                }
+            catch (Exception excep)
+                {
+                    clsMem.BELTERIX_RespCode = "99";
+                    clsMem.BELTERIX_RespMess = excep.Message;
+                    SetError (ref clsMem);
+                    Trace("BELTERIX_GetTerminalInfo :" + excep.ToString(), clsMem.BELTERIX_TID);
+                }
+            finally
+            {
+                // Written on every serial path for request "23", including after a caught
+                // exception.
+                SetxmlResData(BELTERIX_ID, ref clsMem);
+            }
+
+            return clsMem;
+        }
+        #endregion
+    }
+}

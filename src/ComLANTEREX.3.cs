@@ -1,0 +1,1046 @@
+using Microsoft.VisualBasic;
+using Microsoft.VisualBasic.CompilerServices;
+using System;
+using System.Text;
+
+namespace LANTEREX
+{
+    public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
+    {
+        /// <summary>
+        /// Parses one reply packet from the terminal and copies its fields into the component's
+        /// response properties. The first field holds the message type after one leading character.
+        /// The return value tells whether that type's fields were taken in. A packet with too few
+        /// fields throws on the array index. The catch turns that into response code "99" with the
+        /// exception text instead of letting it escape.
+        /// </summary>
+        public bool ProcessBlock(byte[] RxPkt, int Llen, ref string strMsg)
+        {
+            bool result = false;
+            try
+            {
+                Trace("Process Block." + Llen, VFI_TID);
+                // Only the first Llen bytes are decoded, so trailing buffer space is ignored. An
+                // Llen larger than RxPkt throws and ends up in the catch.
+                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                // Decryption runs before any parsing, because the type and separators are only
+                // readable in the plain text.
+                if (flgEnc) text = DecryPkt(text);
+                // An empty packet returns false and leaves strMsg and every response property
+                // unchanged.
+                if (text.Length <= 0)
+                {
+                    result = false;
+                }
+                else
+                {
+                    // Packets whose second character matches the first letter of "I05" are split
+                    // on MessageFs, and all others on FieldFs. The separator must be chosen before
+                    // the split, or an I-type packet comes apart at the wrong places. A
+                    // one-character text throws here and is reported through the catch.
+                    char separator = FieldFs;
+                    if ("I05".Substring(0, 1) == text.Substring(1, 1))
+                    {
+                        separator = MessageFs;
+                    }
+                    // Field 0 is the type with its leading character. The data fields follow from
+                    // index 1.
+                    string[] array = text.Split(separator);
+                    int num = 0;
+                    // Drops the leading character so strMsg holds the bare type, for example "I05"
+                    // or "21". The caller receives it through the ref parameter even when a later
+                    // step fails.
+                    strMsg = array[num].Substring(1);
+                    // num now points at the first data field. It is passed to GenerateXml as the
+                    // index where data starts.
+                    num += 1;
+                    string text2 = strMsg;
+                    string Left;
+                    // Substring never returns null, so in practice the chain below always runs.
+                    if ((Left = text2) != null)
+                    {
+                        if (!(Left == "I05"))
+                        {
+                            if (!(Left == "I01"))
+                            {
+                                if (!(Left == "I02"))
+                                {
+                                    if (!(Left == "I03"))
+                                    {
+                                        if (!(Left == "I04"))
+                                        {
+                                            if (!(Left == CVFI_Imd_RptType1))
+                                            {
+                                                if (!(Left == CVFI_Imd_RptType2))
+                                                {
+                                                    if (!(Left == "03"))
+                                                    {
+                                                        if (!(Left == "04"))
+                                                        {
+                                                            if (!(Left == "05"))
+                                                            {
+                                                                if (!(Left == "06"))
+                                                                {
+                                                                    if (!(Left == "07"))
+                                                                    {
+                                                                        if (!(Left == "08"))
+                                                                        {
+                                                                            if (!(Left == "09"))
+                                                                            {
+                                                                                if (!(Left == "10"))
+                                                                                {
+                                                                                    if (!(Left == "11"))
+                                                                                    {
+                                                                                        if (!(Left == "23"))
+                                                                                        {
+                                                                                            if (!(Left == "20"))
+                                                                                            {
+                                                                                                if (!(Left == "22"))
+                                                                                                {
+                                                                                                    if (!(Left == "21"))
+                                                                                                    {
+                                                                                                        if (!(Left == "99"))
+                                                                                                        {
+                                                                                                            // Any type not matched above is read like "99":
+                                                                                                            // field 1 is the response code and field 2 the
+                                                                                                            // message.
+                                                                                                            VFI_RespCode = array[1];
+                                                                                                            VFI_RespMess = array[2];
+                                                                                                            result = true;
+                                                                                                        }
+                                                                                                        else
+                                                                                                        {
+                                                                                                            // Type "99" carries a response code and message in
+                                                                                                            // fields 1 and 2.
+                                                                                                            VFI_RespCode = array[1];
+                                                                                                            VFI_RespMess = array[2];
+                                                                                                            result = true;
+                                                                                                        }
+                                                                                                    }
+                                                                                                    else
+                                                                                                    {
+                                                                                                        // Type "21" is the reprint reply. Its XML is built
+                                                                                                        // from the same fields after they are split.
+                                                                                                        result = SplitReprint(array);
+                                                                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                                    }
+                                                                                                }
+                                                                                                else
+                                                                                                {
+                                                                                                    // Type "22" carries the terminal and merchant IDs.
+                                                                                                    result = SplitTidMid(array);
+                                                                                                }
+                                                                                            }
+                                                                                            else
+                                                                                            {
+                                                                                                // Type "20" is the key logon reply.
+                                                                                                result = SplitLogOn(array);
+                                                                                            }
+                                                                                        }
+                                                                                        else
+                                                                                        {
+                                                                                            // Type "23" carries terminal information.
+                                                                                            result = SplitTerminalInfo(array);
+                                                                                        }
+                                                                                    }
+                                                                                    else
+                                                                                    {
+                                                                                        // Type "11" is parsed as authorisation data, the
+                                                                                        // same as CVFI_Imd_RptType2, and also produces XML.
+                                                                                        result = SplitAuthData(array);
+                                                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                    }
+                                                                                }
+                                                                                else
+                                                                                {
+                                                                                    // Type "10" carries card data.
+                                                                                    result = SplitCardData(array);
+                                                                                }
+                                                                            }
+                                                                            else
+                                                                            {
+                                                                                // Types "07", "08" and "09" each store field 1 as
+                                                                                // additional information.
+                                                                                VFI_AdditionalInfo = array[1];
+                                                                                result = true;
+                                                                            }
+                                                                        }
+                                                                        else
+                                                                        {
+                                                                            VFI_AdditionalInfo = array[1];
+                                                                            result = true;
+                                                                        }
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        VFI_AdditionalInfo = array[1];
+                                                                        result = true;
+                                                                    }
+                                                                }
+                                                                else
+                                                                {
+                                                                    // Type "06" is an instruction. It is kept in both
+                                                                    // strInstruction and Set_CurrentInstruction.
+                                                                    strInstruction = array[1];
+                                                                    Set_CurrentInstruction = array[1];
+                                                                    result = true;
+                                                                }
+                                                            }
+                                                            else
+                                                            {
+                                                                // Type "05" is report data. The result is set to
+                                                                // true afterwards whatever SplitReportData returned.
+                                                                result = SplitReportData(array);
+                                                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                result = true;
+                                                            }
+                                                        }
+                                                        else
+                                                        {
+                                                            // Type "04" is settlement data.
+                                                            result = SplitSettleData(array);
+                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                        }
+                                                    }
+                                                    else
+                                                    {
+                                                        // Type "03" is void data.
+                                                        result = SplitVoidData(array);
+                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    // CVFI_Imd_RptType2 is parsed as authorisation data
+                                                    // and also produces XML.
+                                                    result = SplitAuthData(array);
+                                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                }
+                                            }
+                                            else
+                                            {
+                                                // For CVFI_Imd_RptType1, fields 1 to 3 are the TID,
+                                                // transaction serial number and MAC. They are stored
+                                                // before VerifyMAC runs, so they remain set even
+                                                // when the check fails. The method's result is the
+                                                // outcome of that check.
+                                                VFI_TID = array[1];
+                                                VFI_TslNo = array[2];
+                                                VFI_MAC = array[3];
+                                                bool result2;
+                                                if (VerifyMAC())
+                                                {
+                                                    result2 = true;
+                                                }
+                                                else
+                                                {
+                                                    result2 = false;
+                                                }
+                                                result = result2;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // Types "I01" to "I04" are only converted to XML, with
+                                            // no field split.
+                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                            result = true;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                        result = true;
+                                    }
+                                }
+                                else
+                                {
+                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                    result = true;
+                                }
+                            }
+                            else
+                            {
+                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                result = true;
+                            }
+                        }
+                        else
+                        {
+                            // Type "I05" is read here as the sequence type in field 1 and customer
+                            // data in field 2, not as a MAC packet.
+                            SeqType = array[num];
+                            num += 1;
+                            strCustData = array[num];
+                            num += 1;
+                            result = true;
+                        }
+                    }
+                    else
+                    {
+                        // Only reachable with a null type, which Substring never yields.
+                        VFI_RespCode = array[1];
+                        VFI_RespMess = array[2];
+                        result = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                // Every failure in parsing reports code "99" with the exception message. Whatever
+                // result was set before the exception is kept.
+                VFI_RespCode = "99";
+                VFI_RespMess = ex2.Message;
+                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                ProjectData.ClearProjectError();
+            }
+            return result;
+        }
+
+        // Builds the xml response data only when flgxml is set
+        public bool ProcessBlock1(byte[] RxPkt, int Llen, ref string strMsg, bool flgxml)
+        {
+            // Same dispatch as ProcessBlock. Each branch stores the same fields, but the XML
+            // response data is rebuilt only when flgxml is true. Otherwise VFI_XmlRespData keeps
+            // its previous value.
+            bool result = false;
+            try
+            {
+                Trace("Process Block." + Llen, VFI_TID);
+                // Only the first Llen bytes are decoded, and they are decrypted before the
+                // separator check.
+                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                if (flgEnc) text = DecryPkt(text);
+                if (text.Length <= 0)
+                {
+                    result = false;
+                }
+                else
+                {
+                    char separator = FieldFs;
+                    // I-type packets are split on MessageFs and all others on FieldFs. A
+                    // one-character text throws and is reported through the catch.
+                    if ("I05".Substring(0, 1) == text.Substring(1, 1))
+                    {
+                        separator = MessageFs;
+                    }
+                    string[] array = text.Split(separator);
+                    int num = 0;
+                    // strMsg is the type without its leading character. num moves to 1, the first
+                    // data field.
+                    strMsg = array[num].Substring(1);
+                    num += 1;
+                    string text2 = strMsg;
+                    string Left;
+                    if ((Left = text2) != null)
+                    {
+                        if (!(Left == "I05"))
+                        {
+                            if (!(Left == "I01"))
+                            {
+                                if (!(Left == "I02"))
+                                {
+                                    if (!(Left == "I03"))
+                                    {
+                                        if (!(Left == "I04"))
+                                        {
+                                            if (!(Left == CVFI_Imd_RptType1))
+                                            {
+                                                if (!(Left == CVFI_Imd_RptType2))
+                                                {
+                                                    if (!(Left == "03"))
+                                                    {
+                                                        if (!(Left == "04"))
+                                                        {
+                                                            if (!(Left == "05"))
+                                                            {
+                                                                if (!(Left == "06"))
+                                                                {
+                                                                    if (!(Left == "07"))
+                                                                    {
+                                                                        if (!(Left == "08"))
+                                                                        {
+                                                                            if (!(Left == "09"))
+                                                                            {
+                                                                                if (!(Left == "10"))
+                                                                                {
+                                                                                    if (!(Left == "11"))
+                                                                                    {
+                                                                                        if (!(Left == "23"))
+                                                                                        {
+                                                                                            if (!(Left == "20"))
+                                                                                            {
+                                                                                                if (!(Left == "22"))
+                                                                                                {
+                                                                                                    if (!(Left == "21"))
+                                                                                                    {
+                                                                                                        if (!(Left == "99"))
+                                                                                                        {
+                                                                                                            VFI_RespCode = array[1];
+                                                                                                            VFI_RespMess = array[2];
+                                                                                                            result = true;
+                                                                                                        }
+                                                                                                        else
+                                                                                                        {
+                                                                                                            VFI_RespCode = array[1];
+                                                                                                            VFI_RespMess = array[2];
+                                                                                                            result = true;
+                                                                                                        }
+                                                                                                    }
+                                                                                                    else
+                                                                                                    {
+                                                                                                        // Type "21": reprint fields are always split, and
+                                                                                                        // the XML only when flgxml is set.
+                                                                                                        result = SplitReprint(array);
+                                                                                                        if (flgxml)
+                                                                                                        {
+                                                                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                                        }
+                                                                                                    }
+                                                                                                }
+                                                                                                else
+                                                                                                {
+                                                                                                    result = SplitTidMid(array);
+                                                                                                }
+                                                                                            }
+                                                                                            else
+                                                                                            {
+                                                                                                result = SplitLogOn(array);
+                                                                                            }
+                                                                                        }
+                                                                                        else
+                                                                                        {
+                                                                                            result = SplitTerminalInfo(array);
+                                                                                        }
+                                                                                    }
+                                                                                    else
+                                                                                    {
+                                                                                        result = SplitAuthData(array);
+                                                                                        if (flgxml)
+                                                                                        {
+                                                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                        }
+                                                                                    }
+                                                                                }
+                                                                                else
+                                                                                {
+                                                                                    result = SplitCardData(array);
+                                                                                }
+                                                                            }
+                                                                            else
+                                                                            {
+                                                                                VFI_AdditionalInfo = array[1];
+                                                                                result = true;
+                                                                            }
+                                                                        }
+                                                                        else
+                                                                        {
+                                                                            VFI_AdditionalInfo = array[1];
+                                                                            result = true;
+                                                                        }
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        VFI_AdditionalInfo = array[1];
+                                                                        result = true;
+                                                                    }
+                                                                }
+                                                                else
+                                                                {
+                                                                    strInstruction = array[1];
+                                                                    Set_CurrentInstruction = array[1];
+                                                                    result = true;
+                                                                }
+                                                            }
+                                                            else
+                                                            {
+                                                                // Type "05" returns true regardless of what
+                                                                // SplitReportData returned.
+                                                                result = SplitReportData(array);
+                                                                if (flgxml)
+                                                                {
+                                                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                }
+                                                                result = true;
+                                                            }
+                                                        }
+                                                        else
+                                                        {
+                                                            result = SplitSettleData(array);
+                                                            if (flgxml)
+                                                            {
+                                                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                            }
+                                                        }
+                                                    }
+                                                    else
+                                                    {
+                                                        result = SplitVoidData(array);
+                                                        if (flgxml)
+                                                        {
+                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                        }
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    result = SplitAuthData(array);
+                                                    if (flgxml)
+                                                    {
+                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                    }
+                                                }
+                                            }
+                                            else
+                                            {
+                                                // CVFI_Imd_RptType1: TID, serial number and MAC are
+                                                // stored before the check. The result is the
+                                                // VerifyMAC outcome.
+                                                VFI_TID = array[1];
+                                                VFI_TslNo = array[2];
+                                                VFI_MAC = array[3];
+                                                bool result2;
+                                                if (VerifyMAC())
+                                                {
+                                                    result2 = true;
+                                                }
+                                                else
+                                                {
+                                                    result2 = false;
+                                                }
+                                                result = result2;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            // Types "I01" to "I04" only produce XML, and they do
+                                            // so even when flgxml is false.
+                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                            result = true;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                        result = true;
+                                    }
+                                }
+                                else
+                                {
+                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                    result = true;
+                                }
+                            }
+                            else
+                            {
+                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                result = true;
+                            }
+                        }
+                        else
+                        {
+                            // Type "I05" here stores the sequence type and customer data from
+                            // fields 1 and 2.
+                            SeqType = array[num];
+                            num += 1;
+                            strCustData = array[num];
+                            num += 1;
+                            result = true;
+                        }
+                    }
+                    else
+                    {
+                        VFI_RespCode = array[1];
+                        VFI_RespMess = array[2];
+                        result = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                VFI_RespCode = "99";
+                VFI_RespMess = ex2.Message;
+                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                ProjectData.ClearProjectError();
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Older parser that builds no XML. The type is taken as exactly two characters after the
+        /// lead character. If that type starts with the same letter as "I05", the packet is split
+        /// again on MessageFs and the type becomes three characters. Types that match nothing leave
+        /// the result false rather than being read as a response code.
+        /// </summary>
+        private bool ProcessBlock1(byte[] RxPkt, int Llen, ref string strMsg)
+        {
+            bool result;
+            try
+            {
+                Trace("Process Block." + Llen, VFI_TID);
+                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                if (flgEnc) text = DecryPkt(text);
+                if (text.Length <= 0)
+                {
+                    result = false;
+                }
+                else
+                {
+                    // The first split always uses FieldFs, only to read the type. A first field
+                    // shorter than three characters throws in Substring and is reported as "99".
+                    string[] array = text.Split(FieldFs);
+                    strMsg = array[0].Substring(1, 2);
+                    bool flag = false;
+                    if ("I05".Substring(0, 1) == strMsg.Substring(0, 1))
+                    {
+                        // The I-type packet is re-split because its fields are separated by
+                        // MessageFs. Using the FieldFs split here would misplace fields 1 to 3.
+                        array = text.Split(MessageFs);
+                        strMsg = array[0].Substring(1, 3);
+                        string text2 = strMsg;
+                        string Left = text2;
+                        // In this parser "I05" is the MAC packet: TID, serial number and MAC are
+                        // stored, then verified.
+                        if (Left == "I05")
+                        {
+                            VFI_TID = array[1];
+                            VFI_TslNo = array[2];
+                            VFI_MAC = array[3];
+                            bool result2;
+                            if (VerifyMAC())
+                            {
+                                result2 = true;
+                            }
+                            else
+                            {
+                                result2 = false;
+                            }
+                            flag = result2;
+                        }
+                        else
+                        {
+                            // Every other I-type reply is read as a response code and message from
+                            // fields 1 and 2.
+                            VFI_RespCode = array[1];
+                            VFI_RespMess = array[2];
+                            flag = true;
+                        }
+                    }
+                    else
+                    {
+                        string text3 = strMsg;
+                        string Left = text3;
+                        // strMsg holds exactly two characters here, so only two-character type
+                        // codes can match in this chain.
+                        if (!(Left == CVFI_Imd_RptType1))
+                        {
+                            if (!(Left == CVFI_Imd_RptType2))
+                            {
+                                if (!(Left == "03"))
+                                {
+                                    if (!(Left == "04"))
+                                    {
+                                        if (!(Left == "05"))
+                                        {
+                                            if (!(Left == "06"))
+                                            {
+                                                if (!(Left == "07"))
+                                                {
+                                                    if (!(Left == "08"))
+                                                    {
+                                                        if (!(Left == "09"))
+                                                        {
+                                                            if (!(Left == "10"))
+                                                            {
+                                                                if (!(Left == "11"))
+                                                                {
+                                                                    if (!(Left == "23"))
+                                                                    {
+                                                                        if (!(Left == "20"))
+                                                                        {
+                                                                            if (!(Left == "22"))
+                                                                            {
+                                                                                // Only "99" is accepted among unmatched types. Any
+                                                                                // other code falls through with flag still false.
+                                                                                if (Left == "99")
+                                                                                {
+                                                                                    VFI_RespCode = array[1];
+                                                                                    VFI_RespMess = array[2];
+                                                                                    flag = true;
+                                                                                }
+                                                                            }
+                                                                            else
+                                                                            {
+                                                                                flag = SplitTidMid(array);
+                                                                            }
+                                                                        }
+                                                                        else
+                                                                        {
+                                                                            flag = SplitLogOn(array);
+                                                                        }
+                                                                    }
+                                                                    else
+                                                                    {
+                                                                        flag = SplitTerminalInfo(array);
+                                                                    }
+                                                                }
+                                                                else
+                                                                {
+                                                                    flag = SplitAuthData(array);
+                                                                }
+                                                            }
+                                                            else
+                                                            {
+                                                                flag = SplitCardData(array);
+                                                            }
+                                                        }
+                                                        else
+                                                        {
+                                                            VFI_AdditionalInfo = array[1];
+                                                            flag = true;
+                                                        }
+                                                    }
+                                                    else
+                                                    {
+                                                        VFI_AdditionalInfo = array[1];
+                                                        flag = true;
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    VFI_AdditionalInfo = array[1];
+                                                    flag = true;
+                                                }
+                                            }
+                                            else
+                                            {
+                                                strInstruction = array[1];
+                                                Set_CurrentInstruction = array[1];
+                                                flag = true;
+                                            }
+                                        }
+                                        else
+                                        {
+                                            flag = SplitReportData(array);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        flag = SplitSettleData(array);
+                                    }
+                                }
+                                else
+                                {
+                                    flag = SplitVoidData(array);
+                                }
+                            }
+                            else
+                            {
+                                flag = SplitAuthData(array);
+                            }
+                        }
+                        else
+                        {
+                            // CVFI_Imd_RptType1 also goes through MAC verification, with the same
+                            // field order as the "I05" branch.
+                            VFI_TID = array[1];
+                            VFI_TslNo = array[2];
+                            VFI_MAC = array[3];
+                            bool result2;
+                            if (VerifyMAC())
+                            {
+                                result2 = true;
+                            }
+                            else
+                            {
+                                result2 = false;
+                            }
+                            flag = result2;
+                        }
+                    }
+                    result = flag;
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                VFI_RespCode = "99";
+                VFI_RespMess = ex2.Message;
+                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                ProjectData.ClearProjectError();
+                // Unlike the public parsers, the catch here forces false even if a branch had
+                // already set the flag.
+                result = false;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Requests a key logon for the given terminal ID through the clsMembers overload. The
+        /// outcome is copied back into this component's response properties by SetResData.
+        /// </summary>
+        public bool VFI_KeyLogOn(string TerminalId)
+        {
+            clsMembers clsMembers = new clsMembers();
+            bool flgTrace = false;
+            bool result;
+            try
+            {
+                clsMembers.VFI_TID = TerminalId;
+                // The overload returns the clsMembers instance that SetResData and Result then
+                // read, so the local is replaced rather than updated.
+                clsMembers = VFI_KeyLogOn(clsMembers, flgTrace);
+                SetResData(clsMembers);
+                result = clsMembers.Result;
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                // On an exception, code "99" and the message are set both on clsMembers and on the
+                // component. The caller sees them even though SetResData was skipped.
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                // The full exception text, including the stack, goes to the trace under the
+                // terminal ID.
+                Trace("VFI_POSLogOn :" + ex2.ToString(), clsMembers.VFI_TID);
+                ProjectData.ClearProjectError();
+                result = clsMembers.Result;
+            }
+            finally
+            {
+                if (flgTrace)
+                {
+                    GenerateDefaultXml("20", clsMembers);
+                }
+            }
+            return result;
+        }
+
+        // 22
+        public bool VFI_GetTidMid()
+        {
+            clsMembers clsMembers = new clsMembers();
+            try
+            {
+                clsMembers.VFI_TID = VFI_TID;
+                clsMembers = VFI_GetTidMid(clsMembers);
+                SetResData(clsMembers);
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                Trace("VFI_GetTidMid :" + ex2.ToString(), clsMembers.VFI_TID);
+                ProjectData.ClearProjectError();
+            }
+            finally
+            {
+                // The default XML for type "22" is produced in finally. It is built even after an
+                // exception, from the "99" values set in the catch.
+                GenerateDefaultXml("22", clsMembers);
+            }
+            return clsMembers.Result;
+        }
+
+        /// <summary>
+        /// Uses the terminal ID already stored on the component.
+        /// </summary>
+        public bool VFI_KeyLogOn()
+        {
+            return VFI_KeyLogOn(VFI_TID);
+        }
+
+        // 21
+        public bool VFI_GetReprint(string TerminalId, string MessNum)
+        {
+            clsMembers clsMembers = new clsMembers();
+            bool flgTrace = false;
+            bool result;
+            try
+            {
+                clsMembers.VFI_TID = TerminalId;
+                // MessNum is sent as the original receipt number, not as VFI_MessNum.
+                clsMembers.VFI_OrgionalRcptNum = MessNum;
+                clsMembers = VFI_GetReprint(clsMembers, flgTrace);
+                // The XML response data is set before SetResData, so that it is copied together
+                // with the other response fields.
+                SetxmlResData("21", ref clsMembers);
+                SetResData(clsMembers);
+                result = clsMembers.Result;
+            }
+            catch (Exception ex)
+            {
+                // This path does not trace the exception. Only the "99" code and message report
+                // it.
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                ProjectData.ClearProjectError();
+                result = clsMembers.Result;
+            }
+            finally
+            {
+                if (flgTrace)
+                {
+                    GenerateDefaultXml("21", clsMembers);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Reprint using the TID and message number already stored on the component. Unlike the
+        /// overload, its XML is tagged with CVFI_Imd_RptType2 rather than "21".
+        /// </summary>
+        public bool VFI_GetReprint()
+        {
+            clsMembers clsMembers = new clsMembers();
+            bool flgTrace = false;
+            bool result;
+            try
+            {
+                clsMembers.VFI_TID = VFI_TID;
+                // Here the stored number goes into VFI_MessNum, not into the original receipt
+                // number field.
+                clsMembers.VFI_MessNum = VFI_MessNum;
+                clsMembers = VFI_GetReprint(clsMembers, flgTrace);
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
+                SetResData(clsMembers);
+                result = clsMembers.Result;
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                ProjectData.ClearProjectError();
+                result = clsMembers.Result;
+            }
+            finally
+            {
+                if (flgTrace)
+                {
+                    GenerateDefaultXml("21", clsMembers);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Writes a hex string into DataPkt starting at index, two characters per byte. For
+        /// example, "0AFF" at index 5 sets DataPkt[5] = 0x0A and DataPkt[6] = 0xFF.
+        /// </summary>
+        private bool ByteStrToByte(string strData, ref byte[] DataPkt, int index)
+        {
+            bool result;
+            try
+            {
+                // An odd length returns false before anything is written.
+                if (strData.Length % 2 != 0)
+                {
+                    result = false;
+                }
+                else
+                {
+                    // num is the last pair index. For "0AFF" it is 4 / 2 - 1 = 1. An empty string
+                    // gives -1, so nothing is written and the result is true.
+                    int num = strData.Length / 2 - 1;
+                    int num2 = 0;
+                    while (true)
+                    {
+                        if (num2 > num)
+                        {
+                            bool result2;
+                            result = (result2 = true);
+                            break;
+                        }
+                        // Mid is 1-based, so pair n starts at character n * 2 + 1. A non-hex pair,
+                        // or a write past the end of DataPkt, throws. Bytes already written stay
+                        // in place and the method returns false.
+                        DataPkt[index + num2] = Conversions.ToByte("&H" + Strings.Mid(strData, num2 * 2 + 1, 2));
+                        // The checked increment throws on overflow instead of wrapping to a
+                        // negative index.
+                        num2 = checked(num2 + 1);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                Trace("ByteStrToByte Error : " + ex2.Message, VFI_TID);
+                Trace("ByteStrToByte Error : " + ex2.ToString(), VFI_TID);
+                ProjectData.ClearProjectError();
+                result = false;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Sends the cashier's currency-conversion choice for the given terminal. RespCode travels
+        /// in VFI_AddInInfo1 and DCC_OptIn in VFI_DCC_OptIn.
+        /// </summary>
+        public bool VFI_SelectedDCCOffer(string TerminalId, string RespCode, string DCC_OptIn)
+        {
+            clsMembers clsMembers = new clsMembers();
+            bool flgTrace = false;
+            bool result;
+            try
+            {
+                clsMembers.VFI_TID = TerminalId;
+                clsMembers.VFI_AddInInfo1 = RespCode;
+                clsMembers.VFI_DCC_OptIn = DCC_OptIn;
+                // The transaction date/time and serial number are taken from the component's
+                // current state. They must still hold the values of the transaction that produced
+                // the offer.
+                clsMembers.VFI_TxnDateTime = VFI_TxnDateTime;
+                clsMembers.VFI_TslNo = VFI_TslNo;
+                clsMembers = VFI_SelectedDCCOffer(clsMembers, flgTrace);
+                // The reply is stored as CVFI_Imd_RptType2 XML before SetResData copies the
+                // response fields.
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
+                SetResData(clsMembers);
+                result = clsMembers.Result;
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Exception ex2 = ex;
+                // Failures are reported only through code "99" and the exception message. Nothing
+                // is traced here.
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                ProjectData.ClearProjectError();
+                result = clsMembers.Result;
+            }
+            finally
+            {
+                if (flgTrace)
+                {
+                    GenerateDefaultXml(CVFI_Imd_RptType2, clsMembers);
+                }
+            }
+            return result;
+        }
+    }
+}

@@ -298,8 +298,7 @@ namespace LANTEREX
                 clsMem.VFI_TslNo = this.VFI_TslNo;
                 clsMem.VFI_TxnDateTime = this.VFI_TxnDateTime;
                 SetResData(clsMem);
-                string RptType = CVFI_Imd_RptType2;
-                SetxmlResData(ref RptType);
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
             }
             catch (System.Exception ex)
             {
@@ -332,8 +331,7 @@ namespace LANTEREX
                 clsMem.VFI_TxnDateTime = this.VFI_TxnDateTime;
                 clsMem = VFI_Status(clsMem);
                 SetResData(clsMem);
-                string RptType = "";
-                SetxmlResData(ref RptType);
+                SetxmlResData("", ref clsMem);
             }
             catch (System.Exception ex)
             {

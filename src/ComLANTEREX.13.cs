@@ -15,7 +15,7 @@ namespace LANTEREX
         /// Result. When Settings.flgWaitRes is set, the work goes to TCP_KeyLogOn1 instead and the
         /// serial steps below are skipped.
         /// </summary>
-        private clsMembers BELTERIX_KeyLogOn(clsMembers clsMem,bool flgXml)
+        private clsMembers VFI_KeyLogOn(clsMembers clsMem,bool flgXml)
         {
             // This branch returns before the try/finally below, so SetxmlResData is not called for
             // it. Any exception from TCP_KeyLogOn1 or SetResData is discarded, and the caller gets
@@ -36,20 +36,20 @@ namespace LANTEREX
                 // Stays false unless Close_Port succeeds. It is copied into clsMem.Result only
                 // after the finally block.
                 bool Result = false;
-                string BELTERIX_ID = "20";
+                string VFI_ID = "20";
                 try
                 {
-                Trace("BELTERIX_POSLogOn Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_POSLogOn Starts", clsMem.VFI_TID);
                 // The response fields must be cleared before ValidateLicense runs. ValidateLicense
-                // writes into BELTERIX_RespMess by ref, so clearing afterwards would wipe its
+                // writes into VFI_RespMess by ref, so clearing afterwards would wipe its
                 // message.
                 ClearResData(ref clsMem);
-                    if (!ValidateLicense(ref clsMem.BELTERIX_RespMess) )
+                    if (!ValidateLicense(ref clsMem.VFI_RespMess) )
                     {
-                        clsMem.BELTERIX_RespCode = "Z1";
-                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        clsMem.VFI_RespCode = "Z1";
+                        clsMem.VFI_RespMess = "Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -64,10 +64,10 @@ namespace LANTEREX
                             }
                         else 
                         { 
-                            clsMem.BELTERIX_RespCode = "Z2";
-                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            clsMem.VFI_RespCode = "Z2";
+                            clsMem.VFI_RespMess = "Error on Load settings.";
                             SetError(ref  clsMem);
-                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                            
                         }
@@ -78,31 +78,31 @@ namespace LANTEREX
                         // send, read and close uses that same field.
                         if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                            Trace("BELTERIX_POSLogOn Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                            Trace("VFI_POSLogOn Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                         else
                         {
                             // The packet is the request ID followed by a comma-terminated field
                             // list. The "{0}" placeholder is left in the string as it is passed to
                             // SendReqPkt.
-                            string ReqPkt = BELTERIX_ID + ",{0}," ;
+                            string ReqPkt = VFI_ID + ",{0}," ;
 
 
                             // Settings.Delay is handed to SendReqPkt with every send. A send
                             // failure sets Z7 and skips reading the response.
                             if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                                Trace("BELTERIX_POSLogOn Exchange pos error.", clsMem.BELTERIX_TID);
+                                Trace("VFI_POSLogOn Exchange pos error.", clsMem.VFI_TID);
                                 Result = false;
                             }
-                            else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                            else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                                Trace("BELTERIX_POSLogOn process error.", clsMem.BELTERIX_TID);
+                                Trace("VFI_POSLogOn process error.", clsMem.VFI_TID);
                                 Result = false;
                             }
 
@@ -114,12 +114,12 @@ namespace LANTEREX
                         // fails, because the port was never opened.
                         if (!Close_Port(ref Serial_Port, Result))
                         {
-                            Trace("BELTERIX_POSLogOn Disconnect Err", clsMem.BELTERIX_TID);
+                            Trace("VFI_POSLogOn Disconnect Err", clsMem.VFI_TID);
                         }
                         else
                         {
                         Result = true;
-                        Trace("BELTERIX_POSLogOn Success", clsMem.BELTERIX_TID);
+                        Trace("VFI_POSLogOn Success", clsMem.VFI_TID);
                         }
                         }
                     }
@@ -129,10 +129,10 @@ namespace LANTEREX
                 {
                     // Any exception in the serial path is reported as code "99" with the exception
                     // message. The full stack goes to the trace log only.
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref clsMem);
-                    Trace("BELTERIX_POSLogOn :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_POSLogOn :" + excep.ToString(), clsMem.VFI_TID);
 
                 }
             finally
@@ -140,7 +140,7 @@ namespace LANTEREX
                 // This runs on success, on every error code and after the catch, so the XML
                 // response data is always written for the serial path, keyed by the request ID
                 // "20".
-                SetxmlResData(BELTERIX_ID, ref  clsMem);
+                SetxmlResData(VFI_ID, ref  clsMem);
             }
                 clsMem.Result = Result;
 
@@ -152,7 +152,7 @@ namespace LANTEREX
         /// clsMem.Result directly rather than in a local flag. Its ResPktProcess call does not pass
         /// an XML flag.
         /// </summary>
-        private clsMembers BELTERIX_GetTidMid(clsMembers clsMem)
+        private clsMembers VFI_GetTidMid(clsMembers clsMem)
         {
 
                 // As in the other requests, the flgWaitRes path returns early, skips SetxmlResData
@@ -170,18 +170,18 @@ namespace LANTEREX
                 return clsMem;
                 }
 
-            string BELTERIX_ID = "22";
+            string VFI_ID = "22";
 
             try
                 {
-                Trace("BELTERIX_GetTidMid Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_GetTidMid Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode="Z1";
-                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        clsMem.VFI_RespCode="Z1";
+                        clsMem.VFI_RespMess="Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -193,10 +193,10 @@ namespace LANTEREX
                             }
                             else
                             {
-                                clsMem.BELTERIX_RespCode = "Z2";
-                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                clsMem.VFI_RespCode = "Z2";
+                                clsMem.VFI_RespMess = "Error on Load settings.";
                                 SetError(ref  clsMem);
-                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                                Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             }
                         }
 
@@ -204,29 +204,29 @@ namespace LANTEREX
                         {
                         if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_GetTidMid Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
                             // The value formed here is replaced on the next line. The packet
                             // actually sent is just "22,", with no placeholder field.
-                            string ReqPkt =  BELTERIX_ID + ",{0}," ;
+                            string ReqPkt =  VFI_ID + ",{0}," ;
 
-                        ReqPkt = BELTERIX_ID + ",";
+                        ReqPkt = VFI_ID + ",";
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_GetTidMid Exchange pos error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetTidMid Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem))
                         {
-                            Trace("BELTERIX_GetTidMid process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetTidMid process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
                     }
@@ -235,12 +235,12 @@ namespace LANTEREX
                 // the response fields.
                 if (!Close_Port(ref Serial_Port, clsMem.Result, ref clsMem))
                     {
-                        Trace("BELTERIX_GetTidMid Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_GetTidMid Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     clsMem.Result = true;
-                    Trace("BELTERIX_GetTidMid Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_GetTidMid Success", clsMem.VFI_TID);
                     }
                         }
                     }
@@ -248,15 +248,15 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref clsMem);
-                    Trace("BELTERIX_GetTidMid :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_GetTidMid :" + excep.ToString(), clsMem.VFI_TID);
                 }
             finally 
             {
                 // Written on every serial path, including after an exception, keyed by "22".
-                SetxmlResData(BELTERIX_ID, ref clsMem);
+                SetxmlResData(VFI_ID, ref clsMem);
             }
 
             return clsMem;
@@ -264,9 +264,9 @@ namespace LANTEREX
 
         /// <summary>
         /// Asks the terminal to reprint a receipt (request "21"), identified by
-        /// BELTERIX_OrgionalRcptNum.
+        /// VFI_OrgionalRcptNum.
         /// </summary>
-        private clsMembers BELTERIX_GetReprint(clsMembers clsMem,bool flgXml)
+        private clsMembers VFI_GetReprint(clsMembers clsMem,bool flgXml)
         {
                 if (Settings.flgWaitRes ==true)
                 {
@@ -282,18 +282,18 @@ namespace LANTEREX
                 }
 
             bool Result = false;
-                string BELTERIX_ID = "21";
+                string VFI_ID = "21";
 
                 try
                 {
-                Trace("BELTERIX_GetReprint Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_GetReprint Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode="Z1";
-                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        clsMem.VFI_RespCode="Z1";
+                        clsMem.VFI_RespMess="Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -307,10 +307,10 @@ namespace LANTEREX
                             }
                             else 
                             { 
-                                clsMem.BELTERIX_RespCode="Z2";
-                                clsMem.BELTERIX_RespMess="Error on Load settings.";
+                                clsMem.VFI_RespCode="Z2";
+                                clsMem.VFI_RespMess="Error on Load settings.";
                                 SetError(ref  clsMem);
-                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                                Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             }
                            
                         }
@@ -319,28 +319,28 @@ namespace LANTEREX
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_GetReprint Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_GetReprint Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
                             // The receipt number is placed between commas with no padding or
                             // checks here. For example, receipt 000123 gives "21,000123,", and an
                             // empty number gives "21,,".
-                            string ReqPkt = BELTERIX_ID + "," + clsMem.BELTERIX_OrgionalRcptNum + ",";
+                            string ReqPkt = VFI_ID + "," + clsMem.VFI_OrgionalRcptNum + ",";
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_GetReprint Exchange pos error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetReprint Exchange pos error.", clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                            Trace("BELTERIX_GetReprint process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetReprint process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
@@ -349,12 +349,12 @@ namespace LANTEREX
                 // failed reprint as well.
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_GetReprint Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_GetReprint Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_GetReprint Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_GetReprint Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -362,15 +362,15 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError(ref clsMem);
-                    Trace("BELTERIX_GetReprint :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_GetReprint :" + excep.ToString(), clsMem.VFI_TID);
                 }
 
             finally
             {
-                SetxmlResData(BELTERIX_ID, ref clsMem);
+                SetxmlResData(VFI_ID, ref clsMem);
             }
 
             // This assignment comes after the finally block, so it also runs after an exception
@@ -384,7 +384,7 @@ namespace LANTEREX
         /// Sends the chosen currency-conversion option to the terminal (request "I01"). Unlike the
         /// numbered requests, its XML data is keyed by CVFI_Imd_RptType2, not by the request ID.
         /// </summary>
-        private clsMembers BELTERIX_SelectedDCCOffer(clsMembers clsMem, bool flgXml)
+        private clsMembers VFI_SelectedDCCOffer(clsMembers clsMem, bool flgXml)
         {
                 if (Settings.flgWaitRes == true)
                 {
@@ -405,17 +405,17 @@ namespace LANTEREX
             // Assigned only in the branch where the port opened, so it is never read unassigned.
             string ReqPkt;
                 bool Result = false;
-                string BELTERIX_ID = "I01";  
+                string VFI_ID = "I01";  
                 try
                 {
-                Trace("BELTERIX_GetDCCOffer Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_GetDCCOffer Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode="Z1";
-                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        clsMem.VFI_RespCode="Z1";
+                        clsMem.VFI_RespMess="Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -427,10 +427,10 @@ namespace LANTEREX
                             }
                             else
                             {
-                                clsMem.BELTERIX_RespCode = "Z2";
-                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                clsMem.VFI_RespCode = "Z2";
+                                clsMem.VFI_RespMess = "Error on Load settings.";
                                 SetError(ref  clsMem);
-                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                                Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                            
                         }
@@ -439,9 +439,9 @@ namespace LANTEREX
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_GetTidMid Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
@@ -449,31 +449,31 @@ namespace LANTEREX
                         // packet ends with a separator. For example, I01, AddInInfo1 "A" and
                         // opt-in "Y" give "I01" Fs "A" Fs "Y" Fs. A null or empty field still
                         // leaves its separator in place.
-                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_DCC_OptIn + MessageFs.ToString();
+                        ReqPkt = VFI_ID + MessageFs.ToString() + clsMem.VFI_AddInInfo1 + MessageFs.ToString() + clsMem.VFI_DCC_OptIn + MessageFs.ToString();
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_GetDCCOffer Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("VFI_GetDCCOffer Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                            Trace("BELTERIX_GetDCCOffer process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetDCCOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_GetDCCOffer Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_GetDCCOffer Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_GetDCCOffer Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_GetDCCOffer Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -481,15 +481,15 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref  clsMem);
-                    Trace("BELTERIX_GetDCCOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_GetDCCOffer :" + excep.ToString(), clsMem.VFI_TID);
                 }
             finally
             {
                 // The key is CVFI_Imd_RptType2, matching the flgWaitRes path above, rather than
-                // BELTERIX_ID.
+                // VFI_ID.
                 SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
             }
 
@@ -499,10 +499,10 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// Sends the chosen instalment-plan tenor (request "I02") using BELTERIX_EPP_TenorIndex. It
+        /// Sends the chosen instalment-plan tenor (request "I02") using VFI_EPP_TenorIndex. It
         /// has the same field layout and XML key as the currency-conversion request.
         /// </summary>
-        private clsMembers BELTERIX_SelectEPPOffer(clsMembers clsMem, bool flgXml)
+        private clsMembers VFI_SelectEPPOffer(clsMembers clsMem, bool flgXml)
         {
                 if (Settings.flgWaitRes == true)
                 {
@@ -522,18 +522,18 @@ namespace LANTEREX
 
             string ReqPkt;
                 bool Result = false;
-                string BELTERIX_ID = "I02";
+                string VFI_ID = "I02";
 
                 try
                 {
-                Trace("BELTERIX_GetEPPOffer Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_GetEPPOffer Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode="Z1";
-                        clsMem.BELTERIX_RespMess="Error on Load lic.";
+                        clsMem.VFI_RespCode="Z1";
+                        clsMem.VFI_RespMess="Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -545,10 +545,10 @@ namespace LANTEREX
                             }
                         else
                         {
-                            clsMem.BELTERIX_RespCode = "Z2";
-                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            clsMem.VFI_RespCode = "Z2";
+                            clsMem.VFI_RespMess = "Error on Load settings.";
                             SetError(ref  clsMem);
-                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                            
                         }
@@ -557,40 +557,40 @@ namespace LANTEREX
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_GetTidMid Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_GetTidMid Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
                         // The layout is the same as the confirm request (I03): ID, AddInInfo1,
                         // tenor index, each followed by MessageFs. Only the ID tells the two
                         // requests apart.
-                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPP_TenorIndex + MessageFs.ToString();
+                        ReqPkt = VFI_ID + MessageFs.ToString() + clsMem.VFI_AddInInfo1 + MessageFs.ToString() + clsMem.VFI_EPP_TenorIndex + MessageFs.ToString();
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_GetEPPOffer Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("VFI_GetEPPOffer Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                            Trace("BELTERIX_GetEPPOffer process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_GetEPPOffer Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_GetEPPOffer Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_GetEPPOffer Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_GetEPPOffer Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -598,10 +598,10 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref  clsMem);
-                    Trace("BELTERIX_GetEPPOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_GetEPPOffer :" + excep.ToString(), clsMem.VFI_TID);
                 }
             finally
             {
@@ -617,7 +617,7 @@ namespace LANTEREX
         /// Confirms the instalment offer (request "I03"). It sends the same fields as the select
         /// request, so the tenor index must still hold the value chosen earlier.
         /// </summary>
-        private clsMembers BELTERIX_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
+        private clsMembers VFI_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
         {
                 if (Settings.flgWaitRes == true)
                 {
@@ -640,18 +640,18 @@ namespace LANTEREX
 
             string ReqPkt;
                 bool Result = false;
-                string BELTERIX_ID = "I03";
+                string VFI_ID = "I03";
 
                 try
                 {
-                Trace("BELTERIX_ConfirmEPPOffer Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_ConfirmEPPOffer Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode = "Z1";
-                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        clsMem.VFI_RespCode = "Z1";
+                        clsMem.VFI_RespMess = "Error on Load lic.";
                     SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -663,10 +663,10 @@ namespace LANTEREX
                             }
                             else
                             {
-                                clsMem.BELTERIX_RespCode = "Z2";
-                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                clsMem.VFI_RespCode = "Z2";
+                                clsMem.VFI_RespMess = "Error on Load settings.";
                                 SetError(ref  clsMem);
-                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                                Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                            
                         }
@@ -675,39 +675,39 @@ namespace LANTEREX
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_ConfirmEPPOffer Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_ConfirmEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
                         // The packet is identical to I02 apart from the ID, and it uses the tenor
                         // index the caller leaves in clsMem.
-                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPP_TenorIndex + MessageFs.ToString();
+                        ReqPkt = VFI_ID + MessageFs.ToString() + clsMem.VFI_AddInInfo1 + MessageFs.ToString() + clsMem.VFI_EPP_TenorIndex + MessageFs.ToString();
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_ConfirmEPPOffer Exchange pos error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_ConfirmEPPOffer Exchange pos error.", clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                            Trace("BELTERIX_ConfirmEPPOffer process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_ConfirmEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_ConfirmEPPOffer Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_ConfirmEPPOffer Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_ConfirmEPPOffer Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_ConfirmEPPOffer Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -715,10 +715,10 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref  clsMem);
-                    Trace("BELTERIX_ConfirmEPPOffer :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_ConfirmEPPOffer :" + excep.ToString(), clsMem.VFI_TID);
                 }
             finally
             {
@@ -733,7 +733,7 @@ namespace LANTEREX
         /// Sends the instalment merchant invoice number (request "I04") with AddInInfo1. As with
         /// I03, the flgWaitRes path writes XML through a local copy of CVFI_Imd_RptType2.
         /// </summary>
-        private clsMembers BELTERIX_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
+        private clsMembers VFI_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
         {
                 if (Settings.flgWaitRes == true)
                 {
@@ -753,17 +753,17 @@ namespace LANTEREX
 
                string ReqPkt;
                 bool Result = false;
-                string BELTERIX_ID = "I04";
+                string VFI_ID = "I04";
                 try
                 {
-                Trace("BELTERIX_EPPMerchantInvoice Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_EPPMerchantInvoice Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode = "Z1";
-                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        clsMem.VFI_RespCode = "Z1";
+                        clsMem.VFI_RespMess = "Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
 
                     }
                     else
@@ -776,10 +776,10 @@ namespace LANTEREX
                             }
                         else
                         {
-                            clsMem.BELTERIX_RespCode = "Z2";
-                            clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                            clsMem.VFI_RespCode = "Z2";
+                            clsMem.VFI_RespMess = "Error on Load settings.";
                             SetError(ref  clsMem);
-                            Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         }
                            
                         }
@@ -788,39 +788,39 @@ namespace LANTEREX
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_EPPMerchantInvoice Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_EPPMerchantInvoice Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
-                        // The layout is "I04", then AddInInfo1, then BELTERIX_EPPMerchantInvoiceNo,
+                        // The layout is "I04", then AddInInfo1, then VFI_EPPMerchantInvoiceNo,
                         // each followed by MessageFs. The invoice number is sent exactly as given.
-                        ReqPkt = BELTERIX_ID + MessageFs.ToString() + clsMem.BELTERIX_AddInInfo1 + MessageFs.ToString() + clsMem.BELTERIX_EPPMerchantInvoiceNo + MessageFs.ToString();
+                        ReqPkt = VFI_ID + MessageFs.ToString() + clsMem.VFI_AddInInfo1 + MessageFs.ToString() + clsMem.VFI_EPPMerchantInvoiceNo + MessageFs.ToString();
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_EPPMerchantInvoice Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("VFI_EPPMerchantInvoice Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem,flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem,flgXml))
                         {
-                            Trace("BELTERIX_EPPMerchantInvoice process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_EPPMerchantInvoice process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_EPPMerchantInvoice Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_EPPMerchantInvoice Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_EPPMerchantInvoice Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_EPPMerchantInvoice Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -828,10 +828,10 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref  clsMem);
-                    Trace("BELTERIX_EPPMerchantInvoice :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_EPPMerchantInvoice :" + excep.ToString(), clsMem.VFI_TID);
                 }
                 finally
                 {
@@ -844,9 +844,9 @@ namespace LANTEREX
 
         /// <summary>
         /// Reads terminal information (request "23"). This is the only request here that checks the
-        /// terminal ID and runs BELTERIX_InitTrans before sending.
+        /// terminal ID and runs VFI_InitTrans before sending.
         /// </summary>
-        private clsMembers BELTERIX_GetTerminalInfo(clsMembers clsMem, bool flgXml)
+        private clsMembers VFI_GetTerminalInfo(clsMembers clsMem, bool flgXml)
         {
                 if (Settings.flgWaitRes == true)
                 {
@@ -862,21 +862,21 @@ namespace LANTEREX
                 }
 
 
-            // Starts empty because the packet is built only after BELTERIX_InitTrans succeeds.
+            // Starts empty because the packet is built only after VFI_InitTrans succeeds.
             string ReqPkt="";
                 bool Result = false;
-                string BELTERIX_ID = "23";
+                string VFI_ID = "23";
 
                 try
                 {
-                Trace("BELTERIX_GetTerminalInfo Starts", clsMem.BELTERIX_TID);
+                Trace("VFI_GetTerminalInfo Starts", clsMem.VFI_TID);
                 ClearResData(ref clsMem);
-                    if (!ValidateLicense(ref clsMem.BELTERIX_RespMess))
+                    if (!ValidateLicense(ref clsMem.VFI_RespMess))
                     {
-                        clsMem.BELTERIX_RespCode = "Z1";
-                        clsMem.BELTERIX_RespMess = "Error on Load lic.";
+                        clsMem.VFI_RespCode = "Z1";
+                        clsMem.VFI_RespMess = "Error on Load lic.";
                         SetError(ref  clsMem);
-                        Trace("Error on Load lic " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("Error on Load lic " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
@@ -888,10 +888,10 @@ namespace LANTEREX
                             }
                             else
                             {
-                                clsMem.BELTERIX_RespCode = "Z2";
-                                clsMem.BELTERIX_RespMess = "Error on Load settings.";
+                                clsMem.VFI_RespCode = "Z2";
+                                clsMem.VFI_RespMess = "Error on Load settings.";
                                 SetError(ref  clsMem);
-                                Trace("Error on Load Setting " + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                                Trace("Error on Load Setting " + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             }
                            
                         }
@@ -901,45 +901,45 @@ namespace LANTEREX
                     // ValidateTid runs before the port is opened, so a missing terminal number
                     // gives Z3 without touching the serial line. Because it takes the TID by ref,
                     // it may change the TID used in later trace lines.
-                    if (!ValidateTid(ref clsMem.BELTERIX_TID))
+                    if (!ValidateTid(ref clsMem.VFI_TID))
                         {
-                            clsMem.BELTERIX_RespCode = "Z3";
-                            clsMem.BELTERIX_RespMess = "Terminal Number Missing";
+                            clsMem.VFI_RespCode = "Z3";
+                            clsMem.VFI_RespMess = "Terminal Number Missing";
                             SetError(ref  clsMem);
-                        Trace("BELTERIX_GetTerminalInfo Err :" + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                        Trace("VFI_GetTerminalInfo Err :" + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                     {
                     if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref clsMem))
                         {
-                            clsMem.BELTERIX_RespCode = "Z6";
-                            clsMem.BELTERIX_RespMess = "Port Error";
-                        Trace("BELTERIX_GetAuth Connect Error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            clsMem.VFI_RespCode = "Z6";
+                            clsMem.VFI_RespMess = "Port Error";
+                        Trace("VFI_GetAuth Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                     }
                     else
                         {
-                        // The timestamp is set before BELTERIX_InitTrans, which receives clsMem.
+                        // The timestamp is set before VFI_InitTrans, which receives clsMem.
                         // The "MMddHHmm" format has no year or seconds; for example, 14 March at
                         // 15:30 gives "03141530".
-                        clsMem.BELTERIX_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
+                        clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                        // If BELTERIX_InitTrans fails, nothing is sent, no error code is set here,
+                        // If VFI_InitTrans fails, nothing is sent, no error code is set here,
                         // and control still reaches Close_Port.
-                        if(BELTERIX_InitTrans(ref Serial_Port, ref clsMem))
+                        if(VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
-                            ReqPkt = BELTERIX_ID + ",{0},";
+                            ReqPkt = VFI_ID + ",{0},";
 
                         if (!SendReqPkt(ref Serial_Port, ReqPkt, ref clsMem, Settings.Delay))
                             {
-                                clsMem.BELTERIX_RespCode = "Z7";
-                                clsMem.BELTERIX_RespMess = "Send Error";
+                                clsMem.VFI_RespCode = "Z7";
+                                clsMem.VFI_RespMess = "Send Error";
                                 SetError(ref  clsMem);
-                            Trace("BELTERIX_GetTerminalInfo Exchange pos error." + clsMem.BELTERIX_RespMess, clsMem.BELTERIX_TID);
+                            Trace("VFI_GetTerminalInfo Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, BELTERIX_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
                         {
-                            Trace("BELTERIX_GetTerminalInfo process error.", clsMem.BELTERIX_TID);
+                            Trace("VFI_GetTerminalInfo process error.", clsMem.VFI_TID);
                             Result = false;
                         }
                     }
@@ -947,15 +947,15 @@ namespace LANTEREX
                     }
                     
                 // Reached only after the TID check passes, and whether or not the port opened or
-                // BELTERIX_InitTrans succeeded.
+                // VFI_InitTrans succeeded.
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
-                        Trace("BELTERIX_GetTerminalInfo Disconnect Err", clsMem.BELTERIX_TID);
+                        Trace("VFI_GetTerminalInfo Disconnect Err", clsMem.VFI_TID);
                     }
                     else
                     {
                     Result = true;
-                    Trace("BELTERIX_GetTerminalInfo Success", clsMem.BELTERIX_TID);
+                    Trace("VFI_GetTerminalInfo Success", clsMem.VFI_TID);
                     }
                     }
                     }
@@ -964,18 +964,19 @@ namespace LANTEREX
                 }
             catch (Exception excep)
                 {
-                    clsMem.BELTERIX_RespCode = "99";
-                    clsMem.BELTERIX_RespMess = excep.Message;
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = excep.Message;
                     SetError (ref clsMem);
-                    Trace("BELTERIX_GetTerminalInfo :" + excep.ToString(), clsMem.BELTERIX_TID);
+                    Trace("VFI_GetTerminalInfo :" + excep.ToString(), clsMem.VFI_TID);
                 }
             finally
             {
                 // Written on every serial path for request "23", including after a caught
                 // exception.
-                SetxmlResData(BELTERIX_ID, ref clsMem);
+                SetxmlResData(VFI_ID, ref clsMem);
             }
 
+            clsMem.Result = Result;
             return clsMem;
         }
         #endregion

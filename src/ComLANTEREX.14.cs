@@ -8,7 +8,7 @@ using System.IO.Ports;
 
 namespace LANTEREX
 {
-    public partial class ComLANTEREX : _ComLANTEREX
+    public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
     {
 
         #region "VFI Functions"

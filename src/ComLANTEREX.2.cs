@@ -13,9 +13,9 @@ namespace LANTEREX
 		/// <summary>
 		///  get Reversal When ECR Disconnected (User /System)
 		/// </summary>
-		public bool BELTERIX_GetReversal()
+		public bool VFI_GetReversal()
 		{
-			bool BELTERIX_GetReversal_Err;
+			bool VFI_GetReversal_Err;
 			// When flgWaitRes is set, the request goes through TCP_GetReversal and the serial
 			// sequence below is skipped. Any exception on that route returns false and leaves the
 			// response fields untouched.
@@ -24,34 +24,34 @@ namespace LANTEREX
 				try
 				{
 					clsMembers Msg = new clsMembers();
-					Msg.BELTERIX_TID = this.BELTERIX_TID;
+					Msg.VFI_TID = this.VFI_TID;
 					Msg = this.TCP_GetReversal(Msg);
 					this.SetResData(Msg);
-					BELTERIX_GetReversal_Err = Msg.Result;
+					VFI_GetReversal_Err = Msg.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					BELTERIX_GetReversal_Err = false;
+					VFI_GetReversal_Err = false;
 					ProjectData.ClearProjectError();
 				}
-				return BELTERIX_GetReversal_Err;
+				return VFI_GetReversal_Err;
 			}
-			BELTERIX_GetReversal_Err = false;
+			VFI_GetReversal_Err = false;
 			string Instruction = "08";
 			try
 			{
-				Trace("BELTERIX_GetReversal Starts", BELTERIX_TID);
+				Trace("VFI_GetReversal Starts", VFI_TID);
 				ClearResData();
 				// The code is preset to "99" so that any early return or exception reports a
 				// failure unless the terminal exchange later sets a real code.
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = "System Error";
-				if (!ValidateLicense(ref BELTERIX_RespMess))
+				VFI_RespCode = "99";
+				VFI_RespMess = "System Error";
+				if (!ValidateLicense(ref VFI_RespMess))
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Error on Load lic.";
-					Trace("Error on Load lic " + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Error on Load lic.";
+					Trace("Error on Load lic " + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				if (!flgSysConfig)
@@ -64,123 +64,123 @@ namespace LANTEREX
 					}
 					else
 					{
-						BELTERIX_RespCode = "99";
-						BELTERIX_RespMess = "Error on Load settings.";
-						Trace("Error on Load Setting " + BELTERIX_RespMess, BELTERIX_TID);
+						VFI_RespCode = "99";
+						VFI_RespMess = "Error on Load settings.";
+						Trace("Error on Load Setting " + VFI_RespMess, VFI_TID);
 						return false;
 					}
 				}
 				// A null or empty terminal id is replaced by "00" before trimming, so the Trim
 				// call below has a value to work on.
-				if (Operators.CompareString(BELTERIX_TID, "", false) == 0)
+				if (Operators.CompareString(VFI_TID, "", false) == 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				BELTERIX_TID = BELTERIX_TID.Trim();
-				if (BELTERIX_TID.Length <= 0)
+				VFI_TID = VFI_TID.Trim();
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				if (BELTERIX_TID.Length <= 0)
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Terminal Number Missing";
-					Trace("BELTERIX_GetReversal Err :" + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Terminal Number Missing";
+					Trace("VFI_GetReversal Err :" + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				// The terminal id is always sent as exactly 8 characters. "00" becomes "00000000",
 				// "123" becomes "00000123", and "1234567890" is cut to "12345678".
-				BELTERIX_TID = ((BELTERIX_TID.Length <= 8) ? BELTERIX_TID.PadLeft(8, '0') : BELTERIX_TID.Remove(8));
+				VFI_TID = ((VFI_TID.Length <= 8) ? VFI_TID.PadLeft(8, '0') : VFI_TID.Remove(8));
 				// When the port fails to open, Open_Port fills the response code and message.
 				// Close_Port is still called below.
-				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref VFI_RespCode, ref VFI_RespMess))
 				{
-					Trace("BELTERIX_GetReversal Connect Error." + BELTERIX_RespMess, BELTERIX_TID);
+					Trace("VFI_GetReversal Connect Error." + VFI_RespMess, VFI_TID);
 				}
 				else
 				{
-					// This is an 8-digit month-day-hour-minute stamp. BELTERIX_InitTrans sends it
+					// This is an 8-digit month-day-hour-minute stamp. VFI_InitTrans sends it
 					// as the third field of the init request.
-					BELTERIX_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
+					VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 					// The init exchange must complete before the instruction is sent. If it fails,
 					// no request goes out, but the port is still closed.
-					if (BELTERIX_InitTrans(ref Serial_Port, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+					if (VFI_InitTrans(ref Serial_Port, ref VFI_RespCode, ref VFI_RespMess))
 					{
 						// "{0}" is left as a placeholder. SendReqPkt replaces it with the MAC, so
-						// the MAC must be computed after BELTERIX_TID is final.
-						string strData = Instruction + "," + BELTERIX_TID + ",{0},";
+						// the MAC must be computed after VFI_TID is final.
+						string strData = Instruction + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
-							BELTERIX_RespCode = "Z7";
-							BELTERIX_RespMess = "Send Error";
-							Trace("BELTERIX_GetReversal Exchange pos error.", BELTERIX_TID);
-							BELTERIX_GetReversal_Err = false;
+							VFI_RespCode = "Z7";
+							VFI_RespMess = "Send Error";
+							Trace("VFI_GetReversal Exchange pos error.", VFI_TID);
+							VFI_GetReversal_Err = false;
 						}
 						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
 						{
-							Trace("BELTERIX_GetReversal process error.", BELTERIX_TID);
-							BELTERIX_GetReversal_Err = false;
+							Trace("VFI_GetReversal process error.", VFI_TID);
+							VFI_GetReversal_Err = false;
 						}
 					}
 				}
 				// After the port stage, the return value is true whenever Close_Port succeeds. The
-				// terminal's outcome is carried in BELTERIX_RespCode and BELTERIX_RespMess.
-				if (!Close_Port(ref Serial_Port, BELTERIX_GetReversal_Err))
+				// terminal's outcome is carried in VFI_RespCode and VFI_RespMess.
+				if (!Close_Port(ref Serial_Port, VFI_GetReversal_Err))
 				{
-					Trace("BELTERIX_GetReversal Disconnect Err", BELTERIX_TID);
+					Trace("VFI_GetReversal Disconnect Err", VFI_TID);
 					return false;
 				}
-				BELTERIX_GetReversal_Err = true;
-				Trace("BELTERIX_GetReversal Success", BELTERIX_TID);
+				VFI_GetReversal_Err = true;
+				Trace("VFI_GetReversal Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception2 = ex;
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = exception2.Message;
-				Trace("BELTERIX_GetReversal :" + exception2.ToString(), BELTERIX_TID);
+				VFI_RespCode = "99";
+				VFI_RespMess = exception2.Message;
+				Trace("VFI_GetReversal :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetReversal_Err;
+			return VFI_GetReversal_Err;
 		}
 
-		public bool BELTERIX_GetRefund()
+		public bool VFI_GetRefund()
 		{
-			bool BELTERIX_GetRefund_Err;
-			// This works like BELTERIX_GetReversal, with instruction "09" and the TCP_GetRefund
+			bool VFI_GetRefund_Err;
+			// This works like VFI_GetReversal, with instruction "09" and the TCP_GetRefund
 			// route.
 			if (Settings.flgWaitRes)
 			{
 				try
 				{
 					clsMembers Msg = new clsMembers();
-					Msg.BELTERIX_TID = this.BELTERIX_TID;
+					Msg.VFI_TID = this.VFI_TID;
 					Msg = this.TCP_GetRefund(Msg);
 					this.SetResData(Msg);
-					BELTERIX_GetRefund_Err = Msg.Result;
+					VFI_GetRefund_Err = Msg.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					BELTERIX_GetRefund_Err = false;
+					VFI_GetRefund_Err = false;
 					ProjectData.ClearProjectError();
 				}
-				return BELTERIX_GetRefund_Err;
+				return VFI_GetRefund_Err;
 			}
-			BELTERIX_GetRefund_Err = false;
+			VFI_GetRefund_Err = false;
 			string Instruction = "09";
 			try
 			{
-				Trace("BELTERIX_GetRefund Starts", BELTERIX_TID);
+				Trace("VFI_GetRefund Starts", VFI_TID);
 				ClearResData();
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = "System Error";
-				if (!ValidateLicense(ref BELTERIX_RespMess))
+				VFI_RespCode = "99";
+				VFI_RespMess = "System Error";
+				if (!ValidateLicense(ref VFI_RespMess))
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Error on Load lic.";
-					Trace("Error on Load lic " + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Error on Load lic.";
+					Trace("Error on Load lic " + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				if (!flgSysConfig)
@@ -191,112 +191,112 @@ namespace LANTEREX
 					}
 					else
 					{
-						BELTERIX_RespCode = "99";
-						BELTERIX_RespMess = "Error on Load settings.";
-						Trace("Error on Load Setting " + BELTERIX_RespMess, BELTERIX_TID);
+						VFI_RespCode = "99";
+						VFI_RespMess = "Error on Load settings.";
+						Trace("Error on Load Setting " + VFI_RespMess, VFI_TID);
 						return false;
 					}
 				}
-				if (Operators.CompareString(BELTERIX_TID, "", false) == 0)
+				if (Operators.CompareString(VFI_TID, "", false) == 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				BELTERIX_TID = BELTERIX_TID.Trim();
-				if (BELTERIX_TID.Length <= 0)
+				VFI_TID = VFI_TID.Trim();
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				if (BELTERIX_TID.Length <= 0)
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Terminal Number Missing";
-					Trace("BELTERIX_GetRefund Err :" + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Terminal Number Missing";
+					Trace("VFI_GetRefund Err :" + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				// The terminal id is padded with zeros or cut to exactly 8 characters, as in
-				// BELTERIX_GetReversal.
-				BELTERIX_TID = ((BELTERIX_TID.Length <= 8) ? BELTERIX_TID.PadLeft(8, '0') : BELTERIX_TID.Remove(8));
-				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+				// VFI_GetReversal.
+				VFI_TID = ((VFI_TID.Length <= 8) ? VFI_TID.PadLeft(8, '0') : VFI_TID.Remove(8));
+				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref VFI_RespCode, ref VFI_RespMess))
 				{
-					Trace("BELTERIX_GetRefund Connect Error." + BELTERIX_RespMess, BELTERIX_TID);
+					Trace("VFI_GetRefund Connect Error." + VFI_RespMess, VFI_TID);
 				}
 				else
 				{
-					BELTERIX_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-					if (BELTERIX_InitTrans(ref Serial_Port, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+					VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
+					if (VFI_InitTrans(ref Serial_Port, ref VFI_RespCode, ref VFI_RespMess))
 					{
 						// The "{0}" slot receives the MAC inside SendReqPkt.
-						string strData = Instruction + "," + BELTERIX_TID + ",{0},";
+						string strData = Instruction + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
-							BELTERIX_RespCode = "Z7";
-							BELTERIX_RespMess = "Send Error";
-							Trace("BELTERIX_GetRefund Exchange pos error.", BELTERIX_TID);
-							BELTERIX_GetRefund_Err = false;
+							VFI_RespCode = "Z7";
+							VFI_RespMess = "Send Error";
+							Trace("VFI_GetRefund Exchange pos error.", VFI_TID);
+							VFI_GetRefund_Err = false;
 						}
 						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
 						{
-							Trace("BELTERIX_GetRefund process error.", BELTERIX_TID);
-							BELTERIX_GetRefund_Err = false;
+							Trace("VFI_GetRefund process error.", VFI_TID);
+							VFI_GetRefund_Err = false;
 						}
 					}
 				}
-				if (!Close_Port(ref Serial_Port, BELTERIX_GetRefund_Err))
+				if (!Close_Port(ref Serial_Port, VFI_GetRefund_Err))
 				{
-					Trace("BELTERIX_GetRefund Disconnect Err", BELTERIX_TID);
+					Trace("VFI_GetRefund Disconnect Err", VFI_TID);
 					return false;
 				}
-				BELTERIX_GetRefund_Err = true;
-				Trace("BELTERIX_GetRefund Success", BELTERIX_TID);
+				VFI_GetRefund_Err = true;
+				Trace("VFI_GetRefund Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception2 = ex;
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = exception2.Message;
-				Trace("BELTERIX_GetRefund :" + exception2.ToString(), BELTERIX_TID);
+				VFI_RespCode = "99";
+				VFI_RespMess = exception2.Message;
+				Trace("VFI_GetRefund :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetRefund_Err;
+			return VFI_GetRefund_Err;
 		}
 
-		public bool BELTERIX_GetCardData()
+		public bool VFI_GetCardData()
 		{
-			bool BELTERIX_GetCardData_Err;
-			// This works like BELTERIX_GetReversal, with instruction "10" and the TCP_GetCardData
+			bool VFI_GetCardData_Err;
+			// This works like VFI_GetReversal, with instruction "10" and the TCP_GetCardData
 			// route.
 			if (Settings.flgWaitRes)
 			{
 				try
 				{
 					clsMembers Msg = new clsMembers();
-					Msg.BELTERIX_TID = this.BELTERIX_TID;
+					Msg.VFI_TID = this.VFI_TID;
 					Msg = this.TCP_GetCardData(Msg);
 					this.SetResData(Msg);
-					BELTERIX_GetCardData_Err = Msg.Result;
+					VFI_GetCardData_Err = Msg.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					BELTERIX_GetCardData_Err = false;
+					VFI_GetCardData_Err = false;
 					ProjectData.ClearProjectError();
 				}
-				return BELTERIX_GetCardData_Err;
+				return VFI_GetCardData_Err;
 			}
-			BELTERIX_GetCardData_Err = false;
+			VFI_GetCardData_Err = false;
 			string Instruction = "10";
 			try
 			{
-				Trace("BELTERIX_GetCardData Starts", BELTERIX_TID);
+				Trace("VFI_GetCardData Starts", VFI_TID);
 				ClearResData();
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = "System Error";
-				if (!ValidateLicense(ref BELTERIX_RespMess))
+				VFI_RespCode = "99";
+				VFI_RespMess = "System Error";
+				if (!ValidateLicense(ref VFI_RespMess))
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Error on Load lic.";
-					Trace("Error on Load lic " + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Error on Load lic.";
+					Trace("Error on Load lic " + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				if (!flgSysConfig)
@@ -307,74 +307,74 @@ namespace LANTEREX
 					}
 					else
 					{
-						BELTERIX_RespCode = "99";
-						BELTERIX_RespMess = "Error on Load settings.";
-						Trace("Error on Load Setting " + BELTERIX_RespMess, BELTERIX_TID);
+						VFI_RespCode = "99";
+						VFI_RespMess = "Error on Load settings.";
+						Trace("Error on Load Setting " + VFI_RespMess, VFI_TID);
 						return false;
 					}
 				}
-				if (Operators.CompareString(BELTERIX_TID, "", false) == 0)
+				if (Operators.CompareString(VFI_TID, "", false) == 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				BELTERIX_TID = BELTERIX_TID.Trim();
-				if (BELTERIX_TID.Length <= 0)
+				VFI_TID = VFI_TID.Trim();
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_TID = "00";
+					VFI_TID = "00";
 				}
-				if (BELTERIX_TID.Length <= 0)
+				if (VFI_TID.Length <= 0)
 				{
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "Terminal Number Missing";
-					Trace("BELTERIX_GetCardData Err :" + BELTERIX_RespMess, BELTERIX_TID);
+					VFI_RespCode = "99";
+					VFI_RespMess = "Terminal Number Missing";
+					Trace("VFI_GetCardData Err :" + VFI_RespMess, VFI_TID);
 					return false;
 				}
 				// The terminal id is padded with zeros or cut to exactly 8 characters, as in
-				// BELTERIX_GetReversal.
-				BELTERIX_TID = ((BELTERIX_TID.Length <= 8) ? BELTERIX_TID.PadLeft(8, '0') : BELTERIX_TID.Remove(8));
-				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+				// VFI_GetReversal.
+				VFI_TID = ((VFI_TID.Length <= 8) ? VFI_TID.PadLeft(8, '0') : VFI_TID.Remove(8));
+				if (!Open_Port(ref Serial_Port, Settings.PortName, Settings.BaudRate, ref VFI_RespCode, ref VFI_RespMess))
 				{
-					Trace("BELTERIX_GetCardData Connect Error." + BELTERIX_RespMess, BELTERIX_TID);
+					Trace("VFI_GetCardData Connect Error." + VFI_RespMess, VFI_TID);
 				}
 				else
 				{
-					BELTERIX_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-					if (BELTERIX_InitTrans(ref Serial_Port, ref BELTERIX_RespCode, ref BELTERIX_RespMess))
+					VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
+					if (VFI_InitTrans(ref Serial_Port, ref VFI_RespCode, ref VFI_RespMess))
 					{
 						// The "{0}" slot receives the MAC inside SendReqPkt.
-						string strData = Instruction + "," + BELTERIX_TID + ",{0},";
+						string strData = Instruction + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
-							BELTERIX_RespCode = "Z7";
-							BELTERIX_RespMess = "Send Error";
-							Trace("BELTERIX_GetCardData Exchange pos error.", BELTERIX_TID);
-							BELTERIX_GetCardData_Err = false;
+							VFI_RespCode = "Z7";
+							VFI_RespMess = "Send Error";
+							Trace("VFI_GetCardData Exchange pos error.", VFI_TID);
+							VFI_GetCardData_Err = false;
 						}
 						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
 						{
-							Trace("BELTERIX_GetCardData process error.", BELTERIX_TID);
-							BELTERIX_GetCardData_Err = false;
+							Trace("VFI_GetCardData process error.", VFI_TID);
+							VFI_GetCardData_Err = false;
 						}
 					}
 				}
-				if (!Close_Port(ref Serial_Port, BELTERIX_GetCardData_Err))
+				if (!Close_Port(ref Serial_Port, VFI_GetCardData_Err))
 				{
-					Trace("BELTERIX_GetCardData Disconnect Err", BELTERIX_TID);
+					Trace("VFI_GetCardData Disconnect Err", VFI_TID);
 					return false;
 				}
-				BELTERIX_GetCardData_Err = true;
-				Trace("BELTERIX_GetCardData Success", BELTERIX_TID);
+				VFI_GetCardData_Err = true;
+				Trace("VFI_GetCardData Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception2 = ex;
-				BELTERIX_RespCode = "99";
-				BELTERIX_RespMess = exception2.Message;
-				Trace("BELTERIX_GetCardData :" + exception2.ToString(), BELTERIX_TID);
+				VFI_RespCode = "99";
+				VFI_RespMess = exception2.Message;
+				Trace("VFI_GetCardData :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetCardData_Err;
+			return VFI_GetCardData_Err;
 		}
 
 		/// <summary>
@@ -389,23 +389,23 @@ namespace LANTEREX
 		/// <returns>
 		/// Boolean
 		/// </returns>
-		public bool BELTERIX_TxnCancel(string Terminalid, string ECRRcptNum)
+		public bool VFI_TxnCancel(string Terminalid, string ECRRcptNum)
 		{
 			// This wraps the message-based overload. An exception from it is traced and turned
 			// into false.
 			clsMembers objMsg = new clsMembers();
 			try
 			{
-				objMsg.BELTERIX_TID = Terminalid;
-				objMsg.BELTERIX_ECRRcptNum = ECRRcptNum;
-				bool result = BELTERIX_TxnCancel(objMsg);
+				objMsg.VFI_TID = Terminalid;
+				objMsg.VFI_ECRRcptNum = ECRRcptNum;
+				bool result = VFI_TxnCancel(objMsg);
 				return result;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Trace("BELTERIX_TxnCancel :" + exception.ToString(), BELTERIX_TID);
+				Trace("VFI_TxnCancel :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return false;
@@ -440,14 +440,14 @@ namespace LANTEREX
 				// The MAC is computed from the instance's current fields at send time, so those
 				// fields must already hold the values for this request. Only its first 8
 				// characters are placed in the frame.
-				BELTERIX_MAC = CalculateMAC();
-				if (BELTERIX_MAC.Length >= 8)
+				VFI_MAC = CalculateMAC();
+				if (VFI_MAC.Length >= 8)
 				{
-					BELTERIX_MAC = BELTERIX_MAC.Substring(0, 8);
+					VFI_MAC = VFI_MAC.Substring(0, 8);
 				}
 				// The MAC is substituted before any encryption, so when flgEnc is on the MAC
 				// travels inside the encrypted payload.
-				strData = string.Format(strData, BELTERIX_MAC);
+				strData = string.Format(strData, VFI_MAC);
 				if (flgEnc)
 				{
 					strData = EncryPkt(strData);
@@ -464,7 +464,7 @@ namespace LANTEREX
 				// keeps it far below the short limit.
 				if (!ExchangePkt(ref Serial_Port, tmpData, checked((short)tmpIndex)))
 				{
-					Trace("SendReqPkt Exchange pos error.", BELTERIX_TID);
+					Trace("SendReqPkt Exchange pos error.", VFI_TID);
 				}
 				else
 				{
@@ -475,8 +475,8 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Trace("SendReqPkt error :" + exception.Message, BELTERIX_TID);
-				Trace("SendReqPkt error :" + exception.ToString(), BELTERIX_TID);
+				Trace("SendReqPkt error :" + exception.Message, VFI_TID);
+				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return SendReqPkt_Err;
@@ -503,12 +503,12 @@ namespace LANTEREX
 				}
 				tmpData[tmpIndex] = STX[0];
 				int tmpIndex2 = checked(tmpIndex + 1);
-				BELTERIX_MAC = CalculateMAC();
-				if (BELTERIX_MAC.Length >= 8)
+				VFI_MAC = CalculateMAC();
+				if (VFI_MAC.Length >= 8)
 				{
-					BELTERIX_MAC = BELTERIX_MAC.Substring(0, 8);
+					VFI_MAC = VFI_MAC.Substring(0, 8);
 				}
-				strData = string.Format(strData, BELTERIX_MAC);
+				strData = string.Format(strData, VFI_MAC);
 				if (flgEnc)
 				{
 					strData = EncryPkt(strData);
@@ -522,7 +522,7 @@ namespace LANTEREX
 				tmpIndex = checked(tmpIndex4 + 1);
 				if (!ExchangePkt(ref Serial_Port, tmpData, checked((short)tmpIndex), ref RespCode, ref RespMess))
 				{
-					Trace("SendReqPkt Exchange pos error.", BELTERIX_TID);
+					Trace("SendReqPkt Exchange pos error.", VFI_TID);
 				}
 				else
 				{
@@ -533,8 +533,8 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Trace("SendReqPkt error :" + exception.Message, BELTERIX_TID);
-				Trace("SendReqPkt error :" + exception.ToString(), BELTERIX_TID);
+				Trace("SendReqPkt error :" + exception.Message, VFI_TID);
+				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return SendReqPkt_Err;
@@ -558,17 +558,17 @@ namespace LANTEREX
 				{
 					int size;
 					// A size below 1 means no block was received. The code is set to "99", and
-					// RxBlock leaves its message in BELTERIX_RespMess.
-					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref BELTERIX_RespMess, strMsgType)) < 1)
+					// RxBlock leaves its message in VFI_RespMess.
+					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref VFI_RespMess, strMsgType)) < 1)
 					{
-						BELTERIX_RespCode = "99";
+						VFI_RespCode = "99";
 						break;
 					}
 					if (!ProcessBlock(RxData, size, ref DataType))
 					{
-						BELTERIX_RespCode = "97";
-						BELTERIX_RespMess = "Process Error";
-						Trace("ProcessBlock Error.", BELTERIX_TID);
+						VFI_RespCode = "97";
+						VFI_RespMess = "Process Error";
+						Trace("ProcessBlock Error.", VFI_TID);
 						break;
 					}
 					// A "06" block does not end the exchange. It records the current instruction
@@ -602,8 +602,8 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Trace("ResPktProcess error :" + exception.Message, BELTERIX_TID);
-				Trace("ResPktProcess error :" + exception.ToString(), BELTERIX_TID);
+				Trace("ResPktProcess error :" + exception.Message, VFI_TID);
+				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return ResPktProcess_Err;
@@ -623,16 +623,16 @@ namespace LANTEREX
 				while (true)
 				{
 					int size;
-					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref BELTERIX_RespMess, strMsgType)) < 1)
+					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref VFI_RespMess, strMsgType)) < 1)
 					{
-						BELTERIX_RespCode = "99";
+						VFI_RespCode = "99";
 						break;
 					}
 					if (!ProcessBlock(RxData, size, ref DataType))
 					{
-						BELTERIX_RespCode = "97";
-						BELTERIX_RespMess = "Process Error";
-						Trace("ProcessBlock Error.", BELTERIX_TID);
+						VFI_RespCode = "97";
+						VFI_RespMess = "Process Error";
+						Trace("ProcessBlock Error.", VFI_TID);
 						break;
 					}
 					if (Operators.CompareString("06", DataType, false) == 0)
@@ -659,40 +659,40 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Trace("ResPktProcess error :" + exception.Message, BELTERIX_TID);
-				Trace("ResPktProcess error :" + exception.ToString(), BELTERIX_TID);
+				Trace("ResPktProcess error :" + exception.Message, VFI_TID);
+				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return ResPktProcess_Err;
 		}
 
 		/// <summary>
-		/// BELTERIX_InitTrans
+		/// VFI_InitTrans
 		/// </summary>
-		private bool BELTERIX_InitTrans(ref SerialPort Serial_Port, ref string RespCode, ref string RespMess)
+		private bool VFI_InitTrans(ref SerialPort Serial_Port, ref string RespCode, ref string RespMess)
 		{
 			// The init request is built from CVFI_Imd_RptType1, the terminal id and the timestamp.
 			// It is sent without the pre-send delay.
 			string Instruction = CVFI_Imd_RptType1;
 			try
 			{
-				Trace("InitTrans starts.", BELTERIX_TID);
-				string strData = Instruction + "," + BELTERIX_TID + "," + BELTERIX_TxnDateTime + ",";
+				Trace("InitTrans starts.", VFI_TID);
+				string strData = Instruction + "," + VFI_TID + "," + VFI_TxnDateTime + ",";
 				if (!SendReqPkt(ref Serial_Port, strData, false))
 				{
-					Trace("InitTrans Exchange pos error.", BELTERIX_TID);
+					Trace("InitTrans Exchange pos error.", VFI_TID);
 				}
 				else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
 				{
-					Trace("BELTERIX_GetAuth process error.", BELTERIX_TID);
+					Trace("VFI_GetAuth process error.", VFI_TID);
 				}
 				else
 				{
-					Trace("InitTrans success.", BELTERIX_TID);
+					Trace("InitTrans success.", VFI_TID);
 					// After a successful init, the response is reset to "99" so the transaction
 					// that follows must produce its own result code.
-					BELTERIX_RespCode = "99";
-					BELTERIX_RespMess = "System Error";
+					VFI_RespCode = "99";
+					VFI_RespMess = "System Error";
 					return true;
 				}
 			}
@@ -704,14 +704,14 @@ namespace LANTEREX
 				// failure paths leave them as they were and just return false.
 				RespCode = "99";
 				RespMess = exception.Message;
-				Trace(" InitTrans Err:" + exception.ToString(), BELTERIX_TID);
+				Trace(" InitTrans Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return false;
 		}
 
 		/// <summary>
-		/// BELTERIX_GetAuth (Internal Use)
+		/// VFI_GetAuth (Internal Use)
 		/// </summary>
 		/// <param name="TransType">
 		/// Transaction Type :Sale ,Preauth,cash@pos,cashadva,txnenuiry,balenq,refund,precomple
@@ -737,7 +737,7 @@ namespace LANTEREX
 		/// <exam>
 		/// vfiecr.belterix_getauth("sale", "123456", "40000", "0","", "4354", resp, remarks)
 		/// </exam>
-		public bool BELTERIX_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string OrgionalRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
+		public bool VFI_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string OrgionalRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
 		{
 			clsMembers Msg = new clsMembers();
 			// When flwNow is true, the finally block writes the default XML with code "02" whether
@@ -745,26 +745,26 @@ namespace LANTEREX
 			bool flwNow = false;
 			try
 			{
-				Msg.BELTERIX_TransType = TransType;
-				Msg.BELTERIX_TID = TerminalID;
-				Msg.BELTERIX_Amount = Amount;
-				Msg.BELTERIX_TIPAmount = BELTERIX_TIPAmount;
-				Msg.BELTERIX_CompAmount = TxnComplitionAmount;
-				Msg.BELTERIX_PreauthComplAmount = TxnComplitionAmount;
-				Msg.BELTERIX_OrgionalRcptNum = OrgionalRcptNum;
-				Msg.BELTERIX_ECRRcptNum = BELTERIX_ECRRcptNum;
-				Msg.BELTERIX_AddInInfo1 = BELTERIX_AddInInfo1;
-				Msg.BELTERIX_AddInInfo2 = BELTERIX_AddInInfo2;
-				Msg.BELTERIX_AddInInfo3 = BELTERIX_AddInInfo3;
-				Msg.BELTERIX_AddInInfo4 = BELTERIX_AddInInfo4;
-				Msg.BELTERIX_AddInInfo5 = BELTERIX_AddInInfo5;
-				Msg.BELTERIX_VASRefId = BELTERIX_VASRefId;
+				Msg.VFI_TransType = TransType;
+				Msg.VFI_TID = TerminalID;
+				Msg.VFI_Amount = Amount;
+				Msg.VFI_TIPAmount = VFI_TIPAmount;
+				Msg.VFI_CompAmount = TxnComplitionAmount;
+				Msg.VFI_PreauthComplAmount = TxnComplitionAmount;
+				Msg.VFI_OrgionalRcptNum = OrgionalRcptNum;
+				Msg.VFI_ECRRcptNum = ECRRcptNum;
+				Msg.VFI_AddInInfo1 = VFI_AddInInfo1;
+				Msg.VFI_AddInInfo2 = VFI_AddInInfo2;
+				Msg.VFI_AddInInfo3 = VFI_AddInInfo3;
+				Msg.VFI_AddInInfo4 = VFI_AddInInfo4;
+				Msg.VFI_AddInInfo5 = VFI_AddInInfo5;
+				Msg.VFI_VASRefId = VFI_VASRefId;
 				// The message-based overload returns a new message object. SetResData copies its
 				// results onto this instance before the codes are read back.
-				Msg = BELTERIX_GetAuth(Msg, flwNow);
+				Msg = VFI_GetAuth(Msg, flwNow);
 				SetResData(Msg);
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
@@ -772,10 +772,10 @@ namespace LANTEREX
 				Exception exception = ex;
 				// An exception is reported as "99" with the exception text, both on the message
 				// and on the instance fields. The return value is then Msg.Result as it stands.
-				Msg.BELTERIX_RespCode = "99";
-				Msg.BELTERIX_RespMess = exception.Message;
-				BELTERIX_RespCode = Msg.BELTERIX_RespCode;
-				BELTERIX_RespMess = Msg.BELTERIX_RespMess;
+				Msg.VFI_RespCode = "99";
+				Msg.VFI_RespMess = exception.Message;
+				VFI_RespCode = Msg.VFI_RespCode;
+				VFI_RespMess = Msg.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
@@ -791,7 +791,7 @@ namespace LANTEREX
 		/// <summary>
 		/// Use for export purpose only,it is not included in public API 
 		/// </summary>
-		public bool BELTERIX_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string TxnTIPAmount, string OrgionalRcptNum, string ECRRcptNum, string RetRefNo, string VoucherNo, string Surcharge, string AddInInfo1, string AddInInfo2, string AddInInfo3, string AddInInfo4, string AddInInfo5)
+		public bool VFI_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string TxnTIPAmount, string OrgionalRcptNum, string ECRRcptNum, string RetRefNo, string VoucherNo, string Surcharge, string AddInInfo1, string AddInInfo2, string AddInInfo3, string AddInInfo4, string AddInInfo5)
 		{
 			clsMembers Msg = new clsMembers();
 			// When flwNow is true, the finally block writes the default XML with code "02" whether
@@ -799,34 +799,34 @@ namespace LANTEREX
 			bool flwNow = false;
 			try
 			{
-				Msg.BELTERIX_TransType = TransType;
-				Msg.BELTERIX_TID = TerminalID;
-				Msg.BELTERIX_Amount = Amount;
-				Msg.BELTERIX_CompAmount = TxnComplitionAmount;
-				Msg.BELTERIX_OrgionalRcptNum = OrgionalRcptNum;
-				Msg.BELTERIX_PreauthComplAmount = TxnComplitionAmount;
-				Msg.BELTERIX_TIPAmount = TxnTIPAmount;
-				Msg.BELTERIX_ECRRcptNum = BELTERIX_ECRRcptNum;
-				Msg.BELTERIX_RetRefNo = RetRefNo;
-				Msg.BELTERIX_VoucherNo = VoucherNo;
-				Msg.BELTERIX_Surcharge = Surcharge;
-				Msg.BELTERIX_AddInInfo1 = AddInInfo1;
-				Msg.BELTERIX_AddInInfo2 = AddInInfo2;
-				Msg.BELTERIX_AddInInfo3 = AddInInfo3;
-				Msg.BELTERIX_AddInInfo4 = AddInInfo4;
-				Msg.BELTERIX_AddInInfo5 = AddInInfo5;
-				Msg.BELTERIX_VASRefId = BELTERIX_VASRefId;
-				Msg = BELTERIX_GetAuth(Msg, flwNow);
+				Msg.VFI_TransType = TransType;
+				Msg.VFI_TID = TerminalID;
+				Msg.VFI_Amount = Amount;
+				Msg.VFI_CompAmount = TxnComplitionAmount;
+				Msg.VFI_OrgionalRcptNum = OrgionalRcptNum;
+				Msg.VFI_PreauthComplAmount = TxnComplitionAmount;
+				Msg.VFI_TIPAmount = TxnTIPAmount;
+				Msg.VFI_ECRRcptNum = ECRRcptNum;
+				Msg.VFI_RetRefNo = RetRefNo;
+				Msg.VFI_VoucherNo = VoucherNo;
+				Msg.VFI_Surcharge = Surcharge;
+				Msg.VFI_AddInInfo1 = AddInInfo1;
+				Msg.VFI_AddInInfo2 = AddInInfo2;
+				Msg.VFI_AddInInfo3 = AddInInfo3;
+				Msg.VFI_AddInInfo4 = AddInInfo4;
+				Msg.VFI_AddInInfo5 = AddInInfo5;
+				Msg.VFI_VASRefId = VFI_VASRefId;
+				Msg = VFI_GetAuth(Msg, flwNow);
 				SetResData(Msg);
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.BELTERIX_RespCode = "99";
-				Msg.BELTERIX_RespMess = exception.Message;
-				BELTERIX_RespCode = Msg.BELTERIX_RespCode;
-				BELTERIX_RespMess = Msg.BELTERIX_RespMess;
+				Msg.VFI_RespCode = "99";
+				Msg.VFI_RespMess = exception.Message;
+				VFI_RespCode = Msg.VFI_RespCode;
+				VFI_RespMess = Msg.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
@@ -842,30 +842,30 @@ namespace LANTEREX
 		/// <summary>
 		/// void transaction
 		/// </summary>
-		public bool BELTERIX_VoidTrans(string TerminalID, string Amount, string VoidRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
+		public bool VFI_VoidTrans(string TerminalID, string Amount, string VoidRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
 		{
 			clsMembers Msg = new clsMembers();
 			// When flwNow is true, the finally block writes the default XML with code "03".
 			bool flwNow = false;
 			try
 			{
-				Msg.BELTERIX_TID = TerminalID;
-				Msg.BELTERIX_Amount = Amount;
-				Msg.BELTERIX_VoidReceiptNum = VoidRcptNum;
-				Msg.BELTERIX_ECRRcptNum = ECRRcptNum;
-				Msg = BELTERIX_VoidTrans(Msg, flwNow);
+				Msg.VFI_TID = TerminalID;
+				Msg.VFI_Amount = Amount;
+				Msg.VFI_VoidReceiptNum = VoidRcptNum;
+				Msg.VFI_ECRRcptNum = ECRRcptNum;
+				Msg = VFI_VoidTrans(Msg, flwNow);
 				SetResData(Msg);
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.BELTERIX_RespCode = "99";
-				Msg.BELTERIX_RespMess = exception.Message;
-				BELTERIX_RespCode = Msg.BELTERIX_RespCode;
-				BELTERIX_RespMess = Msg.BELTERIX_RespMess;
+				Msg.VFI_RespCode = "99";
+				Msg.VFI_RespMess = exception.Message;
+				VFI_RespCode = Msg.VFI_RespCode;
+				VFI_RespMess = Msg.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
@@ -878,27 +878,27 @@ namespace LANTEREX
 			return Msg.Result;
 		}
 
-		public bool BELTERIX_Settle(string TerminalID, ref string RespCode, ref string RespMess)
+		public bool VFI_Settle(string TerminalID, ref string RespCode, ref string RespMess)
 		{
 			clsMembers Msg = new clsMembers();
 			// When flwNow is true, the finally block writes the default XML with code "04".
 			bool flwNow = false;
 			try
 			{
-				Msg.BELTERIX_TID = TerminalID;
-				Msg = BELTERIX_Settle(Msg, flwNow);
+				Msg.VFI_TID = TerminalID;
+				Msg = VFI_Settle(Msg, flwNow);
 				SetResData(Msg);
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.BELTERIX_RespCode = "99";
-				Msg.BELTERIX_RespMess = exception.Message;
-				BELTERIX_RespCode = Msg.BELTERIX_RespCode;
-				BELTERIX_RespMess = Msg.BELTERIX_RespMess;
+				Msg.VFI_RespCode = "99";
+				Msg.VFI_RespMess = exception.Message;
+				VFI_RespCode = Msg.VFI_RespCode;
+				VFI_RespMess = Msg.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
@@ -912,30 +912,30 @@ namespace LANTEREX
 		}
 
 		/// <summary>
-		/// BELTERIX_report
+		/// VFI_report
 		/// </summary>
-		public bool BELTERIX_Report(string TerminalID, string ReportType, ref string RespCode, ref string RespMess)
+		public bool VFI_Report(string TerminalID, string ReportType, ref string RespCode, ref string RespMess)
 		{
 			clsMembers Msg = new clsMembers();
 			// When flwNow is true, the finally block writes the default XML with code "05".
 			bool flwNow = false;
 			try
 			{
-				Msg.BELTERIX_TID = TerminalID;
-				Msg.BELTERIX_ReportType = ReportType;
-				Msg = BELTERIX_Report(Msg, flwNow);
+				Msg.VFI_TID = TerminalID;
+				Msg.VFI_ReportType = ReportType;
+				Msg = VFI_Report(Msg, flwNow);
 				SetResData(Msg);
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.BELTERIX_RespCode = "99";
-				Msg.BELTERIX_RespMess = exception.Message;
-				BELTERIX_RespCode = Msg.BELTERIX_RespCode;
-				BELTERIX_RespMess = Msg.BELTERIX_RespMess;
+				Msg.VFI_RespCode = "99";
+				Msg.VFI_RespMess = exception.Message;
+				VFI_RespCode = Msg.VFI_RespCode;
+				VFI_RespMess = Msg.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
@@ -948,18 +948,18 @@ namespace LANTEREX
 			return Msg.Result;
 		}
 
-		public bool BELTERIX_GetWaitTime(string TID, ref string RespCode, ref string RespMess)
+		public bool VFI_GetWaitTime(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool BELTERIX_GetWaitTime_Err = false;
+			bool VFI_GetWaitTime_Err = false;
 			try
 			{
 				// The terminal id is stored on the instance because the parameterless call reads
-				// BELTERIX_TID. The caller's response parameters are filled from the instance
+				// VFI_TID. The caller's response parameters are filled from the instance
 				// fields afterwards.
-				BELTERIX_TID = TID;
-				BELTERIX_GetWaitTime_Err = BELTERIX_GetWaitTime();
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				VFI_TID = TID;
+				VFI_GetWaitTime_Err = VFI_GetWaitTime();
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
@@ -967,23 +967,23 @@ namespace LANTEREX
 				Exception exception = ex;
 				RespCode = "99";
 				RespMess = exception.Message;
-				Trace("BELTERIX_GetReversal1 Err:" + exception.ToString(), BELTERIX_TID);
+				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetWaitTime_Err;
+			return VFI_GetWaitTime_Err;
 		}
 
-		public bool BELTERIX_GetReversal(string TID, ref string RespCode, ref string RespMess)
+		public bool VFI_GetReversal(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool BELTERIX_GetReversal_Err = false;
+			bool VFI_GetReversal_Err = false;
 			try
 			{
-				// BELTERIX_GetReversal reads BELTERIX_TID from the instance and normalizes it to 8
+				// VFI_GetReversal reads VFI_TID from the instance and normalizes it to 8
 				// characters, so this field keeps the padded value after the call.
-				BELTERIX_TID = TID;
-				BELTERIX_GetReversal_Err = BELTERIX_GetReversal();
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				VFI_TID = TID;
+				VFI_GetReversal_Err = VFI_GetReversal();
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
@@ -991,23 +991,23 @@ namespace LANTEREX
 				Exception exception = ex;
 				RespCode = "99";
 				RespMess = exception.Message;
-				Trace("BELTERIX_GetReversal1 Err:" + exception.ToString(), BELTERIX_TID);
+				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetReversal_Err;
+			return VFI_GetReversal_Err;
 		}
 
-		public bool BELTERIX_GetRefund(string TID, ref string RespCode, ref string RespMess)
+		public bool VFI_GetRefund(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool BELTERIX_GetRefund_Err = false;
+			bool VFI_GetRefund_Err = false;
 			try
 			{
 				// The terminal id is stored on the instance, which the parameterless refund call
 				// reads and normalizes.
-				BELTERIX_TID = TID;
-				BELTERIX_GetRefund_Err = BELTERIX_GetRefund();
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				VFI_TID = TID;
+				VFI_GetRefund_Err = VFI_GetRefund();
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
@@ -1015,23 +1015,23 @@ namespace LANTEREX
 				Exception exception = ex;
 				RespCode = "99";
 				RespMess = exception.Message;
-				Trace("BELTERIX_GetRefund1 Err:" + exception.ToString(), BELTERIX_TID);
+				Trace("VFI_GetRefund1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetRefund_Err;
+			return VFI_GetRefund_Err;
 		}
 
-		public bool BELTERIX_GetCardData(string TID, ref string RespCode, ref string RespMess)
+		public bool VFI_GetCardData(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool BELTERIX_GetCardData_Err = false;
+			bool VFI_GetCardData_Err = false;
 			try
 			{
 				// The terminal id is stored on the instance, which the parameterless card-data
 				// call reads and normalizes.
-				BELTERIX_TID = TID;
-				BELTERIX_GetCardData_Err = BELTERIX_GetCardData();
-				RespCode = BELTERIX_RespCode;
-				RespMess = BELTERIX_RespMess;
+				VFI_TID = TID;
+				VFI_GetCardData_Err = VFI_GetCardData();
+				RespCode = VFI_RespCode;
+				RespMess = VFI_RespMess;
 			}
 			catch (Exception ex)
 			{
@@ -1039,10 +1039,10 @@ namespace LANTEREX
 				Exception exception = ex;
 				RespCode = "99";
 				RespMess = exception.Message;
-				Trace("BELTERIX_GetCardData1 Err:" + exception.ToString(), BELTERIX_TID);
+				Trace("VFI_GetCardData1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return BELTERIX_GetCardData_Err;
+			return VFI_GetCardData_Err;
 		}
 	}
 }

@@ -6,7 +6,7 @@ using Microsoft.VisualBasic;
 
 namespace LANTEREX
 {
-    public partial class ComLANTEREX : _ComLANTEREX {
+    public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX {
 
         /// <summary>
         /// Every read of this property writes the current JSON response to the trace log before

@@ -333,6 +333,9 @@ namespace LANTEREX
             TcpListener objListener = null;
             try
             {
+                // InitializePort starts a foreground thread; a host that never ends the listener
+                // must still be able to exit.
+                System.Threading.Thread.CurrentThread.IsBackground = true;
                 objListener = new TcpListener(IPAddress.Any, Settings.LocalPort);
                 objListener.Start();
                 Trace("Listening on port " + Conversions.ToString(((IPEndPoint)objListener.LocalEndpoint).Port));

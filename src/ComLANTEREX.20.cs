@@ -170,7 +170,9 @@ namespace LANTEREX
             {
                 string strIP = "";
                 bool bLocalSrvSocket = false;
-                // Nothing but a dialled connection is kept in PConn, so TCP_Close closes it.
+                // The caller's fresh TcpClient is never used: TCP_Connect makes its own. flgClient
+                // stays true unless a listener socket is handed out, so that TCP_Close closes
+                // whatever a failure leaves.
                 flgClient = true;
                 if (PConn != null)
                     PConn.Close();

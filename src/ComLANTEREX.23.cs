@@ -1,23 +1,133 @@
 using System;
-using System.Collections;
-using System.IO.Ports;
-using System.Net.Sockets;
+using Microsoft.VisualBasic.CompilerServices;
 
 namespace LANTEREX
 {
     public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
     {
-        public byte[] ByteStrToByte(string str) { throw new NotImplementedException(); }
-        public bool VFI_TxnStatus(string TerminalID, string ECRRcptNum, ref string RespCode, ref string RespMess) { throw new NotImplementedException(); }
-        public bool VFI_Status(string TerminalID, ref string RespCode, ref string RespMess) { throw new NotImplementedException(); }
-        public bool VFI_SelectEPPOffer(string TerminalId, string RespCode, string EPP_TenorIndex) { throw new NotImplementedException(); }
-        public bool VFI_ConfirmEPPOffer(string TerminalId, string RespCode, string EPP_Confirmation) { throw new NotImplementedException(); }
-        public bool VFI_EPPMerchantInvoice(string TerminalId, string RespCode, string EPPMerchantInvoiceNo) { throw new NotImplementedException(); }
-        public bool VFI_GetTerminalInfo(string TerminalId) { throw new NotImplementedException(); }
-        public bool VFI_SelectedDCCOffer() { throw new NotImplementedException(); }
-        public bool VFI_SelectEPPOffer() { throw new NotImplementedException(); }
-        public bool VFI_ConfirmEPPOffer() { throw new NotImplementedException(); }
-        public bool VFI_EPPMerchantInvoice() { throw new NotImplementedException(); }
-        public bool VFI_GetTerminalInfo() { throw new NotImplementedException(); }
+        /// <summary>
+        /// A hex string as bytes, e.g. "0AFF" gives {0x0A, 0xFF}. An odd length leaves the array
+        /// zero-filled.
+        /// </summary>
+        public byte[] ByteStrToByte(string str)
+        {
+            byte[] DataPkt = new byte[str.Length / 2];
+            ByteStrToByte(str, ref DataPkt, 0);
+            return DataPkt;
+        }
+
+        public bool VFI_TxnStatus(string TerminalID, string ECRRcptNum, ref string RespCode, ref string RespMess)
+        {
+            bool VFI_TxnStatus_Err = false;
+            try
+            {
+                VFI_TID = TerminalID;
+                VFI_ECRRcptNum = ECRRcptNum;
+                VFI_TxnStatus_Err = VFI_TxnStatus();
+                RespCode = VFI_RespCode;
+                RespMess = VFI_RespMess;
+            }
+            catch (Exception ex)
+            {
+                RespCode = "99";
+                RespMess = ex.Message;
+                Trace("VFI_TxnStatus Err:" + ex.ToString(), VFI_TID);
+            }
+            return VFI_TxnStatus_Err;
+        }
+
+        public bool VFI_Status(string TerminalID, ref string RespCode, ref string RespMess)
+        {
+            bool VFI_Status_Err = false;
+            try
+            {
+                VFI_TID = TerminalID;
+                VFI_Status_Err = VFI_Status();
+                RespCode = VFI_RespCode;
+                RespMess = VFI_RespMess;
+            }
+            catch (Exception ex)
+            {
+                RespCode = "99";
+                RespMess = ex.Message;
+                Trace("VFI_Status Err:" + ex.ToString(), VFI_TID);
+            }
+            return VFI_Status_Err;
+        }
+
+        public bool VFI_SelectEPPOffer(string TerminalId, string RespCode, string EPP_TenorIndex)
+        {
+            // The offer reference travels in VFI_AddInInfo1, as in VFI_SelectedDCCOffer.
+            return RunOfferJob(new clsMembers { VFI_TID = TerminalId, VFI_AddInInfo1 = RespCode, VFI_EPP_TenorIndex = EPP_TenorIndex }, VFI_SelectEPPOffer);
+        }
+
+        public bool VFI_ConfirmEPPOffer(string TerminalId, string RespCode, string EPP_Confirmation)
+        {
+            return RunOfferJob(new clsMembers { VFI_TID = TerminalId, VFI_AddInInfo1 = RespCode, VFI_EPP_TenorIndex = EPP_Confirmation }, VFI_ConfirmEPPOffer);
+        }
+
+        public bool VFI_EPPMerchantInvoice(string TerminalId, string RespCode, string EPPMerchantInvoiceNo)
+        {
+            return RunOfferJob(new clsMembers { VFI_TID = TerminalId, VFI_AddInInfo1 = RespCode, VFI_EPPMerchantInvoiceNo = EPPMerchantInvoiceNo }, VFI_EPPMerchantInvoice);
+        }
+
+        public bool VFI_GetTerminalInfo(string TerminalId)
+        {
+            return RunOfferJob(new clsMembers { VFI_TID = TerminalId }, VFI_GetTerminalInfo);
+        }
+
+        /// <summary>
+        /// Uses the values the component already holds, as VFI_KeyLogOn() does.
+        /// </summary>
+        public bool VFI_SelectedDCCOffer()
+        {
+            return VFI_SelectedDCCOffer(VFI_TID, VFI_AddInInfo1, VFI_OptOut);
+        }
+
+        public bool VFI_SelectEPPOffer()
+        {
+            return VFI_SelectEPPOffer(VFI_TID, VFI_AddInInfo1, VFI_Epp_Tenor);
+        }
+
+        public bool VFI_ConfirmEPPOffer()
+        {
+            return VFI_ConfirmEPPOffer(VFI_TID, VFI_AddInInfo1, VFI_Epp_Tenor);
+        }
+
+        public bool VFI_EPPMerchantInvoice()
+        {
+            return VFI_EPPMerchantInvoice(VFI_TID, VFI_AddInInfo1, VFI_Epp_Invoice);
+        }
+
+        public bool VFI_GetTerminalInfo()
+        {
+            return VFI_GetTerminalInfo(VFI_TID);
+        }
+
+        /// <summary>
+        /// Runs a clsMembers job as VFI_SelectedDCCOffer(string, string, string) does: with the
+        /// component's TslNo and TxnDateTime, then publishes the reply; an exception gives "99".
+        /// </summary>
+        private bool RunOfferJob(clsMembers clsMembers, Func<clsMembers, bool, clsMembers> job)
+        {
+            try
+            {
+                clsMembers.VFI_TxnDateTime = VFI_TxnDateTime;
+                clsMembers.VFI_TslNo = VFI_TslNo;
+                clsMembers = job(clsMembers, false);
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
+                SetResData(clsMembers);
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                clsMembers.VFI_RespCode = "99";
+                clsMembers.VFI_RespMess = ex.Message;
+                VFI_RespCode = clsMembers.VFI_RespCode;
+                VFI_RespMess = clsMembers.VFI_RespMess;
+                ProjectData.ClearProjectError();
+            }
+            return clsMembers.Result;
+        }
     }
 }

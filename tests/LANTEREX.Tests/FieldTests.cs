@@ -43,5 +43,13 @@ namespace LANTEREX.Tests
 
             Assert.False(com.ProcessBlock(new byte[0], 0, ref type));
         }
+
+        [Fact]
+        public void ByteStrToByte_turns_hex_into_bytes_and_leaves_an_odd_length_unwritten()
+        {
+            var com = new ComLANTEREX();
+            Assert.Equal(new byte[] { 0x0A, 0xFF }, com.ByteStrToByte("0AFF"));
+            Assert.Equal(new byte[] { 0x00 }, com.ByteStrToByte("0AF"));
+        }
     }
 }

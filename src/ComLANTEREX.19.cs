@@ -176,20 +176,7 @@ namespace LANTEREX
 
         public bool VFI_DoSetup(ref string RespCode, ref string RespMess)
         {
-            bool VFI_DoSetup_Err = false;
-            try
-            {
-                VFI_DoSetup_Err = VFI_DoSetup();
-                RespCode = VFI_RespCode;
-                RespMess = VFI_RespMess;
-            }
-            catch (Exception ex)
-            {
-                RespCode = "99";
-                RespMess = ex.Message;
-                Trace("VFI_DoSetup Err:" + ex.ToString(), VFI_TID);
-            }
-            return VFI_DoSetup_Err;
+            return WithResponse(VFI_DoSetup, ref RespCode, ref RespMess);
         }
 
         /// <summary>

@@ -18,31 +18,27 @@ namespace LANTEREX
 
         public bool VFI_TxnStatus(string TerminalID, string ECRRcptNum, ref string RespCode, ref string RespMess)
         {
-            bool VFI_TxnStatus_Err = false;
-            try
-            {
-                VFI_TID = TerminalID;
-                VFI_ECRRcptNum = ECRRcptNum;
-                VFI_TxnStatus_Err = VFI_TxnStatus();
-                RespCode = VFI_RespCode;
-                RespMess = VFI_RespMess;
-            }
-            catch (Exception ex)
-            {
-                RespCode = "99";
-                RespMess = ex.Message;
-                Trace("VFI_TxnStatus Err:" + ex.ToString(), VFI_TID);
-            }
-            return VFI_TxnStatus_Err;
+            VFI_TID = TerminalID;
+            VFI_ECRRcptNum = ECRRcptNum;
+            return WithResponse(VFI_TxnStatus, ref RespCode, ref RespMess);
         }
 
         public bool VFI_Status(string TerminalID, ref string RespCode, ref string RespMess)
         {
-            bool VFI_Status_Err = false;
+            VFI_TID = TerminalID;
+            return WithResponse(VFI_Status, ref RespCode, ref RespMess);
+        }
+
+        /// <summary>
+        /// Runs a parameterless job and hands its response code and message to the caller, as the
+        /// (TID, ref RespCode, ref RespMess) overloads in ComLANTEREX.2.cs do; an exception gives "99".
+        /// </summary>
+        private bool WithResponse(Func<bool> job, ref string RespCode, ref string RespMess)
+        {
+            bool result = false;
             try
             {
-                VFI_TID = TerminalID;
-                VFI_Status_Err = VFI_Status();
+                result = job();
                 RespCode = VFI_RespCode;
                 RespMess = VFI_RespMess;
             }
@@ -50,9 +46,9 @@ namespace LANTEREX
             {
                 RespCode = "99";
                 RespMess = ex.Message;
-                Trace("VFI_Status Err:" + ex.ToString(), VFI_TID);
+                Trace(job.Method.Name + " Err:" + ex.ToString(), VFI_TID);
             }
-            return VFI_Status_Err;
+            return result;
         }
 
         public bool VFI_SelectEPPOffer(string TerminalId, string RespCode, string EPP_TenorIndex)

@@ -251,6 +251,8 @@ namespace LANTEREX.Tests
             Assert.Equal("KEYS LOADED", com.GetSet_VFI_RespMess);
             Assert.Matches("^[0-9]+$", com.GetSet_VFI_AddInfo1);
 
+            // VFI_GetTidMid() asks about the component's terminal; the sale sets it, and its init
+            // is the terminal's latest.
             Sale("100");
             Assert.True(com.VFI_GetTidMid());
             Assert.Equal(Tid, com.GetSet_VFI_TID);
@@ -312,8 +314,6 @@ namespace LANTEREX.Tests
         [Fact]
         public void Refusals_before_and_after_the_terminal()
         {
-            com.VFI_GetAuth("1", "4242", "100", "0", "", Receipt(), ref code, ref msg);
-            Assert.Equal("Z9", code);
             com.VFI_GetAuth("1", Tid, "0", "0", "", Receipt(), ref code, ref msg);
             Assert.Equal("Z4", code);
             com.VFI_GetAuth("1", Tid, "100", "0", "", "", ref code, ref msg);

@@ -299,6 +299,8 @@ namespace LANTEREX
                 clsMem.VFI_TxnDateTime = this.VFI_TxnDateTime;
                 SetResData(clsMem);
                 SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                // The merchant details of the reply are kept in TerminalInfo.xml.
+                SaveInfo(clsMem.VFI_XmlRespData);
             }
             catch (System.Exception ex)
             {

@@ -299,6 +299,17 @@ namespace LANTEREX.Tests
             Assert.Equal(Tid, com.GetSet_VFI_TID);
             Assert.Equal("MID0000" + Tid, com.GetSet_VFI_MID);
             Assert.Equal("STAND-IN MERCHANT", com.GetSet_VFI_MerchantName);
+
+            string info = Path.Combine(Path.GetDirectoryName(typeof(ComLANTEREX).Assembly.Location), "TerminalInfo.xml");
+            try
+            {
+                Assert.Contains("<MerchantName>STAND-IN MERCHANT</MerchantName>", com.VFI_GetTerminalInfo_Xml(Tid));
+                Assert.Contains("<MerchantName>STAND-IN MERCHANT</MerchantName>", File.ReadAllText(info));
+            }
+            finally
+            {
+                File.Delete(info);
+            }
         }
 
         [Fact]

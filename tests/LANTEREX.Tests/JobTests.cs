@@ -384,7 +384,7 @@ namespace LANTEREX.Tests
             { RedirectStandardError = true, UseShellExecute = false });
             try
             {
-                string lib = Pty(socat), line = Pty(socat);
+                string lib = LinkTests.Pty(socat), line = LinkTests.Pty(socat);
                 using (new TerminalProcess("--serial " + line))
                 {
                     Assert.True(com.SetSettings(lib, 9600, 3, 30, 30, "trace", false, false, false, 0));
@@ -399,12 +399,6 @@ namespace LANTEREX.Tests
             {
                 socat.Kill();
             }
-        }
-
-        static string Pty(Process socat)
-        {
-            string l = socat.StandardError.ReadLine();
-            return l.Substring(l.IndexOf("/dev/pts/"));
         }
     }
 }

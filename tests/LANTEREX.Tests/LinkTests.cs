@@ -69,7 +69,8 @@ namespace LANTEREX.Tests
             }
         }
 
-        static string Pty(Process socat)
+        // The path of the next pty that socat -d -d reports.
+        internal static string Pty(Process socat)
         {
             string l = socat.StandardError.ReadLine();
             return l.Substring(l.IndexOf("/dev/pts/"));

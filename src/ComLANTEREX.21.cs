@@ -1,8 +1,5 @@
 using Microsoft.VisualBasic.CompilerServices;
 using System;
-using System.Collections;
-using System.IO.Ports;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 

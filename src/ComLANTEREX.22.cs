@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.IO.Ports;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Security;
 using System.Text;

@@ -915,9 +915,9 @@ namespace LANTEREX
             try
             {
                 clsMembers.VFI_TID = VFI_TID;
-                // Here the stored number goes into VFI_MessNum, not into the original receipt
-                // number field.
-                clsMembers.VFI_MessNum = VFI_MessNum;
+                // The stored message number is sent as the original receipt number, as in the
+                // overload.
+                clsMembers.VFI_OrgionalRcptNum = VFI_MessNum;
                 clsMembers = VFI_GetReprint(clsMembers, flgTrace);
                 SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
                 SetResData(clsMembers);

@@ -1,8 +1,9 @@
 // Stand-in for the card-payment terminal, a device this machine lacks. It speaks the library's
 // framing (STX, payload, ETX, LRC; ACK/NAK) on a TCP port, on a connection to the library's
 // listener, or on one end of a virtual serial line, and answers each request in the layout the
-// library's parsers read (shared/notes/protocol.md §1, §4, §5, §7). LRC, MAC and the card-data
-// cipher come from the library's own members, called by reflection on a ComLANTEREX instance.
+// library's parsers read (ProcessBlock in src/ComLANTEREX.9.cs, the Split members in
+// src/ComLANTEREX.10.cs). LRC, MAC and the card-data cipher come from the library's own members,
+// called by reflection on a ComLANTEREX instance.
 // Every value it returns comes from the request or from its own session state.
 //
 //   mono Terminal.exe --listen PORT | --connect HOST:PORT | --serial PATH
@@ -295,7 +296,8 @@ namespace LANTEREX.Stubs
                     Send(l, "20,00,KEYS LOADED," + (++Logons) + ",");
                     break;
                 case "21":
-                    o = Find(F(1));
+                    // By ECR receipt number or RRN, else by the message number of the sale reply.
+                    o = Find(F(1)) ?? Txns.LastOrDefault(x => x.Kind == "02" && x.Code == "00" && x.MsgNo == F(1));
                     t = o ?? Refusal("02", CurTid ?? "", "25", "");
                     string[] a = Auth(t, "").Split(',');
                     var r = new List<string> { "21", a[0] };

@@ -263,11 +263,19 @@ namespace LANTEREX.Tests
         public void Reprint_of_a_sale_and_of_an_unknown_receipt()
         {
             string sale = Sale("810");
-            string approval = com.GetSet_VFI_ApprovalCode;
-            Assert.True(com.VFI_GetReprint(Tid, sale));
-            Assert.Equal("00", com.GetSet_VFI_RespCode);
-            Assert.Equal("810", com.GetSet_VFI_Amount);
-            Assert.Equal(approval, com.GetSet_VFI_ApprovalCode);
+            string approval = com.GetSet_VFI_ApprovalCode, messNum = com.GetSet_VFI_MessNum;
+            void Reprinted(bool result)
+            {
+                Assert.True(result);
+                Assert.Equal("00", com.GetSet_VFI_RespCode);
+                Assert.Equal("810", com.GetSet_VFI_Amount);
+                Assert.Equal(approval, com.GetSet_VFI_ApprovalCode);
+            }
+            Reprinted(com.VFI_GetReprint(Tid, sale));
+            // By the message number of the sale reply, through both forms.
+            Reprinted(com.VFI_GetReprint(Tid, messNum));
+            com.GetSet_VFI_MessNum = messNum;
+            Reprinted(com.VFI_GetReprint());
 
             com.VFI_GetReprint(Tid, "4713");
             Assert.Equal("25", com.GetSet_VFI_RespCode);
@@ -377,7 +385,7 @@ namespace LANTEREX.Tests
         }
 
         [Fact]
-        public void Sale_and_settle_over_the_serial_stand_in()
+        public void Sale_reprint_and_settle_over_the_serial_stand_in()
         {
             // A socat pty pair; the testhost preloads stubs/serial so that SerialPort opens ptys.
             var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0")
@@ -390,6 +398,10 @@ namespace LANTEREX.Tests
                     Assert.True(com.SetSettings(lib, 9600, 3, 30, 30, "trace", false, false, false, 0));
                     string sale = Sale("1200");
                     Assert.Equal("1200", com.GetSet_VFI_Amount);
+                    Assert.Equal(sale, com.GetSet_VFI_ECRRcptNum);
+                    // Reprint by the sale's message number.
+                    Assert.True(com.VFI_GetReprint());
+                    Assert.Equal("00", com.GetSet_VFI_RespCode);
                     Assert.Equal(sale, com.GetSet_VFI_ECRRcptNum);
                     Assert.True(com.VFI_Settle(Tid, ref code, ref msg));
                     Assert.Equal("SETTLED", msg);

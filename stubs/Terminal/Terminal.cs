@@ -247,6 +247,18 @@ namespace LANTEREX.Stubs
                     break;
                 case "04":
                 case "05":
+                    // A detail report first sends the open batch's transactions as I05 print data,
+                    // one frame each, and waits for the library's I05 answer after each.
+                    if (type == "05" && F(2) == "2")
+                    {
+                        string open = BatchOf(F(1));
+                        int seq = 0;
+                        foreach (var d in Txns.Where(x => x.Kind == "02" && x.Code == "00" && x.Tid == F(1) && x.Batch == open))
+                        {
+                            Send(l, "I05" + MessageFs + ++seq + MessageFs + d.Ecr + " " + d.Type + " " + d.Amount + "\n" + MessageFs);
+                            ReadFrame(l, 3000);
+                        }
+                    }
                     Totals(F(1), out int dbc, out int crc, out long dba, out long cra);
                     string rrn = DateTime.Now.ToString("yyMMdd") + (++Counter).ToString("D6");
                     string mess = type == "04" ? "SETTLED" : "REPORT " + F(2);

@@ -169,6 +169,12 @@ namespace LANTEREX.Tests
         [Fact]
         public void Reports_plain_xml_summary_and_detail()
         {
+            // The detail report's lines come as I05 print data before the reply.
+            string sale = Sale("830");
+            Assert.True(com.VFI_Report(Tid, "2", ref code, ref msg));
+            Assert.Equal("00", code);
+            Assert.Contains(sale + " 01 830", com.GetSet_VFI_XmlRespData);
+
             Assert.True(com.VFI_Report(Tid, "0", ref code, ref msg));
             Assert.Equal("00", code);
             Assert.Equal("REPORT 0", msg);
@@ -385,7 +391,7 @@ namespace LANTEREX.Tests
         }
 
         [Fact]
-        public void Sale_reprint_and_settle_over_the_serial_stand_in()
+        public void Sale_reprint_detail_report_and_settle_over_the_serial_stand_in()
         {
             // A socat pty pair; the testhost preloads stubs/serial so that SerialPort opens ptys.
             var socat = Process.Start(new ProcessStartInfo("socat", "-d -d pty,raw,echo=0 pty,raw,echo=0")
@@ -399,10 +405,12 @@ namespace LANTEREX.Tests
                     string sale = Sale("1200");
                     Assert.Equal("1200", com.GetSet_VFI_Amount);
                     Assert.Equal(sale, com.GetSet_VFI_ECRRcptNum);
-                    // Reprint by the sale's message number.
+                    // Reprint by the sale's message number, and the detail report's print data.
                     Assert.True(com.VFI_GetReprint());
                     Assert.Equal("00", com.GetSet_VFI_RespCode);
                     Assert.Equal(sale, com.GetSet_VFI_ECRRcptNum);
+                    Assert.True(com.VFI_Report(Tid, "2", ref code, ref msg));
+                    Assert.Contains(sale + " 01 1200", com.GetSet_VFI_XmlRespData);
                     Assert.True(com.VFI_Settle(Tid, ref code, ref msg));
                     Assert.Equal("SETTLED", msg);
                 }

@@ -311,16 +311,16 @@ namespace LANTEREX
 				{
 					'F'
 				});
-				// The card number is everything before the first 'D', and the expiry keeps the 'D'
-				// itself. The example above gives "1234567890123456" and "D2512". If there is no
+				// The card number is everything before the first 'D', and the expiry everything
+				// after it. The example above gives "1234567890123456" and "2512". If there is no
 				// 'D', IndexOf returns -1 and Substring throws, which ends in the "99" path.
 				int separator = cardNumExpiry.IndexOf("D");
 				clsMem.VFI_CardNum = cardNumExpiry.Substring(0, separator);
-				clsMem.VFI_Expiry = cardNumExpiry.Substring(separator);
+				clsMem.VFI_Expiry = cardNumExpiry.Substring(separator + 1);
 				clsMem.VFI_CHName = TFields[index];
 				index++;
-				// The field after the cardholder name is kept in cardNumExpiry and compared with
-				// the last four digits of the card number below.
+				// The field after the cardholder name is kept in cardNumExpiry and must equal the
+				// last four digits of the card number below.
 				cardNumExpiry = TFields[index];
 				index++;
 				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[index]))
@@ -339,7 +339,7 @@ namespace LANTEREX
 				}
 				// A card number shorter than four characters makes Substring throw, which is
 				// caught as "99".
-				if (Operators.CompareString(cardNumExpiry, clsMem.VFI_CardNum.Substring(clsMem.VFI_CardNum.Length - 4, 4), false) == 0)
+				if (Operators.CompareString(cardNumExpiry, clsMem.VFI_CardNum.Substring(clsMem.VFI_CardNum.Length - 4, 4), false) != 0)
 				{
 					return false;
 				}

@@ -361,18 +361,17 @@ namespace LANTEREX
 					}
 
 					// Trailing 'F' padding is dropped before the split. For example, "1234D2512FF"
-					// gives a card number of "1234" and an expiry of "D2512". The 'D' stays at the
-					// start of the expiry.
+					// gives a card number of "1234" and an expiry of "2512".
 					chipher = chipher.TrimEnd('F');
 					// If there is no 'D', IndexOf gives -1 and Substring throws. That case ends in
 					// the catch with code "99".
 					int I = chipher.IndexOf("D");
 					VFI_CardNum = chipher.Substring(0, I);
-					VFI_Expiry = chipher.Substring(I);
+					VFI_Expiry = chipher.Substring(I + 1);
 
 					VFI_CHName = TFields[i]; i++;
-					// The field after the cardholder name is kept only for the comparison with the
-					// last four card digits below.
+					// The field after the cardholder name is kept only for the check below: it must
+					// equal the last four card digits.
 					chipher = TFields[i]; i++;
 					VFI_MAC = TFields[i]; i++;
 
@@ -384,7 +383,7 @@ namespace LANTEREX
 
 					// A card number shorter than four characters makes this Substring throw, which
 					// is handled by the catch.
-					if (chipher == VFI_CardNum.Substring(VFI_CardNum.Length - 4, 4))
+					if (chipher != VFI_CardNum.Substring(VFI_CardNum.Length - 4, 4))
 						return false;
 
 					VFI_AddInfo1 = ""; VFI_AddInfo2 = ""; VFI_AddInfo3 = ""; VFI_AddInfo4 = ""; VFI_AddInfo5 = "";

@@ -295,7 +295,7 @@ namespace LANTEREX.Stubs
                     string pan = Pan(F(1));
                     string plain = pan + "D" + Expiry();
                     plain = plain.PadRight((plain.Length + 7) / 8 * 8, 'F');
-                    Send(l, "10,00,CARD READ," + Cipher(plain, SessionKey(CurTsl)) + "," + CardHolder + "," + Masked(pan) + "," + F(2) + ",");
+                    Send(l, "10,00,CARD READ," + Cipher(plain, SessionKey(CurTsl)) + "," + CardHolder + "," + pan.Substring(pan.Length - 4) + "," + F(2) + ",");
                     break;
                 case "11":
                     o = Txns.LastOrDefault(x => x.Kind == "02" && x.Ecr == F(1));

@@ -233,7 +233,7 @@ namespace LANTEREX.Tests
             Assert.True(com.VFI_GetCardData(Tid, ref code, ref msg));
             Assert.Equal("00", code);
             Assert.Matches("^4[0-9]{15}$", com.GetSet_VFI_CardNum);
-            Assert.Matches("^D[0-9]{4}$", com.GetSet_VFI_Expiry);
+            Assert.Matches("^[0-9]{4}$", com.GetSet_VFI_Expiry);
         }
 
         [Fact]

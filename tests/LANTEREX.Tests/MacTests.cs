@@ -57,9 +57,12 @@ namespace LANTEREX.Tests
             Assert.True(Process(com, "01," + Tid + "," + TslNo + "," + mac + ","));
 
             string cipher = Encipher(com, "", "4111111111111111D2512FFF", TslNo);
-            Assert.True(Process(com, "10,00,OK," + cipher + ",J SMITH,0000," + mac + ","));
+            Assert.True(Process(com, "10,00,OK," + cipher + ",J SMITH,1111," + mac + ","));
             Assert.Equal("4111111111111111", com.GetSet_VFI_CardNum);
-            Assert.Equal("D2512", com.GetSet_VFI_Expiry);
+            Assert.Equal("2512", com.GetSet_VFI_Expiry);
+
+            // The check field must be the card number's last four digits.
+            Assert.False(Process(com, "10,00,OK," + cipher + ",J SMITH,0000," + mac + ","));
 
             Assert.False(Process(com, "10,00,OK,NOTHEX,J SMITH,0000," + mac + ","));
         }

@@ -483,20 +483,24 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_VoidTrans process error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
+                            else
+                            {
+                                isRspOK = true;
+                            }
                         }
                     }
 
                     if (Close_Port(ref Serial_Port, isRspOK, ref clsMem) == false)
                     {
                         Trace("VFI_VoidTrans disconnect Error.", clsMem.VFI_TID);
+                        isRspOK = false;
                         break;
                     }
 
-                    // After a successful close, isRspOK is set to true whatever the send and
-                    // response results were. So clsMem.Result reports a completed port cycle, and
+                    // isRspOK stays true only when the reply was processed and the port closed;
                     // the terminal's outcome is found in VFI_RespCode.
-                    isRspOK = true;
-                    Trace("VFI_VoidTrans success.", clsMem.VFI_TID);
+                    if (isRspOK)
+                        Trace("VFI_VoidTrans success.", clsMem.VFI_TID);
                 }
                 while (false);
             }
@@ -615,17 +619,22 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_Settle process error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
+                            else
+                            {
+                                isRspOK = true;
+                            }
                         }
                     }
 
                     if (Close_Port(ref Serial_Port, isRspOK, ref clsMem) == false)
                     {
                         Trace("VFI_Settle Disconnect Err", clsMem.VFI_TID);
+                        isRspOK = false;
                         break;
                     }
 
-                    isRspOK = true;
-                    Trace("VFI_Settle Success", clsMem.VFI_TID);
+                    if (isRspOK)
+                        Trace("VFI_Settle Success", clsMem.VFI_TID);
                 }
                 while (false);
             }
@@ -762,17 +771,22 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_Report process error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
+                            else
+                            {
+                                isRspOK = true;
+                            }
                         }
                     }
 
                     if (Close_Port(ref Serial_Port, isRspOK, ref clsMem) == false)
                     {
                         Trace("VFI_Report Disconnect Err", clsMem.VFI_TID);
+                        isRspOK = false;
                         break;
                     }
 
-                    isRspOK = true;
-                    Trace("VFI_Report Success", clsMem.VFI_TID);
+                    if (isRspOK)
+                        Trace("VFI_Report Success", clsMem.VFI_TID);
                 }
                 while (false);
             }
@@ -893,6 +907,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_TxnStatus process error.", clsMem.VFI_TID);
                                 isRspOK = Conversions.ToString(false);
                             }
+                            else
+                            {
+                                isRspOK = Conversions.ToString(true);
+                            }
                         }
                     }
 
@@ -901,11 +919,12 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     if (Close_Port(ref Serial_Port, Conversions.ToBoolean(isRspOK)) == false)
                     {
                         Trace("VFI_TxnStatus Disconnect Err", clsMem.VFI_TID);
+                        isRspOK = Conversions.ToString(false);
                         break;
                     }
 
-                    isRspOK = Conversions.ToString(true);
-                    Trace("VFI_TxnStatus Success", clsMem.VFI_TID);
+                    if (Conversions.ToBoolean(isRspOK))
+                        Trace("VFI_TxnStatus Success", clsMem.VFI_TID);
                 }
                 while (false);
             }

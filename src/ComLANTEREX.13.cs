@@ -33,8 +33,8 @@ namespace LANTEREX
                 return clsMem;
             }
 
-                // Stays false unless Close_Port succeeds. It is copied into clsMem.Result only
-                // after the finally block.
+                // Stays false unless the exchange and Close_Port both succeed. It is copied into
+                // clsMem.Result only after the finally block.
                 bool Result = false;
                 string VFI_ID = "20";
                 try
@@ -105,6 +105,10 @@ namespace LANTEREX
                                 Trace("VFI_POSLogOn process error.", clsMem.VFI_TID);
                                 Result = false;
                             }
+                            else
+                            {
+                                Result = true;
+                            }
 
                         }
 
@@ -115,10 +119,10 @@ namespace LANTEREX
                         if (!Close_Port(ref Serial_Port, Result))
                         {
                             Trace("VFI_POSLogOn Disconnect Err", clsMem.VFI_TID);
+                            Result = false;
                         }
-                        else
+                        else if (Result)
                         {
-                        Result = true;
                         Trace("VFI_POSLogOn Success", clsMem.VFI_TID);
                         }
                         }
@@ -229,6 +233,10 @@ namespace LANTEREX
                             Trace("VFI_GetTidMid process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
 
                 // This overload of Close_Port also receives clsMem by ref, so closing can update
@@ -236,10 +244,10 @@ namespace LANTEREX
                 if (!Close_Port(ref Serial_Port, clsMem.Result, ref clsMem))
                     {
                         Trace("VFI_GetTidMid Disconnect Err", clsMem.VFI_TID);
+                        clsMem.Result = false;
                     }
-                    else
+                    else if (clsMem.Result)
                     {
-                    clsMem.Result = true;
                     Trace("VFI_GetTidMid Success", clsMem.VFI_TID);
                     }
                         }
@@ -343,6 +351,10 @@ namespace LANTEREX
                             Trace("VFI_GetReprint process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                 // Reached even when the send or process step failed, so the port is closed after a
@@ -350,10 +362,10 @@ namespace LANTEREX
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_GetReprint Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_GetReprint Success", clsMem.VFI_TID);
                     }
                     }
@@ -464,15 +476,19 @@ namespace LANTEREX
                             Trace("VFI_GetDCCOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_GetDCCOffer Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_GetDCCOffer Success", clsMem.VFI_TID);
                     }
                     }
@@ -581,15 +597,19 @@ namespace LANTEREX
                             Trace("VFI_GetEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_GetEPPOffer Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_GetEPPOffer Success", clsMem.VFI_TID);
                     }
                     }
@@ -698,15 +718,19 @@ namespace LANTEREX
                             Trace("VFI_ConfirmEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_ConfirmEPPOffer Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_ConfirmEPPOffer Success", clsMem.VFI_TID);
                     }
                     }
@@ -811,15 +835,19 @@ namespace LANTEREX
                             Trace("VFI_EPPMerchantInvoice process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_EPPMerchantInvoice Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_EPPMerchantInvoice Success", clsMem.VFI_TID);
                     }
                     }
@@ -942,6 +970,10 @@ namespace LANTEREX
                             Trace("VFI_GetTerminalInfo process error.", clsMem.VFI_TID);
                             Result = false;
                         }
+                        else
+                        {
+                            Result = true;
+                        }
                     }
 
                     }
@@ -951,10 +983,10 @@ namespace LANTEREX
                 if (!Close_Port(ref Serial_Port, Result, ref clsMem))
                     {
                         Trace("VFI_GetTerminalInfo Disconnect Err", clsMem.VFI_TID);
+                        Result = false;
                     }
-                    else
+                    else if (Result)
                     {
-                    Result = true;
                     Trace("VFI_GetTerminalInfo Success", clsMem.VFI_TID);
                     }
                     }

@@ -90,7 +90,7 @@ namespace LANTEREX
                                 clsMem.VFI_RespCode = "00";
                                 clsMem.VFI_RespMess = "Connection Success";
                                 clsMem.VFI_XmlRespData = GenerateXml(clsMem, null, 0, "CS");
-
+                                blnRes = true;
                             }
                         }
 
@@ -98,10 +98,10 @@ namespace LANTEREX
                         if (Close_Port(ref Serial_Port, blnRes, ref clsMem) == false)
                         {
                             Trace("VFI_TermStatus Disconnect Err", clsMem.VFI_TID);
+                            blnRes = false;
                         }
-                        else
+                        else if (blnRes)
                         {
-                            blnRes = true;
                             Trace("VFI_TermStatus Success", clsMem.VFI_TID);
                         }
                     }

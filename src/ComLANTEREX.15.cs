@@ -586,17 +586,21 @@ namespace LANTEREX
 							Trace("VFI_Settle process error.", clsMem.VFI_TID);
 							ret = false;
 						}
+						else
+						{
+							ret = true;
+						}
 					}
 
 					if (!Close_Port(ref Serial_Port, ret, ref clsMem))
 					{
 						Trace("VFI_Settle Disconnect Err", clsMem.VFI_TID);
+						ret = false;
 						goto End1;
 					}
-					// This is reached after any successful Close_Port, whatever the send or
-					// response outcome above.
-					ret = true;
-					Trace("VFI_Settle Success", clsMem.VFI_TID);
+					// Success is traced only when the send and the response both succeeded.
+					if (ret)
+						Trace("VFI_Settle Success", clsMem.VFI_TID);
 				}
 				catch (Exception ex)
 				{

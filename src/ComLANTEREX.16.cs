@@ -242,6 +242,10 @@ namespace LANTEREX
 											Trace("TCP_GetAuth process error.", clsMem.VFI_TID);
 											clsMem.Result = false;
 										}
+										else
+										{
+											clsMem.Result = true;
+										}
 									}
 									// This runs whether or not the connection or exchange
 									// succeeded, so a socket opened by GetSocket is always passed
@@ -249,10 +253,10 @@ namespace LANTEREX
 									if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, disableTcpKeepAlive))
 									{
 										Trace("TCP_GetAuth disconnect Error.", clsMem.VFI_TID);
+										clsMem.Result = false;
 									}
-									else
+									else if (clsMem.Result)
 									{
-										clsMem.Result = true;
 										Trace("TCP_GetAuth success.", clsMem.VFI_TID);
 									}
 								}
@@ -340,14 +344,18 @@ namespace LANTEREX
 								Trace("TCP_Settle process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 						if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, disableTcpKeepAlive))
 						{
 							Trace("TCP_Settle Disconnect Err", clsMem.VFI_TID);
+							clsMem.Result = false;
 						}
-						else
+						else if (clsMem.Result)
 						{
-							clsMem.Result = true;
 							Trace("TCP_Settle Success", clsMem.VFI_TID);
 						}
 					}

@@ -121,17 +121,22 @@ namespace LANTEREX
 							Trace("VFI_GetReversal process error.", VFI_TID);
 							VFI_GetReversal_Err = false;
 						}
+						else
+						{
+							VFI_GetReversal_Err = true;
+						}
 					}
 				}
-				// After the port stage, the return value is true whenever Close_Port succeeds. The
-				// terminal's outcome is carried in VFI_RespCode and VFI_RespMess.
+				// After the port stage, the return value is true only when the reply was processed
+				// and Close_Port succeeds. The terminal's outcome is carried in VFI_RespCode and
+				// VFI_RespMess.
 				if (!Close_Port(ref Serial_Port, VFI_GetReversal_Err))
 				{
 					Trace("VFI_GetReversal Disconnect Err", VFI_TID);
 					return false;
 				}
-				VFI_GetReversal_Err = true;
-				Trace("VFI_GetReversal Success", VFI_TID);
+				if (VFI_GetReversal_Err)
+					Trace("VFI_GetReversal Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{
@@ -239,6 +244,10 @@ namespace LANTEREX
 							Trace("VFI_GetRefund process error.", VFI_TID);
 							VFI_GetRefund_Err = false;
 						}
+						else
+						{
+							VFI_GetRefund_Err = true;
+						}
 					}
 				}
 				if (!Close_Port(ref Serial_Port, VFI_GetRefund_Err))
@@ -246,8 +255,8 @@ namespace LANTEREX
 					Trace("VFI_GetRefund Disconnect Err", VFI_TID);
 					return false;
 				}
-				VFI_GetRefund_Err = true;
-				Trace("VFI_GetRefund Success", VFI_TID);
+				if (VFI_GetRefund_Err)
+					Trace("VFI_GetRefund Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{
@@ -355,6 +364,10 @@ namespace LANTEREX
 							Trace("VFI_GetCardData process error.", VFI_TID);
 							VFI_GetCardData_Err = false;
 						}
+						else
+						{
+							VFI_GetCardData_Err = true;
+						}
 					}
 				}
 				if (!Close_Port(ref Serial_Port, VFI_GetCardData_Err))
@@ -362,8 +375,8 @@ namespace LANTEREX
 					Trace("VFI_GetCardData Disconnect Err", VFI_TID);
 					return false;
 				}
-				VFI_GetCardData_Err = true;
-				Trace("VFI_GetCardData Success", VFI_TID);
+				if (VFI_GetCardData_Err)
+					Trace("VFI_GetCardData Success", VFI_TID);
 			}
 			catch (Exception ex)
 			{

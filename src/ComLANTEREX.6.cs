@@ -440,18 +440,23 @@ namespace LANTEREX
                             Trace("TCP_GetAuth process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
                 }
 
-                // Close runs on every path that reaches here. Result ends true whenever TCP_Close
-                // succeeds, overwriting the false set after a send or processing failure.
+                // Close runs on every path that reaches here. Result ends true only when the reply
+                // was processed and TCP_Close succeeds.
                 if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
                 {
                     Trace("TCP_GetAuth disconnect Error.", clsMem.VFI_TID);
+                    clsMem.Result = false;
                     return clsMem;
                 }
-                clsMem.Result = true;
-                Trace("TCP_GetAuth success.", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_GetAuth success.", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {
@@ -579,16 +584,21 @@ namespace LANTEREX
                             Trace("TCP_VoidTrans process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
                 }
 
                 if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
                 {
                     Trace("TCP_VoidTrans disconnect Error.", clsMem.VFI_TID);
+                    clsMem.Result = false;
                     return clsMem;
                 }
-                clsMem.Result = true;
-                Trace("TCP_VoidTrans success.", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_VoidTrans success.", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {
@@ -679,16 +689,21 @@ namespace LANTEREX
                             Trace("TCP_Settle process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
                 }
 
                 if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
                 {
                     Trace("TCP_Settle Disconnect Err", clsMem.VFI_TID);
+                    clsMem.Result = false;
                     return clsMem;
                 }
-                clsMem.Result = true;
-                Trace("TCP_Settle Success", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_Settle Success", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {
@@ -792,7 +807,7 @@ namespace LANTEREX
                     {
                         PkdReq = TrnCode + "," + clsMem.VFI_TID + "," + clsMem.VFI_ReportType + "," + "{0}" + ",";
 
-                        // A send failure here only traces and does not clear Result.
+                        // A send failure here only traces; Result stays false.
                         if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_Report Exchange pos error.", clsMem.VFI_TID);
@@ -802,16 +817,21 @@ namespace LANTEREX
                             Trace("TCP_Report process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
                 }
 
                 if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
                 {
                     Trace("TCP_Report Disconnect Err", clsMem.VFI_TID);
+                    clsMem.Result = false;
                     return clsMem;
                 }
-                clsMem.Result = true;
-                Trace("TCP_Report Success", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_Report Success", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {
@@ -894,16 +914,21 @@ namespace LANTEREX
                             Trace("TCP_TxnStatus process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
+                        else
+                        {
+                            clsMem.Result = true;
+                        }
                     }
                 }
 
                 if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
                 {
                     Trace("TCP_TxnStatus Disconnect Err", clsMem.VFI_TID);
+                    clsMem.Result = false;
                     return clsMem;
                 }
-                clsMem.Result = true;
-                Trace("TCP_TxnStatus Success", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_TxnStatus Success", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {

@@ -17,8 +17,7 @@ namespace LANTEREX
     {
         /// <summary>
         /// Reversal request, message type "08". InitTrans has to succeed before the request is
-        /// sent. Result is set true whenever the socket is closed, even when connect, init or the
-        /// exchange failed, so callers must check VFI_RespCode as well as Result.
+        /// sent. Result is true only when the reply was processed and the socket then closed.
         /// </summary>
         private clsMembers TCP_GetReversal(clsMembers clsMem)
         {
@@ -70,6 +69,10 @@ namespace LANTEREX
                                 Trace("TCP_GetReversal process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
                             }
+                            else
+                            {
+                                clsMem.Result = true;
+                            }
 
                         }                        
                         #endregion                        
@@ -84,12 +87,13 @@ namespace LANTEREX
                     
                         Trace("TCP_GetReversal Disconnect Err", clsMem.VFI_TID);
 
-                        // Skips setting Result true, so a failed disconnect reports failure.
+                        // A failed disconnect reports failure.
+                        clsMem.Result = false;
                         goto EndOfMethod;                        
                     }
 
-                    clsMem.Result = true;                    
-                    Trace("TCP_GetReversal Success", clsMem.VFI_TID);
+                    if (clsMem.Result)
+                        Trace("TCP_GetReversal Success", clsMem.VFI_TID);
                 }                      
             catch (Exception ex)
             {                
@@ -158,6 +162,10 @@ namespace LANTEREX
                                 Trace("TCP_GetRefund process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
                             }
+                            else
+                            {
+                                clsMem.Result = true;
+                            }
                         }
 
                         #endregion
@@ -165,18 +173,19 @@ namespace LANTEREX
                     }
                 }
 
-                // Reached whether or not the exchange succeeded. Result below means only "closed
-                // cleanly".
+                // Reached whether or not the exchange succeeded. Result stays true only when the
+                // reply was processed and the socket closed cleanly.
                 if (!TCP_Close(ref PConn, ref PNet_Stream, ref clsMem, flgClient))
                 {
 
                     Trace("TCP_GetRefund Disconnect Err", clsMem.VFI_TID);
 
+                    clsMem.Result = false;
                     goto EndOfMethod;
                 }
 
-                clsMem.Result = true;
-                Trace("TCP_GetRefund Success", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_GetRefund Success", clsMem.VFI_TID);
 
             }
             catch (Exception ex)
@@ -242,6 +251,10 @@ namespace LANTEREX
                                 Trace("TCP_GetCardData process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
                             }
+                            else
+                            {
+                                clsMem.Result = true;
+                            }
 
                         }
 
@@ -250,18 +263,19 @@ namespace LANTEREX
                     }
                 }
 
-                // Closes even after a failed connect or exchange. Result is true if the close
-                // works.
+                // Closes even after a failed connect or exchange. Result is true if the reply was
+                // processed and the close works.
                 if (!TCP_Close(ref PConn, ref PNet_Stream, ref clsMem, flgClient))
                 {
                     
                     Trace("TCP_GetCardData Disconnect Err", clsMem.VFI_TID);
 
+                    clsMem.Result = false;
                     goto EndOfMethod;
                 }
 
-                clsMem.Result = true;
-                Trace("TCP_GetCardData Success", clsMem.VFI_TID);
+                if (clsMem.Result)
+                    Trace("TCP_GetCardData Success", clsMem.VFI_TID);
             }
             catch (Exception ex)
             {

@@ -669,6 +669,10 @@ namespace LANTEREX
 									Trace("VFI_GetWaitTime process error.", VFI_TID);
 									WaitTimeRet = false;
 								}
+								else
+								{
+									WaitTimeRet = true;
+								}
 							}
 
 						}
@@ -680,15 +684,15 @@ namespace LANTEREX
 
 
 							Trace("VFI_GetWaitTime Disconnect Err", VFI_TID);
-							return WaitTimeRet;
+							return false;
 
 						}
 
-						// From here the return value only means the port closed. The outcome of
-						// the exchange itself is left in VFI_RespCode and VFI_RespMess.
-						WaitTimeRet = true;
-
-						Trace("VFI_GetWaitTime Success", VFI_TID);
+						// From here the return value means the reply was processed and the port
+						// closed. The outcome of the exchange itself is left in VFI_RespCode and
+						// VFI_RespMess.
+						if (WaitTimeRet)
+							Trace("VFI_GetWaitTime Success", VFI_TID);
 
 					}
 					catch (Exception ex)

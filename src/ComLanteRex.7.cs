@@ -110,20 +110,20 @@ namespace LANTEREX
 						clsMem.VFI_RespCode = "00";
 						clsMem.VFI_RespMess = "Connection Success";
 						clsMem.VFI_XmlRespData = this.GenerateXml(clsMem, null, 0, "CS");
+						clsMem.Result = true;
 					}
 				}
 				// Runs on every path that reaches it, including a failed connect. flgLiveEnv from
-				// GetSocket tells TCP_Close how to treat the connection. Result depends only on
-				// whether the close succeeds. A link failure shows only in VFI_RespCode and
-				// VFI_RespMess.
+				// GetSocket tells TCP_Close how to treat the connection. Result is true only when
+				// the link check passed and the close succeeds.
 				bool flag3 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 				if (flag3)
 				{
 					this.Trace("TCP_TermStatus1 Disconnect Err", clsMem.VFI_TID);
+					clsMem.Result = false;
 				}
-				else
+				else if (clsMem.Result)
 				{
-					clsMem.Result = true;
 					this.Trace("TCP_TermStatus1 Success", clsMem.VFI_TID);
 				}
 			}
@@ -217,18 +217,22 @@ namespace LANTEREX
 								this.Trace("TCP_POSLogOn process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
-					// Result is decided by the close alone. A send error (Z7) or a failed reply is
-					// reported only through the response fields.
+					// Result is true only when the reply was processed and the close succeeds. A
+					// send error (Z7) or a failed reply leaves it false.
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_POSLogOn Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_POSLogOn Success", clsMem.VFI_TID);
 					}
 				}
@@ -312,16 +316,20 @@ namespace LANTEREX
 								this.Trace("TCP_GetTidMid process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_GetTidMid Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_GetTidMid Success", clsMem.VFI_TID);
 					}
 				}
@@ -405,16 +413,20 @@ namespace LANTEREX
 								this.Trace("TCP_GetReprint process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_GetReprint Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_GetReprint Success", clsMem.VFI_TID);
 					}
 				}
@@ -512,16 +524,20 @@ namespace LANTEREX
 								this.Trace("TCP_SetSelectedDCCOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_SetSelectedDCCOffer Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_SetSelectedDCCOffer Success", clsMem.VFI_TID);
 					}
 				}
@@ -613,16 +629,20 @@ namespace LANTEREX
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_SetSelectedEPPOffer Success", clsMem.VFI_TID);
 					}
 				}
@@ -716,16 +736,20 @@ namespace LANTEREX
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_SetSelectedEPPOffer Success", clsMem.VFI_TID);
 					}
 				}
@@ -818,16 +842,20 @@ namespace LANTEREX
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
 					if (flag7)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_SetSelectedEPPOffer Success", clsMem.VFI_TID);
 					}
 				}
@@ -922,6 +950,10 @@ namespace LANTEREX
 									this.Trace("TCP_GetTerminalInfo process error.", clsMem.VFI_TID);
 									clsMem.Result = false;
 								}
+								else
+								{
+									clsMem.Result = true;
+								}
 							}
 						}
 					}
@@ -929,10 +961,10 @@ namespace LANTEREX
 					if (flag8)
 					{
 						this.Trace("TCP_GetTerminalInfo Disconnect Err", clsMem.VFI_TID);
+						clsMem.Result = false;
 					}
-					else
+					else if (clsMem.Result)
 					{
-						clsMem.Result = true;
 						this.Trace("TCP_GetTerminalInfo Success", clsMem.VFI_TID);
 					}
 				}
@@ -978,12 +1010,12 @@ namespace LANTEREX
 					{
 						// Framed like code 23: the code, then the TID, then a {0} slot.
 						prefixStr = text + "," + clsMem.VFI_TID + ",{0},";
-						// A send failure here only writes a trace line. No Z7 code is written, so
-						// the response fields keep whatever SendReqPkt or ClearResData left in
-						// them.
+						// A send failure writes Z7, as the other requests do.
 						bool flag3 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
 						if (flag3)
 						{
+							clsMem.VFI_RespCode = "Z7";
+							clsMem.VFI_RespMess = "Send Error";
 							this.Trace("TCP_GetWaitTime Exchange pos error.", clsMem.VFI_TID);
 							clsMem.Result = false;
 						}
@@ -995,6 +1027,10 @@ namespace LANTEREX
 								this.Trace("TCP_GetWaitTime process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
+							else
+							{
+								clsMem.Result = true;
+							}
 						}
 					}
 				}
@@ -1002,10 +1038,10 @@ namespace LANTEREX
 				if (flag5)
 				{
 					this.Trace("TCP_GetWaitTime Disconnect Err", clsMem.VFI_TID);
+					clsMem.Result = false;
 				}
-				else
+				else if (clsMem.Result)
 				{
-					clsMem.Result = true;
 					this.Trace("TCP_GetWaitTime Success", clsMem.VFI_TID);
 				}
 			}

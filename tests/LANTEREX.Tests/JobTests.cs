@@ -353,13 +353,51 @@ namespace LANTEREX.Tests
             {
                 SetPort(((IPEndPoint)mute.LocalEndpoint).Port);
                 Setting("Timeout", (short)1);
-                com.VFI_Settle(Tid, ref code, ref msg);
+                Assert.False(com.VFI_Settle(Tid, ref code, ref msg));
                 Assert.Equal("Z8", code);
             }
             finally
             {
                 mute.Stop();
             }
+        }
+
+        // Every job, where the terminal is not there: none may report itself done.
+        void Every_job_fails()
+        {
+            Assert.False(com.VFI_GetAuth("1", Tid, "100", "0", "", Receipt(), ref code, ref msg));
+            Assert.False(com.VFI_VoidTrans(Tid, "100", "1", Receipt(), ref code, ref msg));
+            Assert.False(com.VFI_Settle(Tid, ref code, ref msg));
+            Assert.False(com.VFI_Report(Tid, "0", ref code, ref msg));
+            Assert.False(com.VFI_TxnStatus(Tid, "1", ref code, ref msg));
+            Assert.False(com.VFI_Status(Tid, ref code, ref msg));
+            Assert.False(com.VFI_GetWaitTime(Tid, ref code, ref msg));
+            Assert.False(com.VFI_GetReversal(Tid, ref code, ref msg));
+            Assert.False(com.VFI_GetRefund(Tid, ref code, ref msg));
+            Assert.False(com.VFI_GetCardData(Tid, ref code, ref msg));
+            Assert.False(com.VFI_KeyLogOn(Tid));
+            Assert.False(com.VFI_GetTidMid());
+            Assert.False(com.VFI_GetReprint(Tid, "1"));
+            Assert.False(com.VFI_SelectedDCCOffer(Tid, "1", "1"));
+            Assert.False(com.VFI_SelectEPPOffer(Tid, "1", "6"));
+            Assert.False(com.VFI_ConfirmEPPOffer(Tid, "1", "Y"));
+            Assert.False(com.VFI_EPPMerchantInvoice(Tid, "1", "INV1"));
+            Assert.False(com.VFI_GetTerminalInfo(Tid));
+        }
+
+        [Fact]
+        public void Jobs_fail_when_nothing_answers_on_the_terminals_port()
+        {
+            SetPort(TerminalProcess.FreePort());
+            Every_job_fails();
+        }
+
+        [Fact]
+        public void Jobs_fail_when_the_serial_port_does_not_open()
+        {
+            Assert.True(com.SetSettings("/dev/ttyLANTEREX0", 9600, 3, 30, 30, "trace", false, false, false, 0));
+            Every_job_fails();
+            Assert.Equal("Z6", com.GetSet_VFI_RespCode);
         }
 
         [Fact]

@@ -360,8 +360,9 @@ namespace LANTEREX
 
                     // IIf gives a minimum of 1 for type 4 and 0 for type 6. A completion therefore
                     // needs at least 1, while a zero tip is allowed. A negative value fails for
-                    // both types, and non-numeric text throws into the outer catch.
-                    if (Convert.ToInt32(VFI_PreauthComplTipAmount) <
+                    // both types, and non-numeric text throws into the outer catch. Dots are
+                    // removed first, as ValidateAmount does for the main amount.
+                    if (Convert.ToInt32(VFI_PreauthComplTipAmount.Replace(".", "")) <
                         Convert.ToInt32(Interaction.IIf(Convert.ToInt32(clsMem.VFI_TransType) == 4, 1, 0)))
                     {
                         clsMem.VFI_RespCode = "99";

@@ -131,7 +131,8 @@ namespace LANTEREX.Tests
 
             string auth = Receipt();
             Assert.True(com.VFI_GetAuth("3", Tid, "900", "0", "", auth, ref code, ref msg));
-            Assert.True(com.VFI_GetAuth("4", Tid, "900", "850", auth, Receipt(), ref code, ref msg));
+            // A completion amount with a decimal point, as the sale amount may have.
+            Assert.True(com.VFI_GetAuth("4", Tid, "900", "8.50", auth, Receipt(), ref code, ref msg));
             Assert.Equal("00", code);
             Assert.Equal("04", com.GetSet_VFI_TransType);
 

@@ -541,6 +541,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex.Message;
+                SetError(ref clsMem);
+                Trace("VFI_Settle :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
 
@@ -675,6 +679,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex.Message;
+                SetError(ref clsMem);
+                Trace("VFI_Report :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
 
@@ -827,6 +835,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex.Message;
+                SetError(ref clsMem);
+                Trace("VFI_TxnStatus :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
 

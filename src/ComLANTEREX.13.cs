@@ -18,8 +18,8 @@ namespace LANTEREX
         private clsMembers VFI_KeyLogOn(clsMembers clsMem,bool flgXml)
         {
             // This branch returns before the try/finally below, so SetxmlResData is not called for
-            // it. Any exception from TCP_KeyLogOn1 or SetResData is discarded, and the caller gets
-            // clsMem as it stood when the exception was thrown.
+            // it. An exception from TCP_KeyLogOn1 or SetResData is reported as code "99", as in the
+            // serial path.
             if (Settings.flgWaitRes == true)
             {
                 try
@@ -29,6 +29,10 @@ namespace LANTEREX
                 }
                 catch (Exception e)
                 {
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = e.Message;
+                    SetError(ref clsMem);
+                    Trace("VFI_POSLogOn :" + e.ToString(), clsMem.VFI_TID);
                 }
                 return clsMem;
             }
@@ -159,8 +163,8 @@ namespace LANTEREX
         private clsMembers VFI_GetTidMid(clsMembers clsMem)
         {
 
-                // As in the other requests, the flgWaitRes path returns early, skips SetxmlResData
-                // and discards exceptions.
+                // As in the other requests, the flgWaitRes path returns early and skips
+                // SetxmlResData.
                 if (Settings.flgWaitRes == true)
                 {
                 try
@@ -170,6 +174,10 @@ namespace LANTEREX
                 }
                 catch (Exception e)
                 { 
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = e.Message;
+                    SetError(ref clsMem);
+                    Trace("VFI_GetTidMid :" + e.ToString(), clsMem.VFI_TID);
                 }
                 return clsMem;
                 }
@@ -285,6 +293,10 @@ namespace LANTEREX
                 }
                 catch (Exception e)
                 { 
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = e.Message;
+                    SetError(ref clsMem);
+                    Trace("VFI_GetReprint :" + e.ToString(), clsMem.VFI_TID);
                 }
                 return clsMem;
                 }
@@ -410,6 +422,10 @@ namespace LANTEREX
             }
             catch (Exception e)
             {
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = e.Message;
+                SetError(ref clsMem);
+                Trace("VFI_GetDCCOffer :" + e.ToString(), clsMem.VFI_TID);
             }
                     return clsMem;
                 }
@@ -532,6 +548,10 @@ namespace LANTEREX
             }
             catch (Exception e)
             {
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = e.Message;
+                SetError(ref clsMem);
+                Trace("VFI_GetEPPOffer :" + e.ToString(), clsMem.VFI_TID);
             }
                     return clsMem;
                 }
@@ -653,6 +673,10 @@ namespace LANTEREX
             }
             catch (Exception e)
             {
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = e.Message;
+                SetError(ref clsMem);
+                Trace("VFI_ConfirmEPPOffer :" + e.ToString(), clsMem.VFI_TID);
             }
                     return clsMem;
                 }
@@ -770,6 +794,10 @@ namespace LANTEREX
             }
             catch (Exception e)
             {
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = e.Message;
+                SetError(ref clsMem);
+                Trace("VFI_EPPMerchantInvoice :" + e.ToString(), clsMem.VFI_TID);
             }
                     return clsMem;
                 }
@@ -885,6 +913,10 @@ namespace LANTEREX
             }
             catch (Exception e)
             {
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = e.Message;
+                SetError(ref clsMem);
+                Trace("VFI_GetTerminalInfo :" + e.ToString(), clsMem.VFI_TID);
             }
                     return clsMem;
                 }

@@ -29,7 +29,10 @@ namespace LANTEREX
                 }
                 catch (Exception ex)
                 {
-
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = ex.Message;
+                    SetError(ref clsMem);
+                    Trace("VFI_TermStatus :" + ex.ToString(), clsMem.VFI_TID);
                 }
                 return clsMem;
             }
@@ -139,6 +142,10 @@ namespace LANTEREX
                 }
                 catch (Exception Ex)
                 {
+                    clsMem.VFI_RespCode = "99";
+                    clsMem.VFI_RespMess = Ex.Message;
+                    SetError(ref clsMem);
+                    Trace("VFI_TxnCancel :" + Ex.ToString(), clsMem.VFI_TID);
                 }
                 return false;
             }

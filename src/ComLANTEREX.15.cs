@@ -499,8 +499,8 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers VFI_SettleTest(clsMembers clsMem)
 		{
-			// Unlike the authorisation path, response data here is set through SetResData, and no
-			// preset error code is applied.
+			// Unlike the authorisation path, response data here is set through SetResData, and an
+			// exception is reported as code "99" in the catch instead of a preset.
 			if (Settings.flgWaitRes)
 			{
 				try
@@ -511,6 +511,10 @@ namespace LANTEREX
 				}
 				catch (Exception ex)
 				{
+					clsMem.VFI_RespCode = "99";
+					clsMem.VFI_RespMess = ex.Message;
+					SetError(ref clsMem);
+					Trace("VFI_Settle :" + ex.ToString(), clsMem.VFI_TID);
 				}
 				return clsMem;
 			}

@@ -17,8 +17,7 @@ namespace LANTEREX
 		{
 			bool VFI_GetReversal_Err;
 			// When flgWaitRes is set, the request goes through TCP_GetReversal and the serial
-			// sequence below is skipped. Any exception on that route returns false and leaves the
-			// response fields untouched.
+			// sequence below is skipped. Any exception on that route returns false with code "99".
 			if (Settings.flgWaitRes)
 			{
 				try
@@ -33,6 +32,9 @@ namespace LANTEREX
 				{
 					ProjectData.SetProjectError(ex);
 					VFI_GetReversal_Err = false;
+					VFI_RespCode = "99";
+					VFI_RespMess = ex.Message;
+					Trace("VFI_GetReversal :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
 				return VFI_GetReversal_Err;
@@ -169,6 +171,9 @@ namespace LANTEREX
 				{
 					ProjectData.SetProjectError(ex);
 					VFI_GetRefund_Err = false;
+					VFI_RespCode = "99";
+					VFI_RespMess = ex.Message;
+					Trace("VFI_GetRefund :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
 				return VFI_GetRefund_Err;
@@ -289,6 +294,9 @@ namespace LANTEREX
 				{
 					ProjectData.SetProjectError(ex);
 					VFI_GetCardData_Err = false;
+					VFI_RespCode = "99";
+					VFI_RespMess = ex.Message;
+					Trace("VFI_GetCardData :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
 				return VFI_GetCardData_Err;

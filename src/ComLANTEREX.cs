@@ -555,8 +555,7 @@ namespace LANTEREX
 		public bool VFI_GetWaitTime()
 		{
 			// Settings.flgWaitRes chooses the path: TCP_GetWaitTime, or the serial exchange below.
-			// On the TCP path an exception is swallowed and the method returns false, leaving the
-			// response fields as they were before the call.
+			// On the TCP path an exception gives code "99" and the method returns false.
 			if (Settings.flgWaitRes)
 			{
 				try
@@ -571,6 +570,9 @@ namespace LANTEREX
 				}
 				catch (Exception ex)
 				{
+					VFI_RespCode = "99";
+					VFI_RespMess = ex.Message;
+					Trace("VFI_GetWaitTime :" + ex.ToString(), VFI_TID);
 				}
 
 				return false;

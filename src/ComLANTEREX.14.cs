@@ -264,6 +264,7 @@ namespace LANTEREX
                     MerchantAddressLine3 = Conversions.ToString(objDR_Setup["MerchantAddressLine3"]);
                     APPVersion = Conversions.ToString(objDR_Setup["APPVersion"]);
                 }
+                functionReturnValue = true;
             }
             catch (Exception ex)
             {

@@ -120,6 +120,11 @@ namespace LANTEREX.Tests
             Assert.Matches("^[0-9]{6}$", com.GetSet_VFI_ApprovalCode);
             Assert.Equal("INSERT CARD", com.getCurrentInstruction());
             Assert.Equal("INSERT CARD", shown);
+
+            // The export form sends the receipt number it is given.
+            ecr = Receipt();
+            Assert.True(com.VFI_GetAuth("1", Tid, "200", "0", "0", "", ecr, "", "", "", "", "", "", "", ""));
+            Assert.Equal(ecr, com.GetSet_VFI_ECRRcptNum);
         }
 
         [Fact]

@@ -1,8 +1,8 @@
 // Stand-in for the card-payment terminal, a device this machine lacks. It speaks the library's
 // framing (STX, payload, ETX, LRC; ACK/NAK) on a TCP port, on a connection to the library's
 // listener, or on one end of a virtual serial line, and answers each request in the layout the
-// library's parsers read (ProcessBlock in src/ComLANTEREX.9.cs, the Split members in
-// src/ComLANTEREX.10.cs). LRC, MAC and the card-data cipher come from the library's own members,
+// library's parsers read (ProcessBlock in src/ComLANTEREX.ProcessBlockMembers.cs, the Split members in
+// src/ComLANTEREX.SplitMembers.cs). LRC, MAC and the card-data cipher come from the library's own members,
 // called by reflection on a ComLANTEREX instance.
 // Every value it returns comes from the request or from its own session state.
 //
@@ -163,7 +163,7 @@ namespace LANTEREX.Stubs
             t.Ac = Cipher(t.Ecr + t.Amount + t.Rrn, SessionKey(CurTsl)).PadRight(16, '0').Substring(0, 16);
         }
 
-        // Fields [1..25] of the 02/03/11 layouts (9.cs:251, 10.cs:14), then the MAC.
+        // Fields [1..25] of the 02/03/11 layouts (SplitAuthData and SplitVoidData in src/), then the MAC.
         static string Auth(Txn t, string mac)
         {
             string pan = Pan(t.Tid);

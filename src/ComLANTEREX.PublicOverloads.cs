@@ -31,7 +31,7 @@ namespace LANTEREX
 
         /// <summary>
         /// Runs a parameterless job and hands its response code and message to the caller, as the
-        /// (TID, ref RespCode, ref RespMess) overloads in ComLANTEREX.2.cs do; an exception gives "99".
+        /// (TID, ref RespCode, ref RespMess) overloads in ComLANTEREX.ReversalRefundCardData.cs do; an exception gives "99".
         /// </summary>
         private bool WithResponse(Func<bool> job, ref string RespCode, ref string RespMess)
         {

@@ -266,7 +266,7 @@ namespace LANTEREX
 
         /// <summary>
         /// The raw fields of an I-type reply as AddInfo1 to AddInfo10, leaving the last (ETX) one
-        /// out as the I-type parsers of ComLANTEREX.10.cs do.
+        /// out as the I-type parsers of ComLANTEREX.SplitMembers.cs do.
         /// </summary>
         private static string RawXml(string[] TFields, int start, string strMsgType)
         {
@@ -305,7 +305,7 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// Fills a sale-type request as VFI_GetAuth(string...) in ComLANTEREX.2.cs does: the
+        /// Fills a sale-type request as VFI_GetAuth(string...) in ComLANTEREX.ReversalRefundCardData.cs does: the
         /// completion amount serves both the completion and the preauth-completion field, and the
         /// add-in fields and VASRefId come from the component.
         /// </summary>

@@ -107,7 +107,7 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// The instance form of ExchangePkt (ComLANTEREX.11.cs): Z8 goes to VFI_RespCode/VFI_RespMess.
+        /// The instance form of ExchangePkt (ComLANTEREX.XmlAndSerialLink.cs): Z8 goes to VFI_RespCode/VFI_RespMess.
         /// </summary>
         internal bool ExchangePkt(ref SerialPort Port, byte[] TxPkt, short Len)
         {
@@ -115,7 +115,7 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// Runs the clsMembers form (ComLANTEREX.11.cs) for the instance's terminal and copies its
+        /// Runs the clsMembers form (ComLANTEREX.XmlAndSerialLink.cs) for the instance's terminal and copies its
         /// code and message back.
         /// </summary>
         internal bool ExchangePkt(ref SerialPort Port, byte[] TxPkt, short Len, ref string RespCode, ref string RespMess)
@@ -131,7 +131,7 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// The instance form of RxBlock (ComLANTEREX.11.cs): the failure text goes to RespMess; the
+        /// The instance form of RxBlock (ComLANTEREX.XmlAndSerialLink.cs): the failure text goes to RespMess; the
         /// callers set the code.
         /// </summary>
         internal int RxBlock(ref SerialPort Port, ref byte[] RxPkt, ref DateTime dtTimeout, ref string RespMess, string strMsgType)

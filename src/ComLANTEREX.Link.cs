@@ -15,7 +15,7 @@ namespace LANTEREX
         /// the listener accepted, and those a job in progress dialled (so that a cancel can borrow
         /// it). Lock it before use; the listener thread writes it too.
         /// </summary>
-        internal ArrayList Arraylists = new ArrayList();
+        internal ArrayList LiveSockets = new ArrayList();
 
         /// <summary>
         /// LRC of a frame: the XOR of buf[0..len-1], i.e. STX, the payload and ETX.
@@ -185,7 +185,7 @@ namespace LANTEREX
                 }
                 else if (bLocalSrvSocket)
                 {
-                    if (GetScocket(clsMem.VFI_TID, ref Sock))
+                    if (GetLiveSocket(clsMem.VFI_TID, ref Sock))
                     {
                         flgClient = false;
                         flgGetSocket = true;
@@ -203,8 +203,8 @@ namespace LANTEREX
                     {
                         string strTid = clsMem.VFI_TID;
                         ValidateTid(ref strTid);
-                        lock (Arraylists)
-                            Arraylists.Add(new DictionaryEntry(strTid, Sock));
+                        lock (LiveSockets)
+                            LiveSockets.Add(new DictionaryEntry(strTid, Sock));
                         flgGetSocket = true;
                     }
                 }
@@ -223,32 +223,32 @@ namespace LANTEREX
         /// The live socket of a terminal: the one it connected to the listener with, or the one a
         /// job in progress dialled. A socket whose peer has gone is dropped.
         /// </summary>
-        internal bool GetScocket(string tid, ref Socket Sock)
+        internal bool GetLiveSocket(string tid, ref Socket Sock)
         {
             try
             {
                 ValidateTid(ref tid);
-                lock (Arraylists)
+                lock (LiveSockets)
                 {
-                    for (int i = Arraylists.Count - 1; i >= 0; i--)
+                    for (int i = LiveSockets.Count - 1; i >= 0; i--)
                     {
-                        DictionaryEntry objEntry = (DictionaryEntry)Arraylists[i];
+                        DictionaryEntry objEntry = (DictionaryEntry)LiveSockets[i];
                         if (Operators.CompareString((string)objEntry.Key, tid, false) != 0)
                             continue;
                         Socket objSock = (Socket)objEntry.Value;
-                        if (chkConnction(ref objSock, tid))
+                        if (chkConnection(ref objSock, tid))
                         {
                             Sock = objSock;
                             return true;
                         }
-                        Arraylists.RemoveAt(i);
+                        LiveSockets.RemoveAt(i);
                         objSock.Close();
                     }
                 }
             }
             catch (Exception ex)
             {
-                Trace("GetScocket Err :" + ex.Message, tid);
+                Trace("GetLiveSocket Err :" + ex.Message, tid);
             }
             return false;
         }
@@ -292,7 +292,7 @@ namespace LANTEREX
         /// <summary>
         /// Reads and traces what is left on the socket, and forgets the socket. Sock may be null.
         /// </summary>
-        internal void EmptyScocket(Socket Sock, ref ArrayList lst)
+        internal void EmptySocket(Socket Sock, ref ArrayList lst)
         {
             string strTid = "";
             try
@@ -320,7 +320,7 @@ namespace LANTEREX
             }
             catch (Exception ex)
             {
-                Trace("EmptyScocket Err :" + ex.Message, strTid);
+                Trace("EmptySocket Err :" + ex.Message, strTid);
             }
         }
 
@@ -371,18 +371,18 @@ namespace LANTEREX
                     objSock.NoDelay = true;
                     objSock.ReceiveTimeout = 100;
                     objSock.SendTimeout = 100;
-                    lock (Arraylists)
+                    lock (LiveSockets)
                     {
-                        for (int i = Arraylists.Count - 1; i >= 0; i--)
+                        for (int i = LiveSockets.Count - 1; i >= 0; i--)
                         {
-                            DictionaryEntry objEntry = (DictionaryEntry)Arraylists[i];
+                            DictionaryEntry objEntry = (DictionaryEntry)LiveSockets[i];
                             if (Operators.CompareString((string)objEntry.Key, strTid, false) == 0)
                             {
                                 ((Socket)objEntry.Value).Close();
-                                Arraylists.RemoveAt(i);
+                                LiveSockets.RemoveAt(i);
                             }
                         }
-                        Arraylists.Add(new DictionaryEntry(strTid, objSock));
+                        LiveSockets.Add(new DictionaryEntry(strTid, objSock));
                     }
                     Trace("Terminal connected from " + strIP, strTid);
                 }
@@ -396,11 +396,11 @@ namespace LANTEREX
             {
                 if (objListener != null)
                     objListener.Stop();
-                lock (Arraylists)
+                lock (LiveSockets)
                 {
-                    foreach (DictionaryEntry objEntry in Arraylists)
+                    foreach (DictionaryEntry objEntry in LiveSockets)
                         ((Socket)objEntry.Value).Close();
-                    Arraylists.Clear();
+                    LiveSockets.Clear();
                 }
                 Trace("Listener stopped.");
             }

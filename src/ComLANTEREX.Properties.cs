@@ -327,7 +327,7 @@ namespace LANTEREX
             string CalculateMACRet = "";
             try
             {
-                CalculateMACRet = TripleDES(VFI_TID, VFI_TxnDateTime, TripleDES_(VFI_TslNo));
+                CalculateMACRet = TripleDES(VFI_TID, VFI_TxnDateTime, SessionKey(VFI_TslNo));
                 if ((CalculateMACRet ?? "") == "")
                 {
                     // An empty result becomes "00", and the padding step then turns it into
@@ -375,7 +375,7 @@ namespace LANTEREX
             string CalculateMACRet = "";
             try
             {
-                CalculateMACRet = TripleDES(TerminalId, MacData, TripleDES_(POSSN));
+                CalculateMACRet = TripleDES(TerminalId, MacData, SessionKey(POSSN));
                 if ((CalculateMACRet ?? "") == "")
                 {
                     CalculateMACRet = "00";
@@ -394,7 +394,7 @@ namespace LANTEREX
             return CalculateMACRet;
         }
         /// <summary>
-        /// Returns true only when the received MAC has length MAcLen, is not all zeros, and matches
+        /// Returns true only when the received MAC has length MacLen, is not all zeros, and matches
         /// the locally computed MAC. Every rejection calls ClearData, so the parsed transaction
         /// fields are wiped.
         /// </summary>
@@ -403,7 +403,7 @@ namespace LANTEREX
             bool VerifyMACRet = default;
             try
             {
-                if (strCalMAC.Length != MAcLen)
+                if (strCalMAC.Length != MacLen)
                 {
                     Trace("MAC Failed.", TerminalId);
                     ClearData();
@@ -457,7 +457,7 @@ namespace LANTEREX
             bool VerifyMACRet = default;
             try
             {
-                if (strCalMAC.Length != MAcLen)
+                if (strCalMAC.Length != MacLen)
                 {
                     Trace("MAC Failed.", TerminalId);
                     ClearData();

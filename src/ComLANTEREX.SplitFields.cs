@@ -352,7 +352,7 @@ namespace LANTEREX
 					VFI_RespCode = TFields[i]; i++;
 					VFI_RespMess = TFields[i]; i++;
 
-					chipher = InvTripleDES("", TFields[i], ByteToBytestr(TripleDES_(VFI_TslNo))); i++;
+					chipher = InvTripleDES("", TFields[i], ByteToBytestr(SessionKey(VFI_TslNo))); i++;
 					// An empty decrypt result returns false without changing VFI_RespCode.
 					if (chipher == "")
 					{

@@ -298,7 +298,7 @@ namespace LANTEREX
 				index++;
 				// An empty result from decryption is treated as a failure and traced, and the
 				// response code is left as the terminal sent it.
-				cardNumExpiry = this.InvTripleDES("", TFields[index], this.ByteToBytestr(this.TripleDES_(clsMem.VFI_TslNo)));
+				cardNumExpiry = this.InvTripleDES("", TFields[index], this.ByteToBytestr(this.SessionKey(clsMem.VFI_TslNo)));
 				index++;
 				if (Operators.CompareString(cardNumExpiry, "", false) == 0)
 				{

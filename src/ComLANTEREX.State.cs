@@ -44,7 +44,7 @@ namespace LANTEREX
 
         internal const string CVFI_Imd_RptType1 = "01";
         internal const string CVFI_Imd_RptType2 = "02";
-        internal const int MAcLen = 8;
+        internal const int MacLen = 8;
         internal readonly char FieldFs = ',';
         internal readonly char MessageFs = (char)0x1C;
         internal readonly byte[] STX = { 0x02 };

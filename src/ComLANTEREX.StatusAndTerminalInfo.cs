@@ -21,7 +21,7 @@ namespace LANTEREX
                 try
                 {
 
-                    clsMem = TCP_Status1(clsMem);
+                    clsMem = TCP_Status(clsMem);
                     SetxmlResData("CS", ref clsMem);
                     SetResData(clsMem);
 
@@ -137,7 +137,7 @@ namespace LANTEREX
 
                 try
                 {
-                    clsMem = TCP_TxnCancel1(clsMem);
+                    clsMem = TCP_TxnCancel(clsMem);
                     return clsMem.Result;
                 }
                 catch (Exception Ex)

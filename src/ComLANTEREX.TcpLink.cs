@@ -528,7 +528,7 @@ namespace LANTEREX
 
                 for (intFail = 0; intFail < 3; intFail++)
                 {
-                    if (!chkConnction(ref Tcp_Socket, clsMem.VFI_TID))
+                    if (!chkConnection(ref Tcp_Socket, clsMem.VFI_TID))
                         goto EndOfMethod;
 
 
@@ -590,7 +590,7 @@ namespace LANTEREX
                                 break;
                             }
                         }
-                        if (!chkConnction(ref Tcp_Socket, clsMem.VFI_TID))
+                        if (!chkConnection(ref Tcp_Socket, clsMem.VFI_TID))
                             goto EndOfMethod;
 
                     }
@@ -773,7 +773,7 @@ namespace LANTEREX
                         System.Threading.Thread.Sleep(0);
 
                         //Check Connection
-                        if (!chkConnction(ref Tcp_Socket, clsMem.VFI_TID))
+                        if (!chkConnection(ref Tcp_Socket, clsMem.VFI_TID))
                             goto EndOfMethod;
 
                         // While cancel is set, bytes are not read and the loop waits until the
@@ -981,7 +981,7 @@ namespace LANTEREX
         /// Poll returning readable with 0 bytes available means the peer closed. The exception is
         /// used only to reach the false return. Each call waits up to 10 µs.
         /// </summary>
-        private bool chkConnction(ref Socket TcpSocket, string TID)
+        private bool chkConnection(ref Socket TcpSocket, string TID)
         {
             try
             {
@@ -1107,7 +1107,7 @@ namespace LANTEREX
                 Trace(strCloseStatus, clsMem.VFI_TID);
 
                 // Leftover bytes are drained before shutdown.
-                EmptyScocket(PNet_stream, ref Arraylists);
+                EmptySocket(PNet_stream, ref LiveSockets);
 
                 if (PNet_stream != null)
                 {

@@ -8,12 +8,12 @@ namespace LANTEREX
 	public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
 	{
 		/// <summary>
-		/// Cancels a sale already in progress. It reuses the socket that GetScocket finds for this
+		/// Cancels a sale already in progress. It reuses the socket that GetLiveSocket finds for this
 		/// terminal ID and opens none of its own. It sends the request without reading any reply
 		/// and does not close the socket. The sale that owns the socket is expected to receive the
 		/// terminal's answer.
 		/// </summary>
-		private clsMembers TCP_TxnCancel1(clsMembers clsMem)
+		private clsMembers TCP_TxnCancel(clsMembers clsMem)
 		{
 			string text = "12";
 			TcpClient tcpClient = new TcpClient();
@@ -27,7 +27,7 @@ namespace LANTEREX
 				this.Trace("TCP_TxnCancel Starts", clsMem.VFI_TID);
 				// Looks up the open connection by terminal ID. If no sale is connected, the method
 				// reports Z9 and sends nothing.
-				bool flag = !this.GetScocket(clsMem.VFI_TID, ref mTSock);
+				bool flag = !this.GetLiveSocket(clsMem.VFI_TID, ref mTSock);
 				if (flag)
 				{
 					clsMem.VFI_RespCode = "Z9";
@@ -79,7 +79,7 @@ namespace LANTEREX
 		/// Checks the link only. It skips the licence and settings checks and sends no request
 		/// code. On success it builds the CS XML reply.
 		/// </summary>
-		private clsMembers TCP_Status1(clsMembers clsMem)
+		private clsMembers TCP_Status(clsMembers clsMem)
 		{
 			TcpClient tcpClient = new TcpClient();
 			Socket mTSock = null;
@@ -98,7 +98,7 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.chkConnction(ref mTSock, clsMem.VFI_TID);
+					bool flag2 = !this.chkConnection(ref mTSock, clsMem.VFI_TID);
 					if (flag2)
 					{
 						clsMem.VFI_RespCode = "99";
@@ -146,7 +146,7 @@ namespace LANTEREX
 		/// loaded once, connect, send, read the reply, close. The licence and settings returns
 		/// happen before any socket is opened, so there is nothing to close on those paths.
 		/// </summary>
-		private clsMembers TCP_KeyLogOn1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_KeyLogOn(clsMembers clsMem, bool flgXml)
 		{
 			string text = "20";
 			TcpClient tcpClient = new TcpClient();
@@ -253,7 +253,7 @@ namespace LANTEREX
 		/// Gets the terminal's TID and MID (code 22). This is the logon flow, except that no {0}
 		/// slot is sent. The reply is read with the ResPktProcess overload that takes no flgXml.
 		/// </summary>
-		private clsMembers TCP_GetTidMid1(clsMembers clsMem)
+		private clsMembers TCP_GetTidMid(clsMembers clsMem)
 		{
 			string text = "22";
 			TcpClient tcpClient = new TcpClient();
@@ -349,7 +349,7 @@ namespace LANTEREX
 		/// <summary>
 		/// Reprints a receipt (code 21) for VFI_OrgionalRcptNum.
 		/// </summary>
-		private clsMembers TCP_GetReprint1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_GetReprint(clsMembers clsMem, bool flgXml)
 		{
 			string text = "21";
 			TcpClient tcpClient = new TcpClient();
@@ -447,7 +447,7 @@ namespace LANTEREX
 		/// Sends the customer's currency choice (code I01). This request uses the MessageFs
 		/// separator instead of commas.
 		/// </summary>
-		private clsMembers TCP_SelectDCCOffer1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_SelectDCCOffer(clsMembers clsMem, bool flgXml)
 		{
 			string text = "I01";
 			TcpClient tcpClient = new TcpClient();
@@ -558,7 +558,7 @@ namespace LANTEREX
 		/// Sends the chosen instalment tenor (code I02). The framing matches I01, with
 		/// VFI_EPP_TenorIndex as the second field.
 		/// </summary>
-		private clsMembers TCP_SelectEPPOffer1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_SelectEPPOffer(clsMembers clsMem, bool flgXml)
 		{
 			string text = "I02";
 			TcpClient tcpClient = new TcpClient();
@@ -664,7 +664,7 @@ namespace LANTEREX
 		/// code. Trace text reuses the SetSelectedEPPOffer name, so log entries for I02, I03 and
 		/// I04 can only be told apart by their order.
 		/// </summary>
-		private clsMembers TCP_ConfirmEPPOffer1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
 		{
 			string text = "I03";
 			TcpClient tcpClient = new TcpClient();
@@ -770,7 +770,7 @@ namespace LANTEREX
 		/// Sends the merchant invoice number for an instalment sale (code I04). The request is the
 		/// code, FS, VFI_AddInInfo1, FS, VFI_EPPMerchantInvoiceNo, FS.
 		/// </summary>
-		private clsMembers TCP_EPPMerchantInvoice1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
 		{
 			string text = "I04";
 			TcpClient tcpClient = new TcpClient();
@@ -876,7 +876,7 @@ namespace LANTEREX
 		/// Gets terminal details (code 23). Unlike the other requests, it runs TCP_InitTrans on the
 		/// open socket before sending.
 		/// </summary>
-		private clsMembers TCP_GetTerminalInfo1(clsMembers clsMem, bool flgXml)
+		private clsMembers TCP_GetTerminalInfo(clsMembers clsMem, bool flgXml)
 		{
 			string text = "23";
 			TcpClient tcpClient = new TcpClient();

@@ -217,7 +217,7 @@ namespace LANTEREX
         /// <summary>
         /// TCP_GetAuth
         /// </summary>
-        clsMembers TCP_GetAuth1(clsMembers clsMem, bool flgXml)
+        clsMembers TCP_GetAuth(clsMembers clsMem, bool flgXml)
         {
             // The transaction code comes from the shared constant, not a literal like the other
             // requests.
@@ -475,7 +475,7 @@ namespace LANTEREX
         /// <summary>
         /// TCP_VoidTrans
         /// </summary>
-        clsMembers TCP_VoidTrans1(clsMembers clsMem, bool flgXml)
+        clsMembers TCP_VoidTrans(clsMembers clsMem, bool flgXml)
         {
             string TrnCode = "03";
             // This TcpClient is created up front, but GetSocket receives it by ref and may replace
@@ -615,7 +615,7 @@ namespace LANTEREX
         /// <summary>
         /// TCP_Settle
         /// </summary>
-        clsMembers TCP_Settle1(clsMembers clsMem, bool flgXml)
+        clsMembers TCP_Settle(clsMembers clsMem, bool flgXml)
         {
             string TrnCode = "04";
             System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
@@ -720,7 +720,7 @@ namespace LANTEREX
         /// <summary>
         /// TCP_Report
         /// </summary>
-        clsMembers TCP_Report1(clsMembers clsMem, bool flgXml)
+        clsMembers TCP_Report(clsMembers clsMem, bool flgXml)
         {
             string TrnCode = "05";
             System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
@@ -849,7 +849,7 @@ namespace LANTEREX
         /// <summary>
         /// TCP_TxnStatus
         /// </summary>
-        clsMembers TCP_TxnStatus1(clsMembers clsMem, bool flgXml)
+        clsMembers TCP_TxnStatus(clsMembers clsMem, bool flgXml)
         {
             string TrnCode = "11";
             System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();

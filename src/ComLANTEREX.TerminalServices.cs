@@ -12,19 +12,19 @@ namespace LANTEREX
 
         /// <summary>
         /// Runs the log-on request (ID "20") and fills clsMem with the response code, message and
-        /// Result. When Settings.flgWaitRes is set, the work goes to TCP_KeyLogOn1 instead and the
+        /// Result. When Settings.flgWaitRes is set, the work goes to TCP_KeyLogOn instead and the
         /// serial steps below are skipped.
         /// </summary>
         private clsMembers VFI_KeyLogOn(clsMembers clsMem,bool flgXml)
         {
             // This branch returns before the try/finally below, so SetxmlResData is not called for
-            // it. An exception from TCP_KeyLogOn1 or SetResData is reported as code "99", as in the
+            // it. An exception from TCP_KeyLogOn or SetResData is reported as code "99", as in the
             // serial path.
             if (Settings.flgWaitRes == true)
             {
                 try
                 {
-                    clsMem = TCP_KeyLogOn1(clsMem,flgXml);
+                    clsMem = TCP_KeyLogOn(clsMem,flgXml);
                     SetResData( clsMem);
                 }
                 catch (Exception e)
@@ -169,7 +169,7 @@ namespace LANTEREX
                 {
                 try
                 {
-                    clsMem = TCP_GetTidMid1(clsMem);
+                    clsMem = TCP_GetTidMid(clsMem);
                     SetResData(clsMem);
                 }
                 catch (Exception e)
@@ -288,7 +288,7 @@ namespace LANTEREX
                 {
                 try
                 {
-                    clsMem = TCP_GetReprint1(clsMem, flgXml);
+                    clsMem = TCP_GetReprint(clsMem, flgXml);
                     SetResData(clsMem);
                 }
                 catch (Exception e)
@@ -414,7 +414,7 @@ namespace LANTEREX
                 {
             try
             {
-                    clsMem = TCP_SelectDCCOffer1(clsMem, flgXml);
+                    clsMem = TCP_SelectDCCOffer(clsMem, flgXml);
                     // In this path the XML data is written before SetResData. The instalment
                     // methods below do these two steps in the opposite order.
                     SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
@@ -540,7 +540,7 @@ namespace LANTEREX
                 {
             try
             {
-                    clsMem = TCP_SelectEPPOffer1(clsMem, flgXml);
+                    clsMem = TCP_SelectEPPOffer(clsMem, flgXml);
                     SetResData(clsMem);
                     // This is the same key used in the finally block below, so both paths store
                     // the response under one key.
@@ -663,7 +663,7 @@ namespace LANTEREX
                 {
             try
             {
-                    clsMem = TCP_ConfirmEPPOffer1(clsMem, flgXml);
+                    clsMem = TCP_ConfirmEPPOffer(clsMem, flgXml);
                     SetResData(clsMem);
                     // The flgWaitRes path calls the single-argument SetxmlResData on a local copy
                     // of CVFI_Imd_RptType2 passed by ref, so any change that call makes to it does
@@ -787,7 +787,7 @@ namespace LANTEREX
                 {
             try
             {
-                    clsMem = TCP_EPPMerchantInvoice1(clsMem,flgXml);
+                    clsMem = TCP_EPPMerchantInvoice(clsMem,flgXml);
                     SetResData(clsMem);
                     string CVFI = CVFI_Imd_RptType2;
                     SetxmlResData(ref  CVFI);
@@ -908,7 +908,7 @@ namespace LANTEREX
                 {
             try
             {
-                    clsMem = TCP_GetTerminalInfo1(clsMem, flgXml);
+                    clsMem = TCP_GetTerminalInfo(clsMem, flgXml);
                     SetResData(clsMem);
             }
             catch (Exception e)

@@ -73,7 +73,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
 
     /// <summary>
     /// Runs a sale-type request (trans types 1 to 14) against the terminal. When
-    /// Settings.flgWaitRes is set, the work goes to TCP_GetAuth1 instead of the serial path below.
+    /// Settings.flgWaitRes is set, the work goes to TCP_GetAuth instead of the serial path below.
     /// Either way, the response data is built in a finally block, so the caller always gets clsMem
     /// back with a response code set.
     /// </summary>
@@ -83,11 +83,11 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             try
             {
-                // The code and message are preset to "99"/"System Error". If TCP_GetAuth1 throws,
+                // The code and message are preset to "99"/"System Error". If TCP_GetAuth throws,
                 // the caller then still sees a failure rather than empty fields.
                 clsMem.VFI_RespCode = "99";
                 clsMem.VFI_RespMess = "System Error";
-                clsMem = this.TCP_GetAuth1(clsMem, flgXml);
+                clsMem = this.TCP_GetAuth(clsMem, flgXml);
                 return clsMem;
             }
             catch (Exception ex)
@@ -370,9 +370,9 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             {
                 clsMem.VFI_RespCode = "99";
                 clsMem.VFI_RespMess = "System Error";
-                clsMem = this.TCP_VoidTrans1(clsMem, flgXml);
+                clsMem = this.TCP_VoidTrans(clsMem, flgXml);
                 // Unlike GetAuth, the TCP path here calls SetResData only on success. If
-                // TCP_VoidTrans1 throws, clsMem returns with the preset "99"/"System Error".
+                // TCP_VoidTrans throws, clsMem returns with the preset "99"/"System Error".
                 this.SetResData(clsMem);
                 return clsMem;
             }
@@ -534,7 +534,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             try
             {
-                clsMem = this.TCP_Settle1(clsMem, flgXml);
+                clsMem = this.TCP_Settle(clsMem, flgXml);
                 this.SetResData(clsMem);
                 return clsMem;
             }
@@ -672,7 +672,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             try
             {
-                clsMem = this.TCP_Report1(clsMem, flgXml);
+                clsMem = this.TCP_Report(clsMem, flgXml);
                 this.SetResData(clsMem);
                 return clsMem;
             }
@@ -828,7 +828,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             try
             {
-                clsMem = this.TCP_TxnStatus1(clsMem, flgXml);
+                clsMem = this.TCP_TxnStatus(clsMem, flgXml);
                 this.SetResData(clsMem);
                 return clsMem;
             }

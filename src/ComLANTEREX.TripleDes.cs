@@ -15,9 +15,9 @@ namespace LANTEREX
         /// characters, enciphered under MasterKey. CBC with a zero IV, because ECB would give equal
         /// key parts for a short number, which 3DES refuses as a weak key. "" gives a key too.
         /// </summary>
-        internal byte[] TripleDES_(string POSSN)
+        internal byte[] SessionKey(string POSSN)
         {
-            byte[] TripleDES_Ret = null;
+            byte[] SessionKeyRet = null;
             try
             {
                 byte[] master = new byte[24];
@@ -26,8 +26,8 @@ namespace LANTEREX
                 using (var des = new TripleDESCryptoServiceProvider { Key = master, Mode = CipherMode.CBC, IV = new byte[8], Padding = PaddingMode.Zeros })
                 {
                     byte[] enc = des.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);
-                    TripleDES_Ret = new byte[24];
-                    Array.Copy(enc, enc.Length - 24, TripleDES_Ret, 0, 24);
+                    SessionKeyRet = new byte[24];
+                    Array.Copy(enc, enc.Length - 24, SessionKeyRet, 0, 24);
                 }
             }
             catch (Exception exc)
@@ -36,12 +36,12 @@ namespace LANTEREX
                 Trace("Session Key Error: " + exc.Message, VFI_TID);
                 ProjectData.ClearProjectError();
             }
-            return TripleDES_Ret;
+            return SessionKeyRet;
         }
 
         /// <summary>
         /// Enciphers TerminalId + MacData under key (ECB, zero padding) and returns it as upper-case
-        /// hex, 16 characters per 8 bytes. The MAC is its first MAcLen characters. With TerminalId ""
+        /// hex, 16 characters per 8 bytes. The MAC is its first MacLen characters. With TerminalId ""
         /// it is also how the terminal enciphers the card data of reply 10; InvTripleDES reverses it.
         /// </summary>
         internal string TripleDES(string TerminalId, string MacData, byte[] key)

@@ -498,9 +498,9 @@ namespace LANTEREX
                 TxData[Pos] = STX[0];
                 Pos = Pos + 1;
                 string strMAc = CalculateMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo);
-                if (strMAc.Length >= MAcLen) strMAc = strMAc.Substring(0, MAcLen);
+                if (strMAc.Length >= MacLen) strMAc = strMAc.Substring(0, MacLen);
                 // strData may contain a "{0}" placeholder. It is filled with the MAC, cut to
-                // MAcLen characters, before encryption, so the MAC is encrypted together with the
+                // MacLen characters, before encryption, so the MAC is encrypted together with the
                 // data.
                 strData = string.Format(strData, strMAc);
                 if (flgEnc) strData = EncryPkt(strData);

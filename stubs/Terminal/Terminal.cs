@@ -55,7 +55,7 @@ namespace LANTEREX.Stubs
         }
         static readonly Type S = typeof(string);
         static byte Lrc(byte[] buf, int len) => (byte)Call("GetLrc", new[] { typeof(byte[]), typeof(int) }, buf, len);
-        static byte[] SessionKey(string tsl) => (byte[])Call("TripleDES_", new[] { S }, tsl);
+        static byte[] SessionKey(string tsl) => (byte[])Call("SessionKey", new[] { S }, tsl);
         static string Cipher(string plain, byte[] key) => (string)Call("TripleDES", new[] { S, S, typeof(byte[]) }, "", plain, key);
         static string Mac(string tid, string dt, string tsl)
         {

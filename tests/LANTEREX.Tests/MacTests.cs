@@ -15,10 +15,10 @@ namespace LANTEREX.Tests
             return Encoding.ASCII.GetBytes("\x02" + payload + "\x03");
         }
 
-        // TripleDES(tid, data, TripleDES_(tslNo)): the MAC text, and with tid "" the card-data cipher.
+        // TripleDES(tid, data, SessionKey(tslNo)): the MAC text, and with tid "" the card-data cipher.
         static string Encipher(ComLANTEREX com, string tid, string data, string tslNo)
         {
-            object key = typeof(ComLANTEREX).GetMethod("TripleDES_", Inner).Invoke(com, new object[] { tslNo });
+            object key = typeof(ComLANTEREX).GetMethod("SessionKey", Inner).Invoke(com, new object[] { tslNo });
             return (string)typeof(ComLANTEREX).GetMethod("TripleDES", Inner).Invoke(com, new object[] { tid, data, key });
         }
 

@@ -22,13 +22,13 @@ namespace LANTEREX
                 Trace("Process Block." + Llen, VFI_TID);
                 // Only the first Llen bytes are decoded, so trailing buffer space is ignored. An
                 // Llen larger than RxPkt throws and ends up in the catch.
-                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                string strBlock = Encoding.ASCII.GetString(RxPkt, 0, Llen);
                 // Decryption runs before any parsing, because the type and separators are only
                 // readable in the plain text.
-                if (flgEnc) text = DecryPkt(text);
+                if (flgEnc) strBlock = DecryPkt(strBlock);
                 // An empty packet returns false and leaves strMsg and every response property
                 // unchanged.
-                if (text.Length <= 0)
+                if (strBlock.Length <= 0)
                 {
                     result = false;
                 }
@@ -39,21 +39,21 @@ namespace LANTEREX
                     // the split, or an I-type packet comes apart at the wrong places. A
                     // one-character text throws here and is reported through the catch.
                     char separator = FieldFs;
-                    if ("I05".Substring(0, 1) == text.Substring(1, 1))
+                    if ("I05".Substring(0, 1) == strBlock.Substring(1, 1))
                     {
                         separator = MessageFs;
                     }
                     // Field 0 is the type with its leading character. The data fields follow from
                     // index 1.
-                    string[] array = text.Split(separator);
-                    int num = 0;
+                    string[] TFields = strBlock.Split(separator);
+                    int iIndex = 0;
                     // Drops the leading character so strMsg holds the bare type, for example "I05"
                     // or "21". The caller receives it through the ref parameter even when a later
                     // step fails.
-                    strMsg = array[num].Substring(1);
-                    // num now points at the first data field. It is passed to GenerateXml as the
+                    strMsg = TFields[iIndex].Substring(1);
+                    // iIndex now points at the first data field. It is passed to GenerateXml as the
                     // index where data starts.
-                    num += 1;
+                    iIndex += 1;
                     string text2 = strMsg;
                     string Left;
                     // Substring never returns null, so in practice the chain below always runs.
@@ -104,16 +104,16 @@ namespace LANTEREX
                                                                                                             // Any type not matched above is read like "99":
                                                                                                             // field 1 is the response code and field 2 the
                                                                                                             // message.
-                                                                                                            VFI_RespCode = array[1];
-                                                                                                            VFI_RespMess = array[2];
+                                                                                                            VFI_RespCode = TFields[1];
+                                                                                                            VFI_RespMess = TFields[2];
                                                                                                             result = true;
                                                                                                         }
                                                                                                         else
                                                                                                         {
                                                                                                             // Type "99" carries a response code and message in
                                                                                                             // fields 1 and 2.
-                                                                                                            VFI_RespCode = array[1];
-                                                                                                            VFI_RespMess = array[2];
+                                                                                                            VFI_RespCode = TFields[1];
+                                                                                                            VFI_RespMess = TFields[2];
                                                                                                             result = true;
                                                                                                         }
                                                                                                     }
@@ -121,59 +121,59 @@ namespace LANTEREX
                                                                                                     {
                                                                                                         // Type "21" is the reprint reply. Its XML is built
                                                                                                         // from the same fields after they are split.
-                                                                                                        result = SplitReprint(array);
-                                                                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                                        result = SplitReprint(TFields);
+                                                                                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                                                     }
                                                                                                 }
                                                                                                 else
                                                                                                 {
                                                                                                     // Type "22" carries the terminal and merchant IDs.
-                                                                                                    result = SplitTidMid(array);
+                                                                                                    result = SplitTidMid(TFields);
                                                                                                 }
                                                                                             }
                                                                                             else
                                                                                             {
                                                                                                 // Type "20" is the key logon reply.
-                                                                                                result = SplitLogOn(array);
+                                                                                                result = SplitLogOn(TFields);
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             // Type "23" carries terminal information.
-                                                                                            result = SplitTerminalInfo(array);
+                                                                                            result = SplitTerminalInfo(TFields);
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         // Type "11" is parsed as authorisation data, the
                                                                                         // same as CVFI_Imd_RptType2, and also produces XML.
-                                                                                        result = SplitAuthData(array);
-                                                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                        result = SplitAuthData(TFields);
+                                                                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                                     }
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     // Type "10" carries card data.
-                                                                                    result = SplitCardData(array);
+                                                                                    result = SplitCardData(TFields);
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
                                                                                 // Types "07", "08" and "09" each store field 1 as
                                                                                 // additional information.
-                                                                                VFI_AdditionalInfo = array[1];
+                                                                                VFI_AdditionalInfo = TFields[1];
                                                                                 result = true;
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            VFI_AdditionalInfo = array[1];
+                                                                            VFI_AdditionalInfo = TFields[1];
                                                                             result = true;
                                                                         }
                                                                     }
                                                                     else
                                                                     {
-                                                                        VFI_AdditionalInfo = array[1];
+                                                                        VFI_AdditionalInfo = TFields[1];
                                                                         result = true;
                                                                     }
                                                                 }
@@ -181,8 +181,8 @@ namespace LANTEREX
                                                                 {
                                                                     // Type "06" is an instruction. It is kept in both
                                                                     // strInstruction and Set_CurrentInstruction.
-                                                                    strInstruction = array[1];
-                                                                    Set_CurrentInstruction = array[1];
+                                                                    strInstruction = TFields[1];
+                                                                    Set_CurrentInstruction = TFields[1];
                                                                     result = true;
                                                                 }
                                                             }
@@ -190,31 +190,31 @@ namespace LANTEREX
                                                             {
                                                                 // Type "05" is report data. The result is set to
                                                                 // true afterwards whatever SplitReportData returned.
-                                                                result = SplitReportData(array);
-                                                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                result = SplitReportData(TFields);
+                                                                VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                 result = true;
                                                             }
                                                         }
                                                         else
                                                         {
                                                             // Type "04" is settlement data.
-                                                            result = SplitSettleData(array);
-                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                            result = SplitSettleData(TFields);
+                                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                         }
                                                     }
                                                     else
                                                     {
                                                         // Type "03" is void data.
-                                                        result = SplitVoidData(array);
-                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                        result = SplitVoidData(TFields);
+                                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     // CVFI_Imd_RptType2 is parsed as authorisation data
                                                     // and also produces XML.
-                                                    result = SplitAuthData(array);
-                                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                    result = SplitAuthData(TFields);
+                                                    VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                 }
                                             }
                                             else
@@ -224,44 +224,44 @@ namespace LANTEREX
                                                 // before VerifyMAC runs, so they remain set even
                                                 // when the check fails. The method's result is the
                                                 // outcome of that check.
-                                                VFI_TID = array[1];
-                                                VFI_TslNo = array[2];
-                                                VFI_MAC = array[3];
-                                                bool result2;
+                                                VFI_TID = TFields[1];
+                                                VFI_TslNo = TFields[2];
+                                                VFI_MAC = TFields[3];
+                                                bool flgMacOk;
                                                 if (VerifyMAC())
                                                 {
-                                                    result2 = true;
+                                                    flgMacOk = true;
                                                 }
                                                 else
                                                 {
-                                                    result2 = false;
+                                                    flgMacOk = false;
                                                 }
-                                                result = result2;
+                                                result = flgMacOk;
                                             }
                                         }
                                         else
                                         {
                                             // Types "I01" to "I04" are only converted to XML, with
                                             // no field split.
-                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                             result = true;
                                         }
                                     }
                                     else
                                     {
-                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                         result = true;
                                     }
                                 }
                                 else
                                 {
-                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                    VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                     result = true;
                                 }
                             }
                             else
                             {
-                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                 result = true;
                             }
                         }
@@ -269,18 +269,18 @@ namespace LANTEREX
                         {
                             // Type "I05" is read here as the sequence type in field 1 and customer
                             // data in field 2, not as a MAC packet.
-                            SeqType = array[num];
-                            num += 1;
-                            strCustData = array[num];
-                            num += 1;
+                            SeqType = TFields[iIndex];
+                            iIndex += 1;
+                            strCustData = TFields[iIndex];
+                            iIndex += 1;
                             result = true;
                         }
                     }
                     else
                     {
                         // Only reachable with a null type, which Substring never yields.
-                        VFI_RespCode = array[1];
-                        VFI_RespMess = array[2];
+                        VFI_RespCode = TFields[1];
+                        VFI_RespMess = TFields[2];
                         result = true;
                     }
                 }
@@ -311,9 +311,9 @@ namespace LANTEREX
                 Trace("Process Block." + Llen, VFI_TID);
                 // Only the first Llen bytes are decoded, and they are decrypted before the
                 // separator check.
-                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
-                if (flgEnc) text = DecryPkt(text);
-                if (text.Length <= 0)
+                string strBlock = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                if (flgEnc) strBlock = DecryPkt(strBlock);
+                if (strBlock.Length <= 0)
                 {
                     result = false;
                 }
@@ -322,16 +322,16 @@ namespace LANTEREX
                     char separator = FieldFs;
                     // I-type packets are split on MessageFs and all others on FieldFs. A
                     // one-character text throws and is reported through the catch.
-                    if ("I05".Substring(0, 1) == text.Substring(1, 1))
+                    if ("I05".Substring(0, 1) == strBlock.Substring(1, 1))
                     {
                         separator = MessageFs;
                     }
-                    string[] array = text.Split(separator);
-                    int num = 0;
-                    // strMsg is the type without its leading character. num moves to 1, the first
+                    string[] TFields = strBlock.Split(separator);
+                    int iIndex = 0;
+                    // strMsg is the type without its leading character. iIndex moves to 1, the first
                     // data field.
-                    strMsg = array[num].Substring(1);
-                    num += 1;
+                    strMsg = TFields[iIndex].Substring(1);
+                    iIndex += 1;
                     string text2 = strMsg;
                     string Left;
                     if ((Left = text2) != null)
@@ -378,14 +378,14 @@ namespace LANTEREX
                                                                                                     {
                                                                                                         if (!(Left == "99"))
                                                                                                         {
-                                                                                                            VFI_RespCode = array[1];
-                                                                                                            VFI_RespMess = array[2];
+                                                                                                            VFI_RespCode = TFields[1];
+                                                                                                            VFI_RespMess = TFields[2];
                                                                                                             result = true;
                                                                                                         }
                                                                                                         else
                                                                                                         {
-                                                                                                            VFI_RespCode = array[1];
-                                                                                                            VFI_RespMess = array[2];
+                                                                                                            VFI_RespCode = TFields[1];
+                                                                                                            VFI_RespMess = TFields[2];
                                                                                                             result = true;
                                                                                                         }
                                                                                                     }
@@ -393,64 +393,64 @@ namespace LANTEREX
                                                                                                     {
                                                                                                         // Type "21": reprint fields are always split, and
                                                                                                         // the XML only when flgxml is set.
-                                                                                                        result = SplitReprint(array);
+                                                                                                        result = SplitReprint(TFields);
                                                                                                         if (flgxml)
                                                                                                         {
-                                                                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                                                         }
                                                                                                     }
                                                                                                 }
                                                                                                 else
                                                                                                 {
-                                                                                                    result = SplitTidMid(array);
+                                                                                                    result = SplitTidMid(TFields);
                                                                                                 }
                                                                                             }
                                                                                             else
                                                                                             {
-                                                                                                result = SplitLogOn(array);
+                                                                                                result = SplitLogOn(TFields);
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                            result = SplitTerminalInfo(array);
+                                                                                            result = SplitTerminalInfo(TFields);
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
-                                                                                        result = SplitAuthData(array);
+                                                                                        result = SplitAuthData(TFields);
                                                                                         if (flgxml)
                                                                                         {
-                                                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                                         }
                                                                                     }
                                                                                 }
                                                                                 else
                                                                                 {
-                                                                                    result = SplitCardData(array);
+                                                                                    result = SplitCardData(TFields);
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
-                                                                                VFI_AdditionalInfo = array[1];
+                                                                                VFI_AdditionalInfo = TFields[1];
                                                                                 result = true;
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            VFI_AdditionalInfo = array[1];
+                                                                            VFI_AdditionalInfo = TFields[1];
                                                                             result = true;
                                                                         }
                                                                     }
                                                                     else
                                                                     {
-                                                                        VFI_AdditionalInfo = array[1];
+                                                                        VFI_AdditionalInfo = TFields[1];
                                                                         result = true;
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    strInstruction = array[1];
-                                                                    Set_CurrentInstruction = array[1];
+                                                                    strInstruction = TFields[1];
+                                                                    Set_CurrentInstruction = TFields[1];
                                                                     result = true;
                                                                 }
                                                             }
@@ -458,38 +458,38 @@ namespace LANTEREX
                                                             {
                                                                 // Type "05" returns true regardless of what
                                                                 // SplitReportData returned.
-                                                                result = SplitReportData(array);
+                                                                result = SplitReportData(TFields);
                                                                 if (flgxml)
                                                                 {
-                                                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                    VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                 }
                                                                 result = true;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            result = SplitSettleData(array);
+                                                            result = SplitSettleData(TFields);
                                                             if (flgxml)
                                                             {
-                                                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                                VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                             }
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        result = SplitVoidData(array);
+                                                        result = SplitVoidData(TFields);
                                                         if (flgxml)
                                                         {
-                                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                         }
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    result = SplitAuthData(array);
+                                                    result = SplitAuthData(TFields);
                                                     if (flgxml)
                                                     {
-                                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                     }
                                                 }
                                             }
@@ -498,44 +498,44 @@ namespace LANTEREX
                                                 // CVFI_Imd_RptType1: TID, serial number and MAC are
                                                 // stored before the check. The result is the
                                                 // VerifyMAC outcome.
-                                                VFI_TID = array[1];
-                                                VFI_TslNo = array[2];
-                                                VFI_MAC = array[3];
-                                                bool result2;
+                                                VFI_TID = TFields[1];
+                                                VFI_TslNo = TFields[2];
+                                                VFI_MAC = TFields[3];
+                                                bool flgMacOk;
                                                 if (VerifyMAC())
                                                 {
-                                                    result2 = true;
+                                                    flgMacOk = true;
                                                 }
                                                 else
                                                 {
-                                                    result2 = false;
+                                                    flgMacOk = false;
                                                 }
-                                                result = result2;
+                                                result = flgMacOk;
                                             }
                                         }
                                         else
                                         {
                                             // Types "I01" to "I04" only produce XML, and they do
                                             // so even when flgxml is false.
-                                            VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                            VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                             result = true;
                                         }
                                     }
                                     else
                                     {
-                                        VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                        VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                         result = true;
                                     }
                                 }
                                 else
                                 {
-                                    VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                    VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                     result = true;
                                 }
                             }
                             else
                             {
-                                VFI_XmlRespData = GenerateXml(array, num, strMsg);
+                                VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                 result = true;
                             }
                         }
@@ -543,17 +543,17 @@ namespace LANTEREX
                         {
                             // Type "I05" here stores the sequence type and customer data from
                             // fields 1 and 2.
-                            SeqType = array[num];
-                            num += 1;
-                            strCustData = array[num];
-                            num += 1;
+                            SeqType = TFields[iIndex];
+                            iIndex += 1;
+                            strCustData = TFields[iIndex];
+                            iIndex += 1;
                             result = true;
                         }
                     }
                     else
                     {
-                        VFI_RespCode = array[1];
-                        VFI_RespMess = array[2];
+                        VFI_RespCode = TFields[1];
+                        VFI_RespMess = TFields[2];
                         result = true;
                     }
                 }
@@ -582,9 +582,9 @@ namespace LANTEREX
             try
             {
                 Trace("Process Block." + Llen, VFI_TID);
-                string text = Encoding.ASCII.GetString(RxPkt, 0, Llen);
-                if (flgEnc) text = DecryPkt(text);
-                if (text.Length <= 0)
+                string strBlock = Encoding.ASCII.GetString(RxPkt, 0, Llen);
+                if (flgEnc) strBlock = DecryPkt(strBlock);
+                if (strBlock.Length <= 0)
                 {
                     result = false;
                 }
@@ -592,42 +592,42 @@ namespace LANTEREX
                 {
                     // The first split always uses FieldFs, only to read the type. A first field
                     // shorter than three characters throws in Substring and is reported as "99".
-                    string[] array = text.Split(FieldFs);
-                    strMsg = array[0].Substring(1, 2);
-                    bool flag = false;
+                    string[] TFields = strBlock.Split(FieldFs);
+                    strMsg = TFields[0].Substring(1, 2);
+                    bool flgTRes = false;
                     if ("I05".Substring(0, 1) == strMsg.Substring(0, 1))
                     {
                         // The I-type packet is re-split because its fields are separated by
                         // MessageFs. Using the FieldFs split here would misplace fields 1 to 3.
-                        array = text.Split(MessageFs);
-                        strMsg = array[0].Substring(1, 3);
+                        TFields = strBlock.Split(MessageFs);
+                        strMsg = TFields[0].Substring(1, 3);
                         string text2 = strMsg;
                         string Left = text2;
                         // In this parser "I05" is the MAC packet: TID, serial number and MAC are
                         // stored, then verified.
                         if (Left == "I05")
                         {
-                            VFI_TID = array[1];
-                            VFI_TslNo = array[2];
-                            VFI_MAC = array[3];
-                            bool result2;
+                            VFI_TID = TFields[1];
+                            VFI_TslNo = TFields[2];
+                            VFI_MAC = TFields[3];
+                            bool flgMacOk;
                             if (VerifyMAC())
                             {
-                                result2 = true;
+                                flgMacOk = true;
                             }
                             else
                             {
-                                result2 = false;
+                                flgMacOk = false;
                             }
-                            flag = result2;
+                            flgTRes = flgMacOk;
                         }
                         else
                         {
                             // Every other I-type reply is read as a response code and message from
                             // fields 1 and 2.
-                            VFI_RespCode = array[1];
-                            VFI_RespMess = array[2];
-                            flag = true;
+                            VFI_RespCode = TFields[1];
+                            VFI_RespMess = TFields[2];
+                            flgTRes = true;
                         }
                     }
                     else
@@ -665,104 +665,104 @@ namespace LANTEREX
                                                                             if (!(Left == "22"))
                                                                             {
                                                                                 // Only "99" is accepted among unmatched types. Any
-                                                                                // other code falls through with flag still false.
+                                                                                // other code falls through with flgTRes still false.
                                                                                 if (Left == "99")
                                                                                 {
-                                                                                    VFI_RespCode = array[1];
-                                                                                    VFI_RespMess = array[2];
-                                                                                    flag = true;
+                                                                                    VFI_RespCode = TFields[1];
+                                                                                    VFI_RespMess = TFields[2];
+                                                                                    flgTRes = true;
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
-                                                                                flag = SplitTidMid(array);
+                                                                                flgTRes = SplitTidMid(TFields);
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            flag = SplitLogOn(array);
+                                                                            flgTRes = SplitLogOn(TFields);
                                                                         }
                                                                     }
                                                                     else
                                                                     {
-                                                                        flag = SplitTerminalInfo(array);
+                                                                        flgTRes = SplitTerminalInfo(TFields);
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    flag = SplitAuthData(array);
+                                                                    flgTRes = SplitAuthData(TFields);
                                                                 }
                                                             }
                                                             else
                                                             {
-                                                                flag = SplitCardData(array);
+                                                                flgTRes = SplitCardData(TFields);
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            VFI_AdditionalInfo = array[1];
-                                                            flag = true;
+                                                            VFI_AdditionalInfo = TFields[1];
+                                                            flgTRes = true;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        VFI_AdditionalInfo = array[1];
-                                                        flag = true;
+                                                        VFI_AdditionalInfo = TFields[1];
+                                                        flgTRes = true;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    VFI_AdditionalInfo = array[1];
-                                                    flag = true;
+                                                    VFI_AdditionalInfo = TFields[1];
+                                                    flgTRes = true;
                                                 }
                                             }
                                             else
                                             {
-                                                strInstruction = array[1];
-                                                Set_CurrentInstruction = array[1];
-                                                flag = true;
+                                                strInstruction = TFields[1];
+                                                Set_CurrentInstruction = TFields[1];
+                                                flgTRes = true;
                                             }
                                         }
                                         else
                                         {
-                                            flag = SplitReportData(array);
+                                            flgTRes = SplitReportData(TFields);
                                         }
                                     }
                                     else
                                     {
-                                        flag = SplitSettleData(array);
+                                        flgTRes = SplitSettleData(TFields);
                                     }
                                 }
                                 else
                                 {
-                                    flag = SplitVoidData(array);
+                                    flgTRes = SplitVoidData(TFields);
                                 }
                             }
                             else
                             {
-                                flag = SplitAuthData(array);
+                                flgTRes = SplitAuthData(TFields);
                             }
                         }
                         else
                         {
                             // CVFI_Imd_RptType1 also goes through MAC verification, with the same
                             // field order as the "I05" branch.
-                            VFI_TID = array[1];
-                            VFI_TslNo = array[2];
-                            VFI_MAC = array[3];
-                            bool result2;
+                            VFI_TID = TFields[1];
+                            VFI_TslNo = TFields[2];
+                            VFI_MAC = TFields[3];
+                            bool flgMacOk;
                             if (VerifyMAC())
                             {
-                                result2 = true;
+                                flgMacOk = true;
                             }
                             else
                             {
-                                result2 = false;
+                                flgMacOk = false;
                             }
-                            flag = result2;
+                            flgTRes = flgMacOk;
                         }
                     }
-                    result = flag;
+                    result = flgTRes;
                 }
             }
             catch (Exception ex)
@@ -774,7 +774,7 @@ namespace LANTEREX
                 Trace("Process Block Err - " + ex2.Message, VFI_TID);
                 ProjectData.ClearProjectError();
                 // Unlike the public parsers, the catch here forces false even if a branch had
-                // already set the flag.
+                // already set flgTRes.
                 result = false;
             }
             return result;

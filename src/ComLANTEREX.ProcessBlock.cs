@@ -54,52 +54,50 @@ namespace LANTEREX
                     // iIndex now points at the first data field. It is passed to GenerateXml as the
                     // index where data starts.
                     iIndex += 1;
-                    string text2 = strMsg;
-                    string Left;
                     // Substring never returns null, so in practice the chain below always runs.
-                    if ((Left = text2) != null)
+                    if (strMsg != null)
                     {
-                        if (!(Left == "I05"))
+                        if (!(strMsg == "I05"))
                         {
-                            if (!(Left == "I01"))
+                            if (!(strMsg == "I01"))
                             {
-                                if (!(Left == "I02"))
+                                if (!(strMsg == "I02"))
                                 {
-                                    if (!(Left == "I03"))
+                                    if (!(strMsg == "I03"))
                                     {
-                                        if (!(Left == "I04"))
+                                        if (!(strMsg == "I04"))
                                         {
-                                            if (!(Left == CVFI_Imd_RptType1))
+                                            if (!(strMsg == CVFI_Imd_RptType1))
                                             {
-                                                if (!(Left == CVFI_Imd_RptType2))
+                                                if (!(strMsg == CVFI_Imd_RptType2))
                                                 {
-                                                    if (!(Left == "03"))
+                                                    if (!(strMsg == "03"))
                                                     {
-                                                        if (!(Left == "04"))
+                                                        if (!(strMsg == "04"))
                                                         {
-                                                            if (!(Left == "05"))
+                                                            if (!(strMsg == "05"))
                                                             {
-                                                                if (!(Left == "06"))
+                                                                if (!(strMsg == "06"))
                                                                 {
-                                                                    if (!(Left == "07"))
+                                                                    if (!(strMsg == "07"))
                                                                     {
-                                                                        if (!(Left == "08"))
+                                                                        if (!(strMsg == "08"))
                                                                         {
-                                                                            if (!(Left == "09"))
+                                                                            if (!(strMsg == "09"))
                                                                             {
-                                                                                if (!(Left == "10"))
+                                                                                if (!(strMsg == "10"))
                                                                                 {
-                                                                                    if (!(Left == "11"))
+                                                                                    if (!(strMsg == "11"))
                                                                                     {
-                                                                                        if (!(Left == "23"))
+                                                                                        if (!(strMsg == "23"))
                                                                                         {
-                                                                                            if (!(Left == "20"))
+                                                                                            if (!(strMsg == "20"))
                                                                                             {
-                                                                                                if (!(Left == "22"))
+                                                                                                if (!(strMsg == "22"))
                                                                                                 {
-                                                                                                    if (!(Left == "21"))
+                                                                                                    if (!(strMsg == "21"))
                                                                                                     {
-                                                                                                        if (!(Left == "99"))
+                                                                                                        if (!(strMsg == "99"))
                                                                                                         {
                                                                                                             // Any type not matched above is read like "99":
                                                                                                             // field 1 is the response code and field 2 the
@@ -332,51 +330,49 @@ namespace LANTEREX
                     // data field.
                     strMsg = TFields[iIndex].Substring(1);
                     iIndex += 1;
-                    string text2 = strMsg;
-                    string Left;
-                    if ((Left = text2) != null)
+                    if (strMsg != null)
                     {
-                        if (!(Left == "I05"))
+                        if (!(strMsg == "I05"))
                         {
-                            if (!(Left == "I01"))
+                            if (!(strMsg == "I01"))
                             {
-                                if (!(Left == "I02"))
+                                if (!(strMsg == "I02"))
                                 {
-                                    if (!(Left == "I03"))
+                                    if (!(strMsg == "I03"))
                                     {
-                                        if (!(Left == "I04"))
+                                        if (!(strMsg == "I04"))
                                         {
-                                            if (!(Left == CVFI_Imd_RptType1))
+                                            if (!(strMsg == CVFI_Imd_RptType1))
                                             {
-                                                if (!(Left == CVFI_Imd_RptType2))
+                                                if (!(strMsg == CVFI_Imd_RptType2))
                                                 {
-                                                    if (!(Left == "03"))
+                                                    if (!(strMsg == "03"))
                                                     {
-                                                        if (!(Left == "04"))
+                                                        if (!(strMsg == "04"))
                                                         {
-                                                            if (!(Left == "05"))
+                                                            if (!(strMsg == "05"))
                                                             {
-                                                                if (!(Left == "06"))
+                                                                if (!(strMsg == "06"))
                                                                 {
-                                                                    if (!(Left == "07"))
+                                                                    if (!(strMsg == "07"))
                                                                     {
-                                                                        if (!(Left == "08"))
+                                                                        if (!(strMsg == "08"))
                                                                         {
-                                                                            if (!(Left == "09"))
+                                                                            if (!(strMsg == "09"))
                                                                             {
-                                                                                if (!(Left == "10"))
+                                                                                if (!(strMsg == "10"))
                                                                                 {
-                                                                                    if (!(Left == "11"))
+                                                                                    if (!(strMsg == "11"))
                                                                                     {
-                                                                                        if (!(Left == "23"))
+                                                                                        if (!(strMsg == "23"))
                                                                                         {
-                                                                                            if (!(Left == "20"))
+                                                                                            if (!(strMsg == "20"))
                                                                                             {
-                                                                                                if (!(Left == "22"))
+                                                                                                if (!(strMsg == "22"))
                                                                                                 {
-                                                                                                    if (!(Left == "21"))
+                                                                                                    if (!(strMsg == "21"))
                                                                                                     {
-                                                                                                        if (!(Left == "99"))
+                                                                                                        if (!(strMsg == "99"))
                                                                                                         {
                                                                                                             VFI_RespCode = TFields[1];
                                                                                                             VFI_RespMess = TFields[2];
@@ -601,11 +597,9 @@ namespace LANTEREX
                         // MessageFs. Using the FieldFs split here would misplace fields 1 to 3.
                         TFields = strBlock.Split(MessageFs);
                         strMsg = TFields[0].Substring(1, 3);
-                        string text2 = strMsg;
-                        string Left = text2;
                         // In this parser "I05" is the MAC packet: TID, serial number and MAC are
                         // stored, then verified.
-                        if (Left == "I05")
+                        if (strMsg == "I05")
                         {
                             VFI_TID = TFields[1];
                             VFI_TslNo = TFields[2];
@@ -632,41 +626,39 @@ namespace LANTEREX
                     }
                     else
                     {
-                        string text3 = strMsg;
-                        string Left = text3;
                         // strMsg holds exactly two characters here, so only two-character type
                         // codes can match in this chain.
-                        if (!(Left == CVFI_Imd_RptType1))
+                        if (!(strMsg == CVFI_Imd_RptType1))
                         {
-                            if (!(Left == CVFI_Imd_RptType2))
+                            if (!(strMsg == CVFI_Imd_RptType2))
                             {
-                                if (!(Left == "03"))
+                                if (!(strMsg == "03"))
                                 {
-                                    if (!(Left == "04"))
+                                    if (!(strMsg == "04"))
                                     {
-                                        if (!(Left == "05"))
+                                        if (!(strMsg == "05"))
                                         {
-                                            if (!(Left == "06"))
+                                            if (!(strMsg == "06"))
                                             {
-                                                if (!(Left == "07"))
+                                                if (!(strMsg == "07"))
                                                 {
-                                                    if (!(Left == "08"))
+                                                    if (!(strMsg == "08"))
                                                     {
-                                                        if (!(Left == "09"))
+                                                        if (!(strMsg == "09"))
                                                         {
-                                                            if (!(Left == "10"))
+                                                            if (!(strMsg == "10"))
                                                             {
-                                                                if (!(Left == "11"))
+                                                                if (!(strMsg == "11"))
                                                                 {
-                                                                    if (!(Left == "23"))
+                                                                    if (!(strMsg == "23"))
                                                                     {
-                                                                        if (!(Left == "20"))
+                                                                        if (!(strMsg == "20"))
                                                                         {
-                                                                            if (!(Left == "22"))
+                                                                            if (!(strMsg == "22"))
                                                                             {
                                                                                 // Only "99" is accepted among unmatched types. Any
                                                                                 // other code falls through with flgTRes still false.
-                                                                                if (Left == "99")
+                                                                                if (strMsg == "99")
                                                                                 {
                                                                                     VFI_RespCode = TFields[1];
                                                                                     VFI_RespMess = TFields[2];

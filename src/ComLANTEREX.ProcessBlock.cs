@@ -57,47 +57,47 @@ namespace LANTEREX
                     // Substring never returns null, so in practice the chain below always runs.
                     if (strMsg != null)
                     {
-                        if (!(strMsg == "I05"))
+                        if (!(strMsg == MsgType.CVFI_Imd_RptFile))
                         {
-                            if (!(strMsg == "I01"))
+                            if (!(strMsg == MsgType.CVFI_Imd_DCC))
                             {
-                                if (!(strMsg == "I02"))
+                                if (!(strMsg == MsgType.CVFI_Imd_EPP))
                                 {
-                                    if (!(strMsg == "I03"))
+                                    if (!(strMsg == MsgType.CVFI_Imd_EPPSelection))
                                     {
-                                        if (!(strMsg == "I04"))
+                                        if (!(strMsg == MsgType.CVFI_Imd_MerchantInvoice))
                                         {
                                             if (!(strMsg == CVFI_Imd_RptType1))
                                             {
                                                 if (!(strMsg == CVFI_Imd_RptType2))
                                                 {
-                                                    if (!(strMsg == "03"))
+                                                    if (!(strMsg == MsgType.CVFI_VoidTrans))
                                                     {
-                                                        if (!(strMsg == "04"))
+                                                        if (!(strMsg == MsgType.CVFI_Settle))
                                                         {
-                                                            if (!(strMsg == "05"))
+                                                            if (!(strMsg == MsgType.CVFI_Report))
                                                             {
-                                                                if (!(strMsg == "06"))
+                                                                if (!(strMsg == MsgType.CVFI_Instruction))
                                                                 {
-                                                                    if (!(strMsg == "07"))
+                                                                    if (!(strMsg == MsgType.CVFI_Timeout))
                                                                     {
-                                                                        if (!(strMsg == "08"))
+                                                                        if (!(strMsg == MsgType.CVFI_Reversal))
                                                                         {
-                                                                            if (!(strMsg == "09"))
+                                                                            if (!(strMsg == MsgType.CVFI_Refund))
                                                                             {
-                                                                                if (!(strMsg == "10"))
+                                                                                if (!(strMsg == MsgType.CVFI_CardData))
                                                                                 {
-                                                                                    if (!(strMsg == "11"))
+                                                                                    if (!(strMsg == MsgType.CVFI_TxnStatus))
                                                                                     {
-                                                                                        if (!(strMsg == "23"))
+                                                                                        if (!(strMsg == MsgType.CVFI_TerminalInfo))
                                                                                         {
-                                                                                            if (!(strMsg == "20"))
+                                                                                            if (!(strMsg == MsgType.CVFI_KeyLogOn))
                                                                                             {
-                                                                                                if (!(strMsg == "22"))
+                                                                                                if (!(strMsg == MsgType.CVFI_GetTidMid))
                                                                                                 {
-                                                                                                    if (!(strMsg == "21"))
+                                                                                                    if (!(strMsg == MsgType.CVFI_Reprint))
                                                                                                     {
-                                                                                                        if (!(strMsg == "99"))
+                                                                                                        if (!(strMsg == MsgType.CVFI_Error))
                                                                                                         {
                                                                                                             // Any type not matched above is read like "99":
                                                                                                             // field 1 is the response code and field 2 the
@@ -332,47 +332,47 @@ namespace LANTEREX
                     iIndex += 1;
                     if (strMsg != null)
                     {
-                        if (!(strMsg == "I05"))
+                        if (!(strMsg == MsgType.CVFI_Imd_RptFile))
                         {
-                            if (!(strMsg == "I01"))
+                            if (!(strMsg == MsgType.CVFI_Imd_DCC))
                             {
-                                if (!(strMsg == "I02"))
+                                if (!(strMsg == MsgType.CVFI_Imd_EPP))
                                 {
-                                    if (!(strMsg == "I03"))
+                                    if (!(strMsg == MsgType.CVFI_Imd_EPPSelection))
                                     {
-                                        if (!(strMsg == "I04"))
+                                        if (!(strMsg == MsgType.CVFI_Imd_MerchantInvoice))
                                         {
                                             if (!(strMsg == CVFI_Imd_RptType1))
                                             {
                                                 if (!(strMsg == CVFI_Imd_RptType2))
                                                 {
-                                                    if (!(strMsg == "03"))
+                                                    if (!(strMsg == MsgType.CVFI_VoidTrans))
                                                     {
-                                                        if (!(strMsg == "04"))
+                                                        if (!(strMsg == MsgType.CVFI_Settle))
                                                         {
-                                                            if (!(strMsg == "05"))
+                                                            if (!(strMsg == MsgType.CVFI_Report))
                                                             {
-                                                                if (!(strMsg == "06"))
+                                                                if (!(strMsg == MsgType.CVFI_Instruction))
                                                                 {
-                                                                    if (!(strMsg == "07"))
+                                                                    if (!(strMsg == MsgType.CVFI_Timeout))
                                                                     {
-                                                                        if (!(strMsg == "08"))
+                                                                        if (!(strMsg == MsgType.CVFI_Reversal))
                                                                         {
-                                                                            if (!(strMsg == "09"))
+                                                                            if (!(strMsg == MsgType.CVFI_Refund))
                                                                             {
-                                                                                if (!(strMsg == "10"))
+                                                                                if (!(strMsg == MsgType.CVFI_CardData))
                                                                                 {
-                                                                                    if (!(strMsg == "11"))
+                                                                                    if (!(strMsg == MsgType.CVFI_TxnStatus))
                                                                                     {
-                                                                                        if (!(strMsg == "23"))
+                                                                                        if (!(strMsg == MsgType.CVFI_TerminalInfo))
                                                                                         {
-                                                                                            if (!(strMsg == "20"))
+                                                                                            if (!(strMsg == MsgType.CVFI_KeyLogOn))
                                                                                             {
-                                                                                                if (!(strMsg == "22"))
+                                                                                                if (!(strMsg == MsgType.CVFI_GetTidMid))
                                                                                                 {
-                                                                                                    if (!(strMsg == "21"))
+                                                                                                    if (!(strMsg == MsgType.CVFI_Reprint))
                                                                                                     {
-                                                                                                        if (!(strMsg == "99"))
+                                                                                                        if (!(strMsg == MsgType.CVFI_Error))
                                                                                                         {
                                                                                                             VFI_RespCode = TFields[1];
                                                                                                             VFI_RespMess = TFields[2];
@@ -599,7 +599,7 @@ namespace LANTEREX
                         strMsg = TFields[0].Substring(1, 3);
                         // In this parser "I05" is the MAC packet: TID, serial number and MAC are
                         // stored, then verified.
-                        if (strMsg == "I05")
+                        if (strMsg == MsgType.CVFI_Imd_RptFile)
                         {
                             VFI_TID = TFields[1];
                             VFI_TslNo = TFields[2];
@@ -632,33 +632,33 @@ namespace LANTEREX
                         {
                             if (!(strMsg == CVFI_Imd_RptType2))
                             {
-                                if (!(strMsg == "03"))
+                                if (!(strMsg == MsgType.CVFI_VoidTrans))
                                 {
-                                    if (!(strMsg == "04"))
+                                    if (!(strMsg == MsgType.CVFI_Settle))
                                     {
-                                        if (!(strMsg == "05"))
+                                        if (!(strMsg == MsgType.CVFI_Report))
                                         {
-                                            if (!(strMsg == "06"))
+                                            if (!(strMsg == MsgType.CVFI_Instruction))
                                             {
-                                                if (!(strMsg == "07"))
+                                                if (!(strMsg == MsgType.CVFI_Timeout))
                                                 {
-                                                    if (!(strMsg == "08"))
+                                                    if (!(strMsg == MsgType.CVFI_Reversal))
                                                     {
-                                                        if (!(strMsg == "09"))
+                                                        if (!(strMsg == MsgType.CVFI_Refund))
                                                         {
-                                                            if (!(strMsg == "10"))
+                                                            if (!(strMsg == MsgType.CVFI_CardData))
                                                             {
-                                                                if (!(strMsg == "11"))
+                                                                if (!(strMsg == MsgType.CVFI_TxnStatus))
                                                                 {
-                                                                    if (!(strMsg == "23"))
+                                                                    if (!(strMsg == MsgType.CVFI_TerminalInfo))
                                                                     {
-                                                                        if (!(strMsg == "20"))
+                                                                        if (!(strMsg == MsgType.CVFI_KeyLogOn))
                                                                         {
-                                                                            if (!(strMsg == "22"))
+                                                                            if (!(strMsg == MsgType.CVFI_GetTidMid))
                                                                             {
                                                                                 // Only "99" is accepted among unmatched types. Any
                                                                                 // other code falls through with flgTRes still false.
-                                                                                if (strMsg == "99")
+                                                                                if (strMsg == MsgType.CVFI_Error)
                                                                                 {
                                                                                     VFI_RespCode = TFields[1];
                                                                                     VFI_RespMess = TFields[2];

@@ -778,39 +778,39 @@ namespace LANTEREX
         /// </summary>
         public bool VFI_KeyLogOn(string TerminalId)
         {
-            clsMembers clsMembers = new clsMembers();
-            bool flgTrace = false;
+            clsMembers clsMem = new clsMembers();
+            bool flgXml = false;
             bool result;
             try
             {
-                clsMembers.VFI_TID = TerminalId;
+                clsMem.VFI_TID = TerminalId;
                 // The overload returns the clsMembers instance that SetResData and Result then
                 // read, so the local is replaced rather than updated.
-                clsMembers = VFI_KeyLogOn(clsMembers, flgTrace);
-                SetResData(clsMembers);
-                result = clsMembers.Result;
+                clsMem = VFI_KeyLogOn(clsMem, flgXml);
+                SetResData(clsMem);
+                result = clsMem.Result;
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
                 Exception ex2 = ex;
-                // On an exception, code "99" and the message are set both on clsMembers and on the
+                // On an exception, code "99" and the message are set both on clsMem and on the
                 // component. The caller sees them even though SetResData was skipped.
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex2.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
                 // The full exception text, including the stack, goes to the trace under the
                 // terminal ID.
-                Trace("VFI_POSLogOn :" + ex2.ToString(), clsMembers.VFI_TID);
+                Trace("VFI_POSLogOn :" + ex2.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
-                result = clsMembers.Result;
+                result = clsMem.Result;
             }
             finally
             {
-                if (flgTrace)
+                if (flgXml)
                 {
-                    GenerateDefaultXml("20", clsMembers);
+                    GenerateDefaultXml("20", clsMem);
                 }
             }
             return result;
@@ -819,31 +819,31 @@ namespace LANTEREX
         // 22
         public bool VFI_GetTidMid()
         {
-            clsMembers clsMembers = new clsMembers();
+            clsMembers clsMem = new clsMembers();
             try
             {
-                clsMembers.VFI_TID = VFI_TID;
-                clsMembers = VFI_GetTidMid(clsMembers);
-                SetResData(clsMembers);
+                clsMem.VFI_TID = VFI_TID;
+                clsMem = VFI_GetTidMid(clsMem);
+                SetResData(clsMem);
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
                 Exception ex2 = ex;
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex2.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
-                Trace("VFI_GetTidMid :" + ex2.ToString(), clsMembers.VFI_TID);
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
+                Trace("VFI_GetTidMid :" + ex2.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
             {
                 // The default XML for type "22" is produced in finally. It is built even after an
                 // exception, from the "99" values set in the catch.
-                GenerateDefaultXml("22", clsMembers);
+                GenerateDefaultXml("22", clsMem);
             }
-            return clsMembers.Result;
+            return clsMem.Result;
         }
 
         /// <summary>
@@ -857,20 +857,20 @@ namespace LANTEREX
         // 21
         public bool VFI_GetReprint(string TerminalId, string MessNum)
         {
-            clsMembers clsMembers = new clsMembers();
-            bool flgTrace = false;
+            clsMembers clsMem = new clsMembers();
+            bool flgXml = false;
             bool result;
             try
             {
-                clsMembers.VFI_TID = TerminalId;
+                clsMem.VFI_TID = TerminalId;
                 // MessNum is sent as the original receipt number, not as VFI_MessNum.
-                clsMembers.VFI_OrgionalRcptNum = MessNum;
-                clsMembers = VFI_GetReprint(clsMembers, flgTrace);
+                clsMem.VFI_OrgionalRcptNum = MessNum;
+                clsMem = VFI_GetReprint(clsMem, flgXml);
                 // The XML response data is set before SetResData, so that it is copied together
                 // with the other response fields.
-                SetxmlResData("21", ref clsMembers);
-                SetResData(clsMembers);
-                result = clsMembers.Result;
+                SetxmlResData("21", ref clsMem);
+                SetResData(clsMem);
+                result = clsMem.Result;
             }
             catch (Exception ex)
             {
@@ -878,18 +878,18 @@ namespace LANTEREX
                 // it.
                 ProjectData.SetProjectError(ex);
                 Exception ex2 = ex;
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex2.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
-                result = clsMembers.Result;
+                result = clsMem.Result;
             }
             finally
             {
-                if (flgTrace)
+                if (flgXml)
                 {
-                    GenerateDefaultXml("21", clsMembers);
+                    GenerateDefaultXml("21", clsMem);
                 }
             }
             return result;
@@ -901,36 +901,36 @@ namespace LANTEREX
         /// </summary>
         public bool VFI_GetReprint()
         {
-            clsMembers clsMembers = new clsMembers();
-            bool flgTrace = false;
+            clsMembers clsMem = new clsMembers();
+            bool flgXml = false;
             bool result;
             try
             {
-                clsMembers.VFI_TID = VFI_TID;
+                clsMem.VFI_TID = VFI_TID;
                 // The stored message number is sent as the original receipt number, as in the
                 // overload.
-                clsMembers.VFI_OrgionalRcptNum = VFI_MessNum;
-                clsMembers = VFI_GetReprint(clsMembers, flgTrace);
-                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
-                SetResData(clsMembers);
-                result = clsMembers.Result;
+                clsMem.VFI_OrgionalRcptNum = VFI_MessNum;
+                clsMem = VFI_GetReprint(clsMem, flgXml);
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                SetResData(clsMem);
+                result = clsMem.Result;
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
                 Exception ex2 = ex;
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex2.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
-                result = clsMembers.Result;
+                result = clsMem.Result;
             }
             finally
             {
-                if (flgTrace)
+                if (flgXml)
                 {
-                    GenerateDefaultXml("21", clsMembers);
+                    GenerateDefaultXml("21", clsMem);
                 }
             }
             return result;
@@ -992,25 +992,25 @@ namespace LANTEREX
         /// </summary>
         public bool VFI_SelectedDCCOffer(string TerminalId, string RespCode, string DCC_OptIn)
         {
-            clsMembers clsMembers = new clsMembers();
-            bool flgTrace = false;
+            clsMembers clsMem = new clsMembers();
+            bool flgXml = false;
             bool result;
             try
             {
-                clsMembers.VFI_TID = TerminalId;
-                clsMembers.VFI_AddInInfo1 = RespCode;
-                clsMembers.VFI_DCC_OptIn = DCC_OptIn;
+                clsMem.VFI_TID = TerminalId;
+                clsMem.VFI_AddInInfo1 = RespCode;
+                clsMem.VFI_DCC_OptIn = DCC_OptIn;
                 // The transaction date/time and serial number are taken from the component's
                 // current state. They must still hold the values of the transaction that produced
                 // the offer.
-                clsMembers.VFI_TxnDateTime = VFI_TxnDateTime;
-                clsMembers.VFI_TslNo = VFI_TslNo;
-                clsMembers = VFI_SelectedDCCOffer(clsMembers, flgTrace);
+                clsMem.VFI_TxnDateTime = VFI_TxnDateTime;
+                clsMem.VFI_TslNo = VFI_TslNo;
+                clsMem = VFI_SelectedDCCOffer(clsMem, flgXml);
                 // The reply is stored as CVFI_Imd_RptType2 XML before SetResData copies the
                 // response fields.
-                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
-                SetResData(clsMembers);
-                result = clsMembers.Result;
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                SetResData(clsMem);
+                result = clsMem.Result;
             }
             catch (Exception ex)
             {
@@ -1018,18 +1018,18 @@ namespace LANTEREX
                 Exception ex2 = ex;
                 // Failures are reported only through code "99" and the exception message. Nothing
                 // is traced here.
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex2.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex2.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
-                result = clsMembers.Result;
+                result = clsMem.Result;
             }
             finally
             {
-                if (flgTrace)
+                if (flgXml)
                 {
-                    GenerateDefaultXml(CVFI_Imd_RptType2, clsMembers);
+                    GenerateDefaultXml(CVFI_Imd_RptType2, clsMem);
                 }
             }
             return result;

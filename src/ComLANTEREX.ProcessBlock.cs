@@ -952,25 +952,24 @@ namespace LANTEREX
                 }
                 else
                 {
-                    // num is the last pair index. For "0AFF" it is 4 / 2 - 1 = 1. An empty string
-                    // gives -1, so nothing is written and the result is true.
-                    int num = strData.Length / 2 - 1;
-                    int num2 = 0;
+                    // iLastPair is the last pair index. For "0AFF" it is 4 / 2 - 1 = 1. An empty
+                    // string gives -1, so nothing is written and the result is true.
+                    int iLastPair = strData.Length / 2 - 1;
+                    int iPair = 0;
                     while (true)
                     {
-                        if (num2 > num)
+                        if (iPair > iLastPair)
                         {
-                            bool result2;
-                            result = (result2 = true);
+                            result = true;
                             break;
                         }
                         // Mid is 1-based, so pair n starts at character n * 2 + 1. A non-hex pair,
                         // or a write past the end of DataPkt, throws. Bytes already written stay
                         // in place and the method returns false.
-                        DataPkt[index + num2] = Conversions.ToByte("&H" + Strings.Mid(strData, num2 * 2 + 1, 2));
+                        DataPkt[index + iPair] = Conversions.ToByte("&H" + Strings.Mid(strData, iPair * 2 + 1, 2));
                         // The checked increment throws on overflow instead of wrapping to a
                         // negative index.
-                        num2 = checked(num2 + 1);
+                        iPair = checked(iPair + 1);
                     }
                 }
             }

@@ -251,7 +251,7 @@ namespace LANTEREX
         {
             bool functionReturnValue = false;
             int nxt = 1;
-            string stdMAC = "";
+            string strMAC = "";
 
             try
             {
@@ -309,7 +309,7 @@ namespace LANTEREX
                 nxt = nxt + 1;
                 // The MAC is kept aside and checked only after all fields are stored, so clsMem
                 // holds the parsed values even when this returns false.
-                stdMAC = TFields[nxt];
+                strMAC = TFields[nxt];
                 nxt = nxt + 1;
 
 
@@ -449,7 +449,7 @@ namespace LANTEREX
 
                 // Returns false if the MAC does not match, without changing the response code, so
                 // the caller must check the return value and not only VFI_RespCode.
-                if (!VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, stdMAC, strReqType))
+                if (!VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, strMAC, strReqType))
                 {
                     return functionReturnValue;
                 }

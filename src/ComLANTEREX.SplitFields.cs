@@ -344,7 +344,7 @@ namespace LANTEREX
 			{
 				int i;
 
-				string chipher = "";
+				string strCardNumExpiry = "";
 
 				try
 				{
@@ -352,9 +352,9 @@ namespace LANTEREX
 					VFI_RespCode = TFields[i]; i++;
 					VFI_RespMess = TFields[i]; i++;
 
-					chipher = InvTripleDES("", TFields[i], ByteToBytestr(SessionKey(VFI_TslNo))); i++;
+					strCardNumExpiry = InvTripleDES("", TFields[i], ByteToBytestr(SessionKey(VFI_TslNo))); i++;
 					// An empty decrypt result returns false without changing VFI_RespCode.
-					if (chipher == "")
+					if (strCardNumExpiry == "")
 					{
 						Trace("Dec Err ", VFI_TID);
 						return false;
@@ -362,17 +362,17 @@ namespace LANTEREX
 
 					// Trailing 'F' padding is dropped before the split. For example, "1234D2512FF"
 					// gives a card number of "1234" and an expiry of "2512".
-					chipher = chipher.TrimEnd('F');
+					strCardNumExpiry = strCardNumExpiry.TrimEnd('F');
 					// If there is no 'D', IndexOf gives -1 and Substring throws. That case ends in
 					// the catch with code "99".
-					int I = chipher.IndexOf("D");
-					VFI_CardNum = chipher.Substring(0, I);
-					VFI_Expiry = chipher.Substring(I + 1);
+					int iSeparator = strCardNumExpiry.IndexOf("D");
+					VFI_CardNum = strCardNumExpiry.Substring(0, iSeparator);
+					VFI_Expiry = strCardNumExpiry.Substring(iSeparator + 1);
 
 					VFI_CHName = TFields[i]; i++;
 					// The field after the cardholder name is kept only for the check below: it must
 					// equal the last four card digits.
-					chipher = TFields[i]; i++;
+					strCardNumExpiry = TFields[i]; i++;
 					VFI_MAC = TFields[i]; i++;
 
 					if (VFI_CardNum == "")
@@ -383,7 +383,7 @@ namespace LANTEREX
 
 					// A card number shorter than four characters makes this Substring throw, which
 					// is handled by the catch.
-					if (chipher != VFI_CardNum.Substring(VFI_CardNum.Length - 4, 4))
+					if (strCardNumExpiry != VFI_CardNum.Substring(VFI_CardNum.Length - 4, 4))
 						return false;
 
 					VFI_AddInfo1 = ""; VFI_AddInfo2 = ""; VFI_AddInfo3 = ""; VFI_AddInfo4 = ""; VFI_AddInfo5 = "";

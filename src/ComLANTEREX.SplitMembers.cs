@@ -13,68 +13,68 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitVoidData(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				clsMem.VFI_RespCode = TFields[index];
-				index++;
-				clsMem.VFI_RespMess = TFields[index];
-				index++;
-				clsMem.VFI_TransType = TFields[index];
-				index++;
-				clsMem.VFI_ECRRcptNum = TFields[index];
-				index++;
-				clsMem.VFI_Amount = TFields[index];
-				index++;
-				clsMem.VFI_CardNum = TFields[index];
-				index++;
-				clsMem.VFI_Expiry = TFields[index];
-				index++;
-				clsMem.VFI_CHName = TFields[index];
-				index++;
-				clsMem.VFI_MessNum = TFields[index];
-				index++;
-				clsMem.VFI_CardSchemeName = TFields[index];
-				index++;
-				clsMem.VFI_TransSource = TFields[index];
-				index++;
-				clsMem.VFI_AuthMode = TFields[index];
-				index++;
-				clsMem.VFI_CHVerification = TFields[index];
-				index++;
-				clsMem.VFI_ApprovalCode = TFields[index];
-				index++;
-				clsMem.VFI_DateTime = TFields[index];
-				index++;
-				clsMem.VFI_EMV_Label = TFields[index];
-				index++;
-				clsMem.VFI_EMV_AID = TFields[index];
-				index++;
-				clsMem.VFI_EMV_TVR = TFields[index];
-				index++;
-				clsMem.VFI_EMV_TSI = TFields[index];
-				index++;
-				clsMem.VFI_EMV_AC = TFields[index];
-				index++;
-				clsMem.VFI_AdditionalInfo = TFields[index];
-				index++;
-				clsMem.VFI_TID = TFields[index];
-				index++;
-				clsMem.VFI_Batch = TFields[index];
-				index++;
-				clsMem.VFI_MID = TFields[index];
-				index++;
-				clsMem.VFI_RetRefNo = TFields[index];
-				index++;
+				clsMem.VFI_RespCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RespMess = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TransType = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_ECRRcptNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Amount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CardNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Expiry = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CHName = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MessNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CardSchemeName = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TransSource = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_AuthMode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CHVerification = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_ApprovalCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DateTime = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_Label = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_AID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_TVR = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_TSI = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_AC = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_AdditionalInfo = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Batch = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RetRefNo = TFields[iIndex];
+				iIndex++;
 				// The MAC sits right after the retrieval reference number (field 26 when counted
 				// from 1). It is checked against the TID just read from the reply, but the
 				// date/time and sequence number come from what clsMem held before this reply. A
 				// failed check returns false without touching the response code.
-				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[index]))
+				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[iIndex]))
 				{
 					return false;
 				}
-				index++;
+				iIndex++;
 				// These optional fields are blanked first so that a short reply does not leave
 				// values from an earlier transaction in clsMem. The AddInfo and coupon fields are
 				// not blanked, so they keep earlier values when a reply omits them.
@@ -88,35 +88,35 @@ namespace LANTEREX
 				clsMem.VFI_CashAmount = "";
 				clsMem.VFI_EMV_CID = "";
 				// The 9 optional fields are read only when at least 10 remain. After the MAC,
-				// index is 27, so the reply needs 37 or more elements, and fields 27 to 35 are
+				// iIndex is 27, so the reply needs 37 or more elements, and fields 27 to 35 are
 				// taken.
-				if (TFields.Length > index + 9)
+				if (TFields.Length > iIndex + 9)
 				{
-					clsMem.VFI_ExchRate = TFields[index];
-					index++;
-					clsMem.VFI_PYCAmount = TFields[index];
-					index++;
-					clsMem.VFI_MarkUp = TFields[index];
-					index++;
-					clsMem.VFI_PYCCurr = TFields[index];
-					index++;
-					clsMem.VFI_PYCCurrName = TFields[index];
-					index++;
-					clsMem.VFI_OptOut = TFields[index];
-					index++;
-					clsMem.VFI_QPSVeps = TFields[index];
-					index++;
-					clsMem.VFI_CashAmount = TFields[index];
-					index++;
-					clsMem.VFI_EMV_CID = TFields[index];
-					index++;
+					clsMem.VFI_ExchRate = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCAmount = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_MarkUp = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCCurr = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCCurrName = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_OptOut = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_QPSVeps = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_CashAmount = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_EMV_CID = TFields[iIndex];
+					iIndex++;
 				}
 				// Each optional field from here on is read only if at least one more element
 				// follows it, so the final element of the reply is never stored.
-				if (TFields.Length > index + 1)
+				if (TFields.Length > iIndex + 1)
 				{
-					clsMem.VFI_CouponMessage = TFields[index];
-					index++;
+					clsMem.VFI_CouponMessage = TFields[iIndex];
+					iIndex++;
 					try
 					{
 						// The coupon text carries FieldFs where the message separator belongs; it
@@ -127,46 +127,46 @@ namespace LANTEREX
 					catch (Exception)
 					{
 					}
-					if (TFields.Length > index + 1)
+					if (TFields.Length > iIndex + 1)
 					{
-						clsMem.VFI_AddInfo1 = TFields[index];
-						index++;
-						if (TFields.Length > index + 1)
+						clsMem.VFI_AddInfo1 = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 1)
 						{
-							clsMem.VFI_AddInfo2 = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_AddInfo2 = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_AddInfo3 = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_AddInfo3 = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_AddInfo4 = TFields[index];
-									index++;
-									if (TFields.Length > index + 1)
+									clsMem.VFI_AddInfo4 = TFields[iIndex];
+									iIndex++;
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_AddInfo5 = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_AddInfo5 = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo6 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo6 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo7 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo7 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo8 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo8 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo9 = TFields[index];
-														index++;
-														if (TFields.Length > index + 1)
+														clsMem.VFI_AddInfo9 = TFields[iIndex];
+														iIndex++;
+														if (TFields.Length > iIndex + 1)
 														{
-															clsMem.VFI_AddInfo10 = TFields[index];
-															index++;
+															clsMem.VFI_AddInfo10 = TFields[iIndex];
+															iIndex++;
 														}
 													}
 												}
@@ -197,36 +197,36 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitSettleData(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				clsMem.VFI_RespCode = TFields[index];
-				index++;
-				clsMem.VFI_RespMess = TFields[index];
-				index++;
-				clsMem.VFI_DBCount = TFields[index];
-				index++;
-				clsMem.VFI_CRCount = TFields[index];
-				index++;
-				clsMem.VFI_DBAmount = TFields[index];
-				index++;
-				clsMem.VFI_CRAmount = TFields[index];
-				index++;
-				clsMem.VFI_TID = TFields[index];
-				index++;
-				clsMem.VFI_Batch = TFields[index];
-				index++;
-				clsMem.VFI_MID = TFields[index];
-				index++;
-				clsMem.VFI_RetRefNo = TFields[index];
-				index++;
+				clsMem.VFI_RespCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RespMess = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DBCount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CRCount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DBAmount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CRAmount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Batch = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RetRefNo = TFields[iIndex];
+				iIndex++;
 				// This uses the same MAC check as the void reply: the TID comes from this reply,
 				// and the date/time and sequence number come from the request state.
-				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[index]))
+				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[iIndex]))
 				{
 					return false;
 				}
-				index++;
+				iIndex++;
 				return true;
 			}
 			catch (Exception ex)
@@ -243,30 +243,30 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitReportData(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				clsMem.VFI_RespCode = TFields[index];
-				index++;
-				clsMem.VFI_RespMess = TFields[index];
-				index++;
-				clsMem.VFI_DBCount = TFields[index];
-				index++;
-				clsMem.VFI_CRCount = TFields[index];
-				index++;
-				clsMem.VFI_DBAmount = TFields[index];
-				index++;
-				clsMem.VFI_CRAmount = TFields[index];
-				index++;
-				clsMem.VFI_TID = TFields[index];
-				index++;
-				clsMem.VFI_Batch = TFields[index];
-				index++;
-				clsMem.VFI_MID = TFields[index];
-				index++;
-				clsMem.VFI_RetRefNo = TFields[index];
-				index++;
-				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[index]))
+				clsMem.VFI_RespCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RespMess = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DBCount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CRCount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DBAmount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CRAmount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Batch = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RetRefNo = TFields[iIndex];
+				iIndex++;
+				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[iIndex]))
 				{
 					return false;
 				}
@@ -288,18 +288,18 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitCardData(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			string cardNumExpiry = "";
 			try
 			{
-				clsMem.VFI_RespCode = TFields[index];
-				index++;
-				clsMem.VFI_RespMess = TFields[index];
-				index++;
+				clsMem.VFI_RespCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RespMess = TFields[iIndex];
+				iIndex++;
 				// An empty result from decryption is treated as a failure and traced, and the
 				// response code is left as the terminal sent it.
-				cardNumExpiry = this.InvTripleDES("", TFields[index], this.ByteToBytestr(this.SessionKey(clsMem.VFI_TslNo)));
-				index++;
+				cardNumExpiry = this.InvTripleDES("", TFields[iIndex], this.ByteToBytestr(this.SessionKey(clsMem.VFI_TslNo)));
+				iIndex++;
 				if (Operators.CompareString(cardNumExpiry, "", false) == 0)
 				{
 					this.Trace("Dec Err ", clsMem.VFI_TID);
@@ -317,13 +317,13 @@ namespace LANTEREX
 				int separator = cardNumExpiry.IndexOf("D");
 				clsMem.VFI_CardNum = cardNumExpiry.Substring(0, separator);
 				clsMem.VFI_Expiry = cardNumExpiry.Substring(separator + 1);
-				clsMem.VFI_CHName = TFields[index];
-				index++;
+				clsMem.VFI_CHName = TFields[iIndex];
+				iIndex++;
 				// The field after the cardholder name is kept in cardNumExpiry and must equal the
 				// last four digits of the card number below.
-				cardNumExpiry = TFields[index];
-				index++;
-				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[index]))
+				cardNumExpiry = TFields[iIndex];
+				iIndex++;
+				if (!this.VerifyMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo, TFields[iIndex]))
 				{
 					return false;
 				}
@@ -361,49 +361,49 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitDCCSelection(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				if (TFields.Length > index + 1)
+				if (TFields.Length > iIndex + 1)
 				{
-					clsMem.VFI_AddInfo1 = TFields[index];
-					index++;
-					if (TFields.Length > index + 1)
+					clsMem.VFI_AddInfo1 = TFields[iIndex];
+					iIndex++;
+					if (TFields.Length > iIndex + 1)
 					{
-						clsMem.VFI_AddInfo2 = TFields[index];
-						index++;
-						if (TFields.Length > index + 1)
+						clsMem.VFI_AddInfo2 = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 1)
 						{
-							clsMem.VFI_AddInfo3 = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_AddInfo3 = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_AddInfo4 = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_AddInfo4 = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_AddInfo5 = TFields[index];
-									index++;
-									if (TFields.Length > index + 1)
+									clsMem.VFI_AddInfo5 = TFields[iIndex];
+									iIndex++;
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_AddInfo6 = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_AddInfo6 = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo7 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo7 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo8 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo8 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo9 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo9 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo10 = TFields[index];
-														index++;
+														clsMem.VFI_AddInfo10 = TFields[iIndex];
+														iIndex++;
 													}
 												}
 											}
@@ -431,49 +431,49 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitEppSelection(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				if (TFields.Length > index + 1)
+				if (TFields.Length > iIndex + 1)
 				{
-					clsMem.VFI_AddInfo1 = TFields[index];
-					index++;
-					if (TFields.Length > index + 1)
+					clsMem.VFI_AddInfo1 = TFields[iIndex];
+					iIndex++;
+					if (TFields.Length > iIndex + 1)
 					{
-						clsMem.VFI_AddInfo2 = TFields[index];
-						index++;
-						if (TFields.Length > index + 1)
+						clsMem.VFI_AddInfo2 = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 1)
 						{
-							clsMem.VFI_AddInfo3 = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_AddInfo3 = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_AddInfo4 = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_AddInfo4 = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_AddInfo5 = TFields[index];
-									index++;
-									if (TFields.Length > index + 1)
+									clsMem.VFI_AddInfo5 = TFields[iIndex];
+									iIndex++;
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_AddInfo6 = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_AddInfo6 = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo7 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo7 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo8 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo8 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo9 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo9 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo10 = TFields[index];
-														index++;
+														clsMem.VFI_AddInfo10 = TFields[iIndex];
+														iIndex++;
 													}
 												}
 											}
@@ -501,49 +501,49 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitEppConfirm(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				if (TFields.Length > index + 1)
+				if (TFields.Length > iIndex + 1)
 				{
-					clsMem.VFI_AddInfo1 = TFields[index];
-					index++;
-					if (TFields.Length > index + 1)
+					clsMem.VFI_AddInfo1 = TFields[iIndex];
+					iIndex++;
+					if (TFields.Length > iIndex + 1)
 					{
-						clsMem.VFI_AddInfo2 = TFields[index];
-						index++;
-						if (TFields.Length > index + 1)
+						clsMem.VFI_AddInfo2 = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 1)
 						{
-							clsMem.VFI_AddInfo3 = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_AddInfo3 = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_AddInfo4 = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_AddInfo4 = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_AddInfo5 = TFields[index];
-									index++;
-									if (TFields.Length > index + 1)
+									clsMem.VFI_AddInfo5 = TFields[iIndex];
+									iIndex++;
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_AddInfo6 = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_AddInfo6 = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo7 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo7 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo8 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo8 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo9 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo9 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo10 = TFields[index];
-														index++;
+														clsMem.VFI_AddInfo10 = TFields[iIndex];
+														iIndex++;
 													}
 												}
 											}
@@ -571,49 +571,49 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitEppInvoiceNo(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				if (TFields.Length > index + 1)
+				if (TFields.Length > iIndex + 1)
 				{
-					clsMem.VFI_AddInfo1 = TFields[index];
-					index++;
-					if (TFields.Length > index + 1)
+					clsMem.VFI_AddInfo1 = TFields[iIndex];
+					iIndex++;
+					if (TFields.Length > iIndex + 1)
 					{
-						clsMem.VFI_AddInfo2 = TFields[index];
-						index++;
-						if (TFields.Length > index + 1)
+						clsMem.VFI_AddInfo2 = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 1)
 						{
-							clsMem.VFI_AddInfo3 = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_AddInfo3 = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_AddInfo4 = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_AddInfo4 = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_AddInfo5 = TFields[index];
-									index++;
-									if (TFields.Length > index + 1)
+									clsMem.VFI_AddInfo5 = TFields[iIndex];
+									iIndex++;
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_AddInfo6 = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_AddInfo6 = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo7 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo7 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo8 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo8 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo9 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo9 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo10 = TFields[index];
-														index++;
+														clsMem.VFI_AddInfo10 = TFields[iIndex];
+														iIndex++;
 													}
 												}
 											}
@@ -641,55 +641,55 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitReprint(string[] TFields, ref clsMembers clsMem)
 		{
-			int index = 1;
+			int iIndex = 1;
 			try
 			{
-				clsMem.VFI_RespCode = TFields[index];
-				index++;
-				clsMem.VFI_TransType = TFields[index];
-				index++;
-				clsMem.VFI_ECRRcptNum = TFields[index];
-				index++;
-				clsMem.VFI_Amount = TFields[index];
-				index++;
-				clsMem.VFI_CardNum = TFields[index];
-				index++;
-				clsMem.VFI_Expiry = TFields[index];
-				index++;
-				clsMem.VFI_CHName = TFields[index];
-				index++;
-				clsMem.VFI_MessNum = TFields[index];
-				index++;
-				clsMem.VFI_CardSchemeName = TFields[index];
-				index++;
-				clsMem.VFI_TransSource = TFields[index];
-				index++;
-				clsMem.VFI_AuthMode = TFields[index];
-				index++;
-				clsMem.VFI_CHVerification = TFields[index];
-				index++;
-				clsMem.VFI_ApprovalCode = TFields[index];
-				index++;
-				clsMem.VFI_DateTime = TFields[index];
-				index++;
-				clsMem.VFI_EMV_Label = TFields[index];
-				index++;
-				clsMem.VFI_EMV_AID = TFields[index];
-				index++;
-				clsMem.VFI_EMV_TVR = TFields[index];
-				index++;
-				clsMem.VFI_EMV_TSI = TFields[index];
-				index++;
-				clsMem.VFI_EMV_AC = TFields[index];
-				index++;
-				clsMem.VFI_TID = TFields[index];
-				index++;
-				clsMem.VFI_Batch = TFields[index];
-				index++;
-				clsMem.VFI_MID = TFields[index];
-				index++;
-				clsMem.VFI_RetRefNo = TFields[index];
-				index++;
+				clsMem.VFI_RespCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TransType = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_ECRRcptNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Amount = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CardNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Expiry = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CHName = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MessNum = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CardSchemeName = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TransSource = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_AuthMode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_CHVerification = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_ApprovalCode = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_DateTime = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_Label = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_AID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_TVR = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_TSI = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_EMV_AC = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_TID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_Batch = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_MID = TFields[iIndex];
+				iIndex++;
+				clsMem.VFI_RetRefNo = TFields[iIndex];
+				iIndex++;
 				// The conversion and instalment fields are blanked so that a short reprint reply
 				// leaves no earlier values behind.
 				clsMem.VFI_ExchRate = "";
@@ -703,50 +703,50 @@ namespace LANTEREX
 				clsMem.VFI_EMV_CID = "";
 				clsMem.VFI_Epp_Tenor = "";
 				clsMem.VFI_Epp_Invoice = "";
-				// After the retrieval reference number, index is 24. The 9 optional fields need at
+				// After the retrieval reference number, iIndex is 24. The 9 optional fields need at
 				// least 34 elements.
-				if (TFields.Length > index + 9)
+				if (TFields.Length > iIndex + 9)
 				{
-					clsMem.VFI_ExchRate = TFields[index];
-					index++;
-					clsMem.VFI_PYCAmount = TFields[index];
-					index++;
-					clsMem.VFI_MarkUp = TFields[index];
-					index++;
-					clsMem.VFI_PYCCurr = TFields[index];
-					index++;
-					clsMem.VFI_PYCCurrName = TFields[index];
-					index++;
-					clsMem.VFI_OptOut = TFields[index];
-					index++;
-					clsMem.VFI_QPSVeps = TFields[index];
-					index++;
-					clsMem.VFI_CashAmount = TFields[index];
-					index++;
-					clsMem.VFI_EMV_CID = TFields[index];
-					index++;
+					clsMem.VFI_ExchRate = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCAmount = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_MarkUp = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCCurr = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_PYCCurrName = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_OptOut = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_QPSVeps = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_CashAmount = TFields[iIndex];
+					iIndex++;
+					clsMem.VFI_EMV_CID = TFields[iIndex];
+					iIndex++;
 					// The instalment pair and then the loyalty pair are each read only when at
 					// least three elements remain, so one element is always left after each pair.
-					if (TFields.Length > index + 2)
+					if (TFields.Length > iIndex + 2)
 					{
-						clsMem.VFI_Epp_Tenor = TFields[index];
-						index++;
-						clsMem.VFI_Epp_Invoice = TFields[index];
-						index++;
-						if (TFields.Length > index + 2)
+						clsMem.VFI_Epp_Tenor = TFields[iIndex];
+						iIndex++;
+						clsMem.VFI_Epp_Invoice = TFields[iIndex];
+						iIndex++;
+						if (TFields.Length > iIndex + 2)
 						{
-							clsMem.VFI_Loyalty = TFields[index];
-							index++;
-							clsMem.VFI_RedeemedAmount = TFields[index];
-							index++;
-							if (TFields.Length > index + 1)
+							clsMem.VFI_Loyalty = TFields[iIndex];
+							iIndex++;
+							clsMem.VFI_RedeemedAmount = TFields[iIndex];
+							iIndex++;
+							if (TFields.Length > iIndex + 1)
 							{
-								clsMem.VFI_VoidFlag = TFields[index];
-								index++;
-								if (TFields.Length > index + 1)
+								clsMem.VFI_VoidFlag = TFields[iIndex];
+								iIndex++;
+								if (TFields.Length > iIndex + 1)
 								{
-									clsMem.VFI_CouponMessage = TFields[index];
-									index++;
+									clsMem.VFI_CouponMessage = TFields[iIndex];
+									iIndex++;
 									try
 									{
 										clsMem.VFI_CouponMessage = clsMem.VFI_CouponMessage.Replace(this.FieldFs, this.MessageFs);
@@ -754,50 +754,50 @@ namespace LANTEREX
 									catch (Exception)
 									{
 									}
-									if (TFields.Length > index + 1)
+									if (TFields.Length > iIndex + 1)
 									{
-										clsMem.VFI_QRVoucherNo = TFields[index];
-										index++;
-										if (TFields.Length > index + 1)
+										clsMem.VFI_QRVoucherNo = TFields[iIndex];
+										iIndex++;
+										if (TFields.Length > iIndex + 1)
 										{
-											clsMem.VFI_AddInfo1 = TFields[index];
-											index++;
-											if (TFields.Length > index + 1)
+											clsMem.VFI_AddInfo1 = TFields[iIndex];
+											iIndex++;
+											if (TFields.Length > iIndex + 1)
 											{
-												clsMem.VFI_AddInfo2 = TFields[index];
-												index++;
-												if (TFields.Length > index + 1)
+												clsMem.VFI_AddInfo2 = TFields[iIndex];
+												iIndex++;
+												if (TFields.Length > iIndex + 1)
 												{
-													clsMem.VFI_AddInfo3 = TFields[index];
-													index++;
-													if (TFields.Length > index + 1)
+													clsMem.VFI_AddInfo3 = TFields[iIndex];
+													iIndex++;
+													if (TFields.Length > iIndex + 1)
 													{
-														clsMem.VFI_AddInfo4 = TFields[index];
-														index++;
-														if (TFields.Length > index + 1)
+														clsMem.VFI_AddInfo4 = TFields[iIndex];
+														iIndex++;
+														if (TFields.Length > iIndex + 1)
 														{
-															clsMem.VFI_AddInfo5 = TFields[index];
-															index++;
-															if (TFields.Length > index + 1)
+															clsMem.VFI_AddInfo5 = TFields[iIndex];
+															iIndex++;
+															if (TFields.Length > iIndex + 1)
 															{
-																clsMem.VFI_AddInfo6 = TFields[index];
-																index++;
-																if (TFields.Length > index + 1)
+																clsMem.VFI_AddInfo6 = TFields[iIndex];
+																iIndex++;
+																if (TFields.Length > iIndex + 1)
 																{
-																	clsMem.VFI_AddInfo7 = TFields[index];
-																	index++;
-																	if (TFields.Length > index + 1)
+																	clsMem.VFI_AddInfo7 = TFields[iIndex];
+																	iIndex++;
+																	if (TFields.Length > iIndex + 1)
 																	{
-																		clsMem.VFI_AddInfo8 = TFields[index];
-																		index++;
-																		if (TFields.Length > index + 1)
+																		clsMem.VFI_AddInfo8 = TFields[iIndex];
+																		iIndex++;
+																		if (TFields.Length > iIndex + 1)
 																		{
-																			clsMem.VFI_AddInfo9 = TFields[index];
-																			index++;
-																			if (TFields.Length > index + 1)
+																			clsMem.VFI_AddInfo9 = TFields[iIndex];
+																			iIndex++;
+																			if (TFields.Length > iIndex + 1)
 																			{
-																				clsMem.VFI_AddInfo10 = TFields[index];
-																				index++;
+																				clsMem.VFI_AddInfo10 = TFields[iIndex];
+																				iIndex++;
 																			}
 																		}
 																	}

@@ -849,15 +849,14 @@ namespace LANTEREX
 		/// </summary>
 		private bool SplitImdRpt(ref Socket Tcp_Socket, string strData, string strSeqType, ref clsMembers clsMem)
 		{
-			bool result = false;
+			bool flgAckSent = false;
 			try
 			{
 				clsMem.VFI_XmlRespData = clsMem.VFI_XmlRespData + strData;
 				string request = "I05" + Conversions.ToString(this.MessageFs) + "00" + Conversions.ToString(this.MessageFs);
 				// A failed send is reported as "Z7" "Send Error" so the caller can tell it apart
 				// from parse errors. The appended report data is kept either way.
-				bool flag = !this.SendReqPkt(ref Tcp_Socket, request, ref clsMem, false);
-				if (flag)
+				if (!this.SendReqPkt(ref Tcp_Socket, request, ref clsMem, false))
 				{
 					clsMem.VFI_RespCode = "Z7";
 					clsMem.VFI_RespMess = "Send Error";
@@ -865,7 +864,7 @@ namespace LANTEREX
 				}
 				else
 				{
-					result = true;
+					flgAckSent = true;
 				}
 			}
 			catch (Exception ex)
@@ -874,7 +873,7 @@ namespace LANTEREX
 				// returns false.
 				this.Trace("ImdRpt error:" + ex.Message, clsMem.VFI_TID);
 			}
-			return result;
+			return flgAckSent;
 		}
 	}
 }

@@ -742,7 +742,7 @@ namespace LANTEREX
 
 					// Each chunk is acknowledged with an I05 packet so that the terminal sends the
 					// next one.
-					reqpacket = "I05" + Convert.ToString(MessageFs) + "00" + Convert.ToString(MessageFs);
+					reqpacket = MsgType.CVFI_Imd_RptFile + Convert.ToString(MessageFs) + "00" + Convert.ToString(MessageFs);
 					if (!SendReqPkt(ref Serial_port, reqpacket, ref clsMem, false))
 					{
 						// Z7 marks a failed acknowledgement. The chunk that was already appended
@@ -777,7 +777,7 @@ namespace LANTEREX
 					// concurrent callers would share one buffer.
 					VFI_XmlRespData += strData;
 
-					reqpacket = "I05" + Convert.ToString(MessageFs) + "00" + Convert.ToString(MessageFs);
+					reqpacket = MsgType.CVFI_Imd_RptFile + Convert.ToString(MessageFs) + "00" + Convert.ToString(MessageFs);
 					if (!SendReqPkt(ref Serial_port, reqpacket, false))
 					{
 						VFI_RespCode = "Z7";

@@ -853,7 +853,7 @@ namespace LANTEREX
 			try
 			{
 				clsMem.VFI_XmlRespData = clsMem.VFI_XmlRespData + strData;
-				string request = "I05" + Conversions.ToString(this.MessageFs) + "00" + Conversions.ToString(this.MessageFs);
+				string request = MsgType.CVFI_Imd_RptFile + Conversions.ToString(this.MessageFs) + "00" + Conversions.ToString(this.MessageFs);
 				// A failed send is reported as "Z7" "Send Error" so the caller can tell it apart
 				// from parse errors. The appended report data is kept either way.
 				if (!this.SendReqPkt(ref Tcp_Socket, request, ref clsMem, false))

@@ -200,15 +200,15 @@ namespace LANTEREX
         /// </summary>
         private static readonly Dictionary<string, string> XmlFields = new Dictionary<string, string>
         {
-            { "02", XmlCardFields + "Epp_Tenor Epp_Invoice RedeemedPoints RedeemedAmount CouponMessage PaybyMerchantOrderNo PaybyOrderNo" + XmlAddInfo },
-            { "11", XmlCardFields + "Epp_Tenor Epp_Invoice RedeemedPoints RedeemedAmount CouponMessage PaybyMerchantOrderNo PaybyOrderNo" + XmlAddInfo },
-            { "03", XmlCardFields + "CouponMessage VASRefId" + XmlAddInfo },
-            { "21", XmlCardFields + "Epp_Tenor Epp_Invoice Loyalty RedeemedAmount VoidFlag CouponMessage QRVoucherNo" + XmlAddInfo },
-            { "04", XmlTotalsFields + XmlAddInfo },
-            { "05", XmlTotalsFields + XmlAddInfo },
-            { "20", "RespCode RespMess" + XmlAddInfo },
-            { "22", "RespCode RespMess TID MID" + XmlAddInfo },
-            { "23", "RespCode RespMess MID TID MerchantName PTID TslNo POSApplicationVersion Batch DateTime AdditionalInfo" + XmlAddInfo + " AddInfo11 AddInfo12 AddInfo13 AddInfo14" },
+            { MsgType.CVFI_GetAuth, XmlCardFields + "Epp_Tenor Epp_Invoice RedeemedPoints RedeemedAmount CouponMessage PaybyMerchantOrderNo PaybyOrderNo" + XmlAddInfo },
+            { MsgType.CVFI_TxnStatus, XmlCardFields + "Epp_Tenor Epp_Invoice RedeemedPoints RedeemedAmount CouponMessage PaybyMerchantOrderNo PaybyOrderNo" + XmlAddInfo },
+            { MsgType.CVFI_VoidTrans, XmlCardFields + "CouponMessage VASRefId" + XmlAddInfo },
+            { MsgType.CVFI_Reprint, XmlCardFields + "Epp_Tenor Epp_Invoice Loyalty RedeemedAmount VoidFlag CouponMessage QRVoucherNo" + XmlAddInfo },
+            { MsgType.CVFI_Settle, XmlTotalsFields + XmlAddInfo },
+            { MsgType.CVFI_Report, XmlTotalsFields + XmlAddInfo },
+            { MsgType.CVFI_KeyLogOn, "RespCode RespMess" + XmlAddInfo },
+            { MsgType.CVFI_GetTidMid, "RespCode RespMess TID MID" + XmlAddInfo },
+            { MsgType.CVFI_TerminalInfo, "RespCode RespMess MID TID MerchantName PTID TslNo POSApplicationVersion Batch DateTime AdditionalInfo" + XmlAddInfo + " AddInfo11 AddInfo12 AddInfo13 AddInfo14" },
         };
 
         /// <summary>
@@ -218,7 +218,7 @@ namespace LANTEREX
         internal string GenerateXml(string[] TFields, int start, string strMsgType)
         {
             string strExtra = RawXml(TFields, start, strMsgType);
-            if (strMsgType == "02" || strMsgType == "11" || strMsgType == "21")
+            if (strMsgType == MsgType.CVFI_GetAuth || strMsgType == MsgType.CVFI_TxnStatus || strMsgType == MsgType.CVFI_Reprint)
             {
                 chkIsEPP();
                 strExtra = Dcc_Epp_Res();
@@ -229,7 +229,7 @@ namespace LANTEREX
         internal string GenerateXml(clsMembers clsMem, string[] TFields, int start, string strMsgType)
         {
             string strExtra = RawXml(TFields, start, strMsgType);
-            if (strMsgType == "02" || strMsgType == "11" || strMsgType == "21")
+            if (strMsgType == MsgType.CVFI_GetAuth || strMsgType == MsgType.CVFI_TxnStatus || strMsgType == MsgType.CVFI_Reprint)
             {
                 chkIsEPP(ref clsMem);
                 strExtra = Dcc_Epp_Res(clsMem);

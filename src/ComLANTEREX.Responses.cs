@@ -270,13 +270,13 @@ namespace LANTEREX
         /// </summary>
         private static string RawXml(string[] TFields, int start, string strMsgType)
         {
-            string ret = "";
+            string strRawXml = "";
             if (TFields != null && strMsgType.StartsWith("I"))
             {
                 for (int i = start; i < TFields.Length - 1 && i - start < 10; i++)
-                    ret = ret + " <AddInfo" + (i - start + 1) + ">" + SecurityElement.Escape(TFields[i]) + "</AddInfo" + (i - start + 1) + ">";
+                    strRawXml = strRawXml + " <AddInfo" + (i - start + 1) + ">" + SecurityElement.Escape(TFields[i]) + "</AddInfo" + (i - start + 1) + ">";
             }
-            return ret;
+            return strRawXml;
         }
 
         /// <summary>

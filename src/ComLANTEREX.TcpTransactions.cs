@@ -221,12 +221,12 @@ namespace LANTEREX
         {
             // The transaction code comes from the shared constant, not a literal like the other
             // requests.
-            string TrnCode = CVFI_Imd_RptType2;
+            string strMsgType = CVFI_Imd_RptType2;
 
 
-            System.Net.Sockets.TcpClient Sckt = null;
-            System.Net.Sockets.Socket NetStream = null;
-            bool flgINSTAXN = false;
+            System.Net.Sockets.TcpClient objClient = null;
+            System.Net.Sockets.Socket objSock = null;
+            bool flgClient = false;
 
             try
             {
@@ -401,7 +401,7 @@ namespace LANTEREX
 
                 // On a failed connect nothing is sent, but control still falls through to
                 // TCP_Close.
-                if (!GetSocket(ref clsMem, ref NetStream, ref Sckt, ref flgINSTAXN))
+                if (!GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
                 {
                     Trace("TCP_GetAuth Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                 }
@@ -411,12 +411,12 @@ namespace LANTEREX
                     // "03051407".
                     clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                    if (TCP_InitTrans(ref NetStream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
                         // The "{0}" is left as literal text in the packet string; this method does
                         // not fill it. Field order is positional, so adding or moving a field
                         // shifts every later field.
-                        PkdReq = TrnCode + "," + clsMem.VFI_TransType.PadLeft(2, '0') + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + 
+                        PkdReq = strMsgType + "," + clsMem.VFI_TransType.PadLeft(2, '0') + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + 
                             clsMem.VFI_TID + "," + VFI_PreauthComplTipAmount + "," + clsMem.VFI_OrgionalRcptNum + ",{0}," + clsMem.VFI_RetRefNo + "," +
                             clsMem.VFI_VoucherNo + "," + clsMem.VFI_Surcharge + ",";
 
@@ -431,12 +431,12 @@ namespace LANTEREX
                                 clsMem.VFI_AddInInfo5 + ",";
                         }
 
-                        if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
+                        if (!SendReqPkt(ref objSock, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_GetAuth Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
-                        else if (!ResPktProcess(ref NetStream, TrnCode, Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("TCP_GetAuth process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -450,7 +450,7 @@ namespace LANTEREX
 
                 // Close runs on every path that reaches here. Result ends true only when the reply
                 // was processed and TCP_Close succeeds.
-                if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
+                if (!TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
                 {
                     Trace("TCP_GetAuth disconnect Error.", clsMem.VFI_TID);
                     clsMem.Result = false;
@@ -477,12 +477,12 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_VoidTrans(clsMembers clsMem, bool flgXml)
         {
-            string TrnCode = "03";
+            string strMsgType = "03";
             // This TcpClient is created up front, but GetSocket receives it by ref and may replace
             // it.
-            System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
-            System.Net.Sockets.Socket NetStream = null;
-            bool flgINSTAXN = false;
+            System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
+            System.Net.Sockets.Socket objSock = null;
+            bool flgClient = false;
 
             try
             {
@@ -560,7 +560,7 @@ namespace LANTEREX
                 }
 
                 #endregion
-                if (!GetSocket(ref clsMem, ref NetStream, ref Sckt, ref flgINSTAXN))
+                if (!GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
                 {
                     Trace("TCP_VoidTrans Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                 }
@@ -568,19 +568,19 @@ namespace LANTEREX
                 {
                     clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                    if (TCP_InitTrans(ref NetStream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
                         // Packet order is code, ECR receipt, amount, void receipt, terminal id,
                         // "{0}", then opt-out.
-                        PkdReq = TrnCode + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_VoidReceiptNum + "," + clsMem.VFI_TID +
+                        PkdReq = strMsgType + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_VoidReceiptNum + "," + clsMem.VFI_TID +
                             ",{0}," + clsMem.VFI_OptOut + ",";
 
-                        if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
+                        if (!SendReqPkt(ref objSock, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_VoidTrans Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
-                        else if (!ResPktProcess(ref NetStream, TrnCode, Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("TCP_VoidTrans process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -592,7 +592,7 @@ namespace LANTEREX
                     }
                 }
 
-                if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
+                if (!TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
                 {
                     Trace("TCP_VoidTrans disconnect Error.", clsMem.VFI_TID);
                     clsMem.Result = false;
@@ -617,10 +617,10 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_Settle(clsMembers clsMem, bool flgXml)
         {
-            string TrnCode = "04";
-            System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
-            System.Net.Sockets.Socket NetStream = null;
-            bool flgINSTAXN = false;
+            string strMsgType = "04";
+            System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
+            System.Net.Sockets.Socket objSock = null;
+            bool flgClient = false;
 
             try
             {
@@ -668,7 +668,7 @@ namespace LANTEREX
                 }
                 #endregion
 
-                if (!GetSocket(ref clsMem, ref NetStream, ref Sckt, ref flgINSTAXN))
+                if (!GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
                 {
                     Trace("TCP_Settle Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                 }
@@ -676,16 +676,16 @@ namespace LANTEREX
                 {
                     clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                    if (TCP_InitTrans(ref NetStream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
-                        PkdReq = TrnCode + "," + clsMem.VFI_TID + "," + "{0}" + ",";
+                        PkdReq = strMsgType + "," + clsMem.VFI_TID + "," + "{0}" + ",";
 
-                        if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
+                        if (!SendReqPkt(ref objSock, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_Settle Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
-                        else if (!ResPktProcess(ref NetStream, TrnCode, Settings.UploadTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(ref objSock, strMsgType, Settings.UploadTimeout, ref clsMem, flgXml))
                         {
                             Trace("TCP_Settle process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -697,7 +697,7 @@ namespace LANTEREX
                     }
                 }
 
-                if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
+                if (!TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
                 {
                     Trace("TCP_Settle Disconnect Err", clsMem.VFI_TID);
                     clsMem.Result = false;
@@ -722,10 +722,10 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_Report(clsMembers clsMem, bool flgXml)
         {
-            string TrnCode = "05";
-            System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
-            System.Net.Sockets.Socket NetStream = null;
-            bool flgINSTAXN = false;
+            string strMsgType = "05";
+            System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
+            System.Net.Sockets.Socket objSock = null;
+            bool flgClient = false;
 
             try
             {
@@ -796,7 +796,7 @@ namespace LANTEREX
                 }
                 #endregion
 
-                if (!GetSocket(ref clsMem, ref NetStream, ref Sckt, ref flgINSTAXN))
+                if (!GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
                 {
                     Trace("TCP_Report Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                 }
@@ -804,16 +804,16 @@ namespace LANTEREX
                 {
                     clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                    if (TCP_InitTrans(ref NetStream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
-                        PkdReq = TrnCode + "," + clsMem.VFI_TID + "," + clsMem.VFI_ReportType + "," + "{0}" + ",";
+                        PkdReq = strMsgType + "," + clsMem.VFI_TID + "," + clsMem.VFI_ReportType + "," + "{0}" + ",";
 
                         // A send failure here only traces; Result stays false.
-                        if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
+                        if (!SendReqPkt(ref objSock, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_Report Exchange pos error.", clsMem.VFI_TID);
                         }
-                        else if (!ResPktProcess(ref NetStream, TrnCode, Settings.UploadTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(ref objSock, strMsgType, Settings.UploadTimeout, ref clsMem, flgXml))
                         {
                             Trace("TCP_Report process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -825,7 +825,7 @@ namespace LANTEREX
                     }
                 }
 
-                if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
+                if (!TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
                 {
                     Trace("TCP_Report Disconnect Err", clsMem.VFI_TID);
                     clsMem.Result = false;
@@ -851,10 +851,10 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_TxnStatus(clsMembers clsMem, bool flgXml)
         {
-            string TrnCode = "11";
-            System.Net.Sockets.TcpClient Sckt = new System.Net.Sockets.TcpClient();
-            System.Net.Sockets.Socket NetStream = null;
-            bool flgINSTAXN = false;
+            string strMsgType = "11";
+            System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
+            System.Net.Sockets.Socket objSock = null;
+            bool flgClient = false;
 
             try
             {
@@ -892,7 +892,7 @@ namespace LANTEREX
                     }
                 }
 
-                if (!GetSocket(ref clsMem, ref NetStream, ref Sckt, ref flgINSTAXN))
+                if (!GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
                 {
                     Trace("TCP_TxnStatus Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                 }
@@ -900,17 +900,17 @@ namespace LANTEREX
                 {
                     clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 
-                    if (TCP_InitTrans(ref NetStream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
                         // The terminal id is not part of this packet; it is used only for tracing.
-                        PkdReq = TrnCode + "," + clsMem.VFI_ECRRcptNum + "," + "{0}" + ",";
+                        PkdReq = strMsgType + "," + clsMem.VFI_ECRRcptNum + "," + "{0}" + ",";
 
-                        if (!SendReqPkt(ref NetStream, PkdReq, ref clsMem, Settings.Delay))
+                        if (!SendReqPkt(ref objSock, PkdReq, ref clsMem, Settings.Delay))
                         {
                             Trace("TCP_TxnStatus Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
-                        else if (!ResPktProcess(ref NetStream, TrnCode, Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("TCP_TxnStatus process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -922,7 +922,7 @@ namespace LANTEREX
                     }
                 }
 
-                if (!TCP_Close(ref Sckt, ref NetStream, ref clsMem, flgINSTAXN))
+                if (!TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
                 {
                     Trace("TCP_TxnStatus Disconnect Err", clsMem.VFI_TID);
                     clsMem.Result = false;

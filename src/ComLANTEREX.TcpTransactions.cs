@@ -219,9 +219,7 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_GetAuth(clsMembers clsMem, bool flgXml)
         {
-            // The transaction code comes from the shared constant, not a literal like the other
-            // requests.
-            string strMsgType = CVFI_Imd_RptType2;
+            string strMsgType = MsgType.CVFI_GetAuth;
 
 
             System.Net.Sockets.TcpClient objClient = null;
@@ -477,7 +475,7 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_VoidTrans(clsMembers clsMem, bool flgXml)
         {
-            string strMsgType = "03";
+            string strMsgType = MsgType.CVFI_VoidTrans;
             // This TcpClient is created up front, but GetSocket receives it by ref and may replace
             // it.
             System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
@@ -617,7 +615,7 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_Settle(clsMembers clsMem, bool flgXml)
         {
-            string strMsgType = "04";
+            string strMsgType = MsgType.CVFI_Settle;
             System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
             System.Net.Sockets.Socket objSock = null;
             bool flgClient = false;
@@ -722,7 +720,7 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_Report(clsMembers clsMem, bool flgXml)
         {
-            string strMsgType = "05";
+            string strMsgType = MsgType.CVFI_Report;
             System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
             System.Net.Sockets.Socket objSock = null;
             bool flgClient = false;
@@ -851,7 +849,7 @@ namespace LANTEREX
         /// </summary>
         clsMembers TCP_TxnStatus(clsMembers clsMem, bool flgXml)
         {
-            string strMsgType = "11";
+            string strMsgType = MsgType.CVFI_TxnStatus;
             System.Net.Sockets.TcpClient objClient = new System.Net.Sockets.TcpClient();
             System.Net.Sockets.Socket objSock = null;
             bool flgClient = false;

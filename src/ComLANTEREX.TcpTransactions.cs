@@ -279,7 +279,7 @@ namespace LANTEREX
                 // and ends in the outer catch with code 99. The non-short-circuit | evaluates both
                 // sides.
                 if (Convert.ToInt32(clsMem.VFI_TransType) < Convert.ToInt32("01") |
-                  Convert.ToInt32(clsMem.VFI_TransType) > Convert.ToInt32("14"))
+                  Convert.ToInt32(clsMem.VFI_TransType) > TxnType.Len)
                 {
                     clsMem.VFI_RespCode = "Z1";
                     clsMem.VFI_RespMess = "Invalid Trans Type";
@@ -320,12 +320,12 @@ namespace LANTEREX
                 // The sixth packet field depends on the type. Type 4 sends the preauth completion
                 // amount, types 5 and 6 send the tip amount, and every other type sends
                 // VFI_CompAmount.
-                if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32("04"))
+                if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32(TxnType.AuthComp))
                 {
                     VFI_PreauthComplTipAmount = clsMem.VFI_PreauthComplAmount;
                 }
-                else if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32("06") |
-                    Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32("05"))
+                else if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32(TxnType.TipComp) |
+                    Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32(TxnType.Tip))
                 {
                     VFI_PreauthComplTipAmount = clsMem.VFI_TIPAmount;
                 }
@@ -341,8 +341,8 @@ namespace LANTEREX
                     clsMem.VFI_OrgionalRcptNum = "00";
                 }
 
-                if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32("04") |
-                    Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32("06"))
+                if (Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32(TxnType.AuthComp) |
+                    Convert.ToInt32(clsMem.VFI_TransType) == Convert.ToInt32(TxnType.TipComp))
                 {
                     if (string.IsNullOrEmpty(VFI_PreauthComplTipAmount))
                     {
@@ -391,7 +391,7 @@ namespace LANTEREX
 
                 //surcharge for instatxn
 
-                if ("11" == clsMem.VFI_TransType)
+                if (TxnType.VASReedem == clsMem.VFI_TransType)
                 {
                     clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
                 }

@@ -15,9 +15,9 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_TxnCancel(clsMembers clsMem)
 		{
-			string text = "12";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
+			string strMsgType = "12";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
 			try
 			{
 				// flgCancel stays true only while this method runs. The catch below swallows every
@@ -27,8 +27,8 @@ namespace LANTEREX
 				this.Trace("TCP_TxnCancel Starts", clsMem.VFI_TID);
 				// Looks up the open connection by terminal ID. If no sale is connected, the method
 				// reports Z9 and sends nothing.
-				bool flag = !this.GetLiveSocket(clsMem.VFI_TID, ref mTSock);
-				if (flag)
+				bool flgNoLiveSocket = !this.GetLiveSocket(clsMem.VFI_TID, ref objSock);
+				if (flgNoLiveSocket)
 				{
 					clsMem.VFI_RespCode = "Z9";
 					clsMem.VFI_RespMess = "Terminal not Connected";
@@ -40,9 +40,9 @@ namespace LANTEREX
 					// The request is code 12, then the ECR receipt number, then a {0} slot, all
 					// joined by commas. The {0} is handed to SendReqPkt unfilled, so it must stay
 					// in the string.
-					string prefixStr = text + "," + clsMem.VFI_ECRRcptNum + ",{0},";
-					bool flag2 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-					if (flag2)
+					string prefixStr = strMsgType + "," + clsMem.VFI_ECRRcptNum + ",{0},";
+					bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+					if (flgSendErr)
 					{
 						clsMem.VFI_RespCode = "Z7";
 						clsMem.VFI_RespMess = "Send Error";
@@ -81,9 +81,9 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_Status(clsMembers clsMem)
 		{
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -91,15 +91,15 @@ namespace LANTEREX
 				this.Trace("TCP_TermStatus1 Starts", clsMem.VFI_TID);
 				// If this fails, GetSocket is expected to have filled the response code and
 				// message itself, because nothing is set here.
-				bool flag = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-				if (flag)
+				bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+				if (flgNoSocket)
 				{
 					this.Trace("TCP_TermStatus1 Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 				}
 				else
 				{
-					bool flag2 = !this.chkConnection(ref mTSock, clsMem.VFI_TID);
-					if (flag2)
+					bool flgNotConnected = !this.chkConnection(ref objSock, clsMem.VFI_TID);
+					if (flgNotConnected)
 					{
 						clsMem.VFI_RespCode = "99";
 						clsMem.VFI_RespMess = "Terminal not Connected";
@@ -113,11 +113,11 @@ namespace LANTEREX
 						clsMem.Result = true;
 					}
 				}
-				// Runs on every path that reaches it, including a failed connect. flgLiveEnv from
+				// Runs on every path that reaches it, including a failed connect. flgClient from
 				// GetSocket tells TCP_Close how to treat the connection. Result is true only when
 				// the link check passed and the close succeeds.
-				bool flag3 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-				if (flag3)
+				bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+				if (flgCloseErr)
 				{
 					this.Trace("TCP_TermStatus1 Disconnect Err", clsMem.VFI_TID);
 					clsMem.Result = false;
@@ -148,10 +148,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_KeyLogOn(clsMembers clsMem, bool flgXml)
 		{
-			string text = "20";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "20";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -171,11 +171,11 @@ namespace LANTEREX
 				{
 					// Settings are loaded once per instance. flgSysConfig is set only after a
 					// successful load, so a failed load is tried again on the next call.
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -190,17 +190,17 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_POSLogOn Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
 					else
 					{
 						// The request is the code, then a {0} slot that SendReqPkt receives as is.
-						string prefixStr = text + ",{0},";
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						string prefixStr = strMsgType + ",{0},";
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -211,8 +211,8 @@ namespace LANTEREX
 						{
 							// The same code text is passed so the reply can be matched to the
 							// request. flgXml decides how ResPktProcess handles the reply.
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_POSLogOn process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -225,8 +225,8 @@ namespace LANTEREX
 					}
 					// Result is true only when the reply was processed and the close succeeds. A
 					// send error (Z7) or a failed reply leaves it false.
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_POSLogOn Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -255,10 +255,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetTidMid(clsMembers clsMem)
 		{
-			string text = "22";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "22";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -274,11 +274,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -291,17 +291,17 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_GetTidMid Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
 					else
 					{
 						// The request is just the code followed by a comma, for example 22,.
-						string prefixStr = text + ",";
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						string prefixStr = strMsgType + ",";
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -310,8 +310,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_GetTidMid process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -322,8 +322,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_GetTidMid Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -351,10 +351,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetReprint(clsMembers clsMem, bool flgXml)
 		{
-			string text = "21";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "21";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -370,11 +370,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -387,8 +387,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_GetReprint Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -396,9 +396,9 @@ namespace LANTEREX
 					{
 						// The request is the code, then the original receipt number, each followed
 						// by a comma. There is no {0} slot.
-						string prefixStr = text + "," + clsMem.VFI_OrgionalRcptNum + ",";
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						string prefixStr = strMsgType + "," + clsMem.VFI_OrgionalRcptNum + ",";
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -407,8 +407,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_GetReprint process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -419,8 +419,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_GetReprint Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -449,10 +449,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_SelectDCCOffer(clsMembers clsMem, bool flgXml)
 		{
-			string text = "I01";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "I01";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -471,11 +471,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -488,8 +488,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_SetSelectedDCCOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -500,7 +500,7 @@ namespace LANTEREX
 						// separators, so each field stays in its position.
 						string text2 = string.Concat(new string[]
 						{
-							text,
+							strMsgType,
 							this.MessageFs.ToString(),
 							clsMem.VFI_AddInInfo1,
 							this.MessageFs.ToString(),
@@ -508,8 +508,8 @@ namespace LANTEREX
 							this.MessageFs.ToString()
 						});
 						string prefixStr = text2;
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -518,8 +518,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_SetSelectedDCCOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -530,8 +530,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_SetSelectedDCCOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -560,10 +560,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_SelectEPPOffer(clsMembers clsMem, bool flgXml)
 		{
-			string text = "I02";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "I02";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -579,11 +579,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -596,8 +596,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -605,7 +605,7 @@ namespace LANTEREX
 					{
 						string text2 = string.Concat(new string[]
 						{
-							text,
+							strMsgType,
 							this.MessageFs.ToString(),
 							clsMem.VFI_AddInInfo1,
 							this.MessageFs.ToString(),
@@ -613,8 +613,8 @@ namespace LANTEREX
 							this.MessageFs.ToString()
 						});
 						string prefixStr = text2;
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -623,8 +623,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -635,8 +635,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -666,10 +666,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
 		{
-			string text = "I03";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "I03";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -686,11 +686,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -703,8 +703,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -712,7 +712,7 @@ namespace LANTEREX
 					{
 						string text2 = string.Concat(new string[]
 						{
-							text,
+							strMsgType,
 							this.MessageFs.ToString(),
 							clsMem.VFI_AddInInfo1,
 							this.MessageFs.ToString(),
@@ -720,8 +720,8 @@ namespace LANTEREX
 							this.MessageFs.ToString()
 						});
 						string prefixStr = text2;
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -730,8 +730,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -742,8 +742,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -772,10 +772,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
 		{
-			string text = "I04";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "I04";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -792,11 +792,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -809,8 +809,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -818,7 +818,7 @@ namespace LANTEREX
 					{
 						string text2 = string.Concat(new string[]
 						{
-							text,
+							strMsgType,
 							this.MessageFs.ToString(),
 							clsMem.VFI_AddInInfo1,
 							this.MessageFs.ToString(),
@@ -826,8 +826,8 @@ namespace LANTEREX
 							this.MessageFs.ToString()
 						});
 						string prefixStr = text2;
-						bool flag5 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag5)
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -836,8 +836,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag6 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flag6)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -848,8 +848,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag7 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag7)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -878,10 +878,10 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetTerminalInfo(clsMembers clsMem, bool flgXml)
 		{
-			string text = "23";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "23";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -897,11 +897,11 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flag2 = !this.flgSysConfig;
-					if (flag2)
+					bool flgNoSysConfig = !this.flgSysConfig;
+					if (flgNoSysConfig)
 					{
-						bool flag3 = this.LoadSettings();
-						if (flag3)
+						bool flgSettingsLoaded = this.LoadSettings();
+						if (flgSettingsLoaded)
 						{
 							this.flgSysConfig = true;
 						}
@@ -914,8 +914,8 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flag4 = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-					if (flag4)
+					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+					if (flgNoSocket)
 					{
 						this.Trace("TCP_GetTerminalInfo Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -928,14 +928,14 @@ namespace LANTEREX
 						string prefixStr;
 						// If TCP_InitTrans returns false, nothing is sent and no response code is
 						// set here, and the flow goes straight to the close.
-						bool flag5 = this.TCP_InitTrans(ref mTSock, ref clsMem);
-						if (flag5)
+						bool flgInitTrans = this.TCP_InitTrans(ref objSock, ref clsMem);
+						if (flgInitTrans)
 						{
 							// The request is the code, then the terminal's own TID, then a {0}
 							// slot, all joined by commas.
-							prefixStr = text + "," + clsMem.VFI_TID + ",{0},";
-							bool flag6 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-							if (flag6)
+							prefixStr = strMsgType + "," + clsMem.VFI_TID + ",{0},";
+							bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+							if (flgSendErr)
 							{
 								clsMem.VFI_RespCode = "Z7";
 								clsMem.VFI_RespMess = "Send Error";
@@ -944,8 +944,8 @@ namespace LANTEREX
 							}
 							else
 							{
-								bool flag7 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem, flgXml);
-								if (flag7)
+								bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
+								if (flgProcessErr)
 								{
 									this.Trace("TCP_GetTerminalInfo process error.", clsMem.VFI_TID);
 									clsMem.Result = false;
@@ -957,8 +957,8 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flag8 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-					if (flag8)
+					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+					if (flgCloseErr)
 					{
 						this.Trace("TCP_GetTerminalInfo Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -987,17 +987,17 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetWaitTime(clsMembers clsMem)
 		{
-			string text = "07";
-			TcpClient tcpClient = new TcpClient();
-			Socket mTSock = null;
-			bool flgLiveEnv = false;
+			string strMsgType = "07";
+			TcpClient objClient = new TcpClient();
+			Socket objSock = null;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
 				this.ClearResData(ref clsMem);
 				this.Trace("TCP_GetWaitTime Starts", clsMem.VFI_TID);
-				bool flag = !this.GetSocket(ref clsMem, ref mTSock, ref tcpClient, ref flgLiveEnv);
-				if (flag)
+				bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
+				if (flgNoSocket)
 				{
 					this.Trace("TCP_GetWaitTime Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 				}
@@ -1005,14 +1005,14 @@ namespace LANTEREX
 				{
 					clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 					string prefixStr;
-					bool flag2 = this.TCP_InitTrans(ref mTSock, ref clsMem);
-					if (flag2)
+					bool flgInitTrans = this.TCP_InitTrans(ref objSock, ref clsMem);
+					if (flgInitTrans)
 					{
 						// Framed like code 23: the code, then the TID, then a {0} slot.
-						prefixStr = text + "," + clsMem.VFI_TID + ",{0},";
+						prefixStr = strMsgType + "," + clsMem.VFI_TID + ",{0},";
 						// A send failure writes Z7, as the other requests do.
-						bool flag3 = !this.SendReqPkt(ref mTSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flag3)
+						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
+						if (flgSendErr)
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -1021,8 +1021,8 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flag4 = !this.ResPktProcess(ref mTSock, text, this.Settings.TxnTimeout, ref clsMem);
-							if (flag4)
+							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem);
+							if (flgProcessErr)
 							{
 								this.Trace("TCP_GetWaitTime process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -1034,8 +1034,8 @@ namespace LANTEREX
 						}
 					}
 				}
-				bool flag5 = !this.TCP_Close(ref tcpClient, ref mTSock, ref clsMem, flgLiveEnv);
-				if (flag5)
+				bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
+				if (flgCloseErr)
 				{
 					this.Trace("TCP_GetWaitTime Disconnect Err", clsMem.VFI_TID);
 					clsMem.Result = false;

@@ -15,7 +15,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_TxnCancel(clsMembers clsMem)
 		{
-			string strMsgType = "12";
+			string strMsgType = MsgType.CVFI_TxnCancel;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			try
@@ -148,7 +148,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_KeyLogOn(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "20";
+			string strMsgType = MsgType.CVFI_KeyLogOn;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -255,7 +255,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetTidMid(clsMembers clsMem)
 		{
-			string strMsgType = "22";
+			string strMsgType = MsgType.CVFI_GetTidMid;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -351,7 +351,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetReprint(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "21";
+			string strMsgType = MsgType.CVFI_Reprint;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -449,7 +449,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_SelectDCCOffer(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "I01";
+			string strMsgType = MsgType.CVFI_Imd_DCC;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -560,7 +560,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_SelectEPPOffer(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "I02";
+			string strMsgType = MsgType.CVFI_Imd_EPP;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -666,7 +666,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_ConfirmEPPOffer(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "I03";
+			string strMsgType = MsgType.CVFI_Imd_EPPSelection;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -772,7 +772,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_EPPMerchantInvoice(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "I04";
+			string strMsgType = MsgType.CVFI_Imd_MerchantInvoice;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -878,7 +878,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetTerminalInfo(clsMembers clsMem, bool flgXml)
 		{
-			string strMsgType = "23";
+			string strMsgType = MsgType.CVFI_TerminalInfo;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;
@@ -987,7 +987,7 @@ namespace LANTEREX
 		/// </summary>
 		private clsMembers TCP_GetWaitTime(clsMembers clsMem)
 		{
-			string strMsgType = "07";
+			string strMsgType = MsgType.CVFI_Timeout;
 			TcpClient objClient = new TcpClient();
 			Socket objSock = null;
 			bool flgClient = false;

@@ -498,7 +498,7 @@ namespace LANTEREX
 						// The request is the code, FS, VFI_AddInInfo1, FS, VFI_DCC_OptIn, FS, with
 						// a trailing separator after the last field. Empty fields still keep their
 						// separators, so each field stays in its position.
-						string text2 = string.Concat(new string[]
+						string prefixStr = string.Concat(new string[]
 						{
 							strMsgType,
 							this.MessageFs.ToString(),
@@ -507,7 +507,6 @@ namespace LANTEREX
 							clsMem.VFI_DCC_OptIn,
 							this.MessageFs.ToString()
 						});
-						string prefixStr = text2;
 						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
 						if (flgSendErr)
 						{
@@ -603,7 +602,7 @@ namespace LANTEREX
 					}
 					else
 					{
-						string text2 = string.Concat(new string[]
+						string prefixStr = string.Concat(new string[]
 						{
 							strMsgType,
 							this.MessageFs.ToString(),
@@ -612,7 +611,6 @@ namespace LANTEREX
 							clsMem.VFI_EPP_TenorIndex,
 							this.MessageFs.ToString()
 						});
-						string prefixStr = text2;
 						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
 						if (flgSendErr)
 						{
@@ -710,7 +708,7 @@ namespace LANTEREX
 					}
 					else
 					{
-						string text2 = string.Concat(new string[]
+						string prefixStr = string.Concat(new string[]
 						{
 							strMsgType,
 							this.MessageFs.ToString(),
@@ -719,7 +717,6 @@ namespace LANTEREX
 							clsMem.VFI_EPP_TenorIndex,
 							this.MessageFs.ToString()
 						});
-						string prefixStr = text2;
 						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
 						if (flgSendErr)
 						{
@@ -816,7 +813,7 @@ namespace LANTEREX
 					}
 					else
 					{
-						string text2 = string.Concat(new string[]
+						string prefixStr = string.Concat(new string[]
 						{
 							strMsgType,
 							this.MessageFs.ToString(),
@@ -825,7 +822,6 @@ namespace LANTEREX
 							clsMem.VFI_EPPMerchantInvoiceNo,
 							this.MessageFs.ToString()
 						});
-						string prefixStr = text2;
 						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
 						if (flgSendErr)
 						{

@@ -1093,7 +1093,7 @@ namespace LANTEREX
         /// If this process is the listening server and the socket was accepted rather than dialled,
         /// it is left open for the next request and true is returned.
         /// </summary>
-        private bool TCP_Close(ref TcpClient PConn, ref Socket PNet_stream, ref clsMembers clsMem, bool flgClient)
+        private bool TCP_Close(ref TcpClient PConn, ref Socket Tcp_Socket, ref clsMembers clsMem, bool flgClient)
         {
             bool flgCloseSocket = false;
 
@@ -1107,13 +1107,13 @@ namespace LANTEREX
                 Trace(strCloseStatus, clsMem.VFI_TID);
 
                 // Leftover bytes are drained before shutdown.
-                EmptySocket(PNet_stream, ref LiveSockets);
+                EmptySocket(Tcp_Socket, ref LiveSockets);
 
-                if (PNet_stream != null)
+                if (Tcp_Socket != null)
                 {
-                    PNet_stream.Shutdown(SocketShutdown.Both);
-                    PNet_stream.Close();
-                    PNet_stream.Dispose();
+                    Tcp_Socket.Shutdown(SocketShutdown.Both);
+                    Tcp_Socket.Close();
+                    Tcp_Socket.Dispose();
                 }
 
                 if (PConn != null)

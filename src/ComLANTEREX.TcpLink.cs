@@ -25,7 +25,7 @@ namespace LANTEREX
             // in RxBlock. If it changes, both sides stop matching.
             string strMsgType = "08";
             TcpClient PConn = new TcpClient();
-            Socket PNet_Stream = null;
+            Socket objSock = null;
             bool flgClient = false;
             try
             {
@@ -36,7 +36,7 @@ namespace LANTEREX
                 // GetSocket may hand back an accepted server-side socket or a fresh client
                 // connection. flgClient records which one, and TCP_Close uses it to decide whether
                 // to close.
-                if (!GetSocket(ref clsMem, ref PNet_Stream, ref PConn, ref flgClient))
+                if (!GetSocket(ref clsMem, ref objSock, ref PConn, ref flgClient))
                 {
                     
                     Trace("TCP_GetReversal Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);                      
@@ -52,19 +52,19 @@ namespace LANTEREX
                     // TID, date-time and TslNo.
                     string strAdd = strMsgType + "," + clsMem.VFI_TID + ",{0},";
 
-                    if (TCP_InitTrans(ref PNet_Stream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
                         
                         #region "Login to Server,Send Exchange Files through TCP"
 
-                        if (SendReqPkt(ref PNet_Stream, strAdd, ref clsMem, Settings.Delay) == false)
+                        if (SendReqPkt(ref objSock, strAdd, ref clsMem, Settings.Delay) == false)
                         {
                             Trace("TCP_GetReversal Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
                         else
                         {
-                            if (ResPktProcess(ref PNet_Stream, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                            if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
                             {
                                 Trace("TCP_GetReversal process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -82,7 +82,7 @@ namespace LANTEREX
                 
                     // Close runs on every non-exception path, including after a failed connect. It
                     // returns true without closing when the listener owns the socket.
-                    if (!TCP_Close(ref PConn, ref PNet_Stream, ref clsMem, flgClient))
+                    if (!TCP_Close(ref PConn, ref objSock, ref clsMem, flgClient))
                 {
                     
                         Trace("TCP_GetReversal Disconnect Err", clsMem.VFI_TID);
@@ -122,7 +122,7 @@ namespace LANTEREX
         {
             string strMsgType = "09";
             TcpClient PConn = new TcpClient();
-            Socket PNet_Stream = null;
+            Socket objSock = null;
             bool flgClient = false;
             
             try
@@ -132,7 +132,7 @@ namespace LANTEREX
                 clsMem.VFI_TID = VFI_TID;
                 ClearResData(ref clsMem);
                 Trace("TCP_GetRefund Starts", clsMem.VFI_TID);
-                if (!GetSocket(ref clsMem, ref PNet_Stream, ref PConn, ref flgClient))
+                if (!GetSocket(ref clsMem, ref objSock, ref PConn, ref flgClient))
                 {
 
                     Trace("TCP_GetRefund Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
@@ -145,19 +145,19 @@ namespace LANTEREX
 
                     string strAdd = strMsgType + "," + clsMem.VFI_TID + ",{0},";
 
-                    if (TCP_InitTrans(ref PNet_Stream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
 
                         #region "Login to Server,Send Exchange Files through TCP"
 
-                        if (SendReqPkt(ref PNet_Stream, strAdd, ref clsMem, Settings.Delay) == false)
+                        if (SendReqPkt(ref objSock, strAdd, ref clsMem, Settings.Delay) == false)
                         {
                             Trace("TCP_GetRefund Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
                         else
                         {
-                            if (ResPktProcess(ref PNet_Stream, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                            if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
                             {
                                 Trace("TCP_GetRefund process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -175,7 +175,7 @@ namespace LANTEREX
 
                 // Reached whether or not the exchange succeeded. Result stays true only when the
                 // reply was processed and the socket closed cleanly.
-                if (!TCP_Close(ref PConn, ref PNet_Stream, ref clsMem, flgClient))
+                if (!TCP_Close(ref PConn, ref objSock, ref clsMem, flgClient))
                 {
 
                     Trace("TCP_GetRefund Disconnect Err", clsMem.VFI_TID);
@@ -212,7 +212,7 @@ namespace LANTEREX
         {
             string strMsgType = "10";
             TcpClient PConn = new TcpClient();
-            Socket PNet_Stream = null;
+            Socket objSock = null;
             bool flgClient = false;
             try
             {
@@ -221,7 +221,7 @@ namespace LANTEREX
                 clsMem.VFI_TID = VFI_TID;
                 ClearResData(ref clsMem);
                 Trace("TCP_GetCardData Starts", clsMem.VFI_TID);
-                if (!GetSocket(ref clsMem, ref PNet_Stream, ref PConn, ref flgClient))
+                if (!GetSocket(ref clsMem, ref objSock, ref PConn, ref flgClient))
                 {
 
                     Trace("TCP_GetCardData Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
@@ -234,19 +234,19 @@ namespace LANTEREX
 
                     string strAdd = strMsgType + "," + clsMem.VFI_TID + ",{0},";
 
-                    if (TCP_InitTrans(ref PNet_Stream, ref clsMem))
+                    if (TCP_InitTrans(ref objSock, ref clsMem))
                     {
 
                         #region "Login to Server,Send Exchange Files through TCP"
 
-                        if (SendReqPkt(ref PNet_Stream, strAdd, ref clsMem, Settings.Delay) == false)
+                        if (SendReqPkt(ref objSock, strAdd, ref clsMem, Settings.Delay) == false)
                         {
                             Trace("TCP_GetCardData Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                         }
                         else
                         {
-                                if (ResPktProcess(ref PNet_Stream, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                                if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
                                 {
                                 Trace("TCP_GetCardData process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -265,7 +265,7 @@ namespace LANTEREX
 
                 // Closes even after a failed connect or exchange. Result is true if the reply was
                 // processed and the close works.
-                if (!TCP_Close(ref PConn, ref PNet_Stream, ref clsMem, flgClient))
+                if (!TCP_Close(ref PConn, ref objSock, ref clsMem, flgClient))
                 {
                     
                     Trace("TCP_GetCardData Disconnect Err", clsMem.VFI_TID);

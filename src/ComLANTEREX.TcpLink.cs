@@ -23,7 +23,7 @@ namespace LANTEREX
         {
             // This string is written into the frame and checked against the reply's message type
             // in RxBlock. If it changes, both sides stop matching.
-            string strMsgType = "08";
+            string strMsgType = MsgType.CVFI_Reversal;
             TcpClient PConn = new TcpClient();
             Socket objSock = null;
             bool flgClient = false;
@@ -120,7 +120,7 @@ namespace LANTEREX
         /// </summary>
         private clsMembers TCP_GetRefund(clsMembers clsMem)
         {
-            string strMsgType = "09";
+            string strMsgType = MsgType.CVFI_Refund;
             TcpClient PConn = new TcpClient();
             Socket objSock = null;
             bool flgClient = false;
@@ -210,7 +210,7 @@ namespace LANTEREX
         /// </summary>
         private clsMembers TCP_GetCardData(clsMembers clsMem)
         {
-            string strMsgType = "10";
+            string strMsgType = MsgType.CVFI_CardData;
             TcpClient PConn = new TcpClient();
             Socket objSock = null;
             bool flgClient = false;

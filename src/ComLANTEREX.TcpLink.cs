@@ -679,11 +679,11 @@ namespace LANTEREX
                     }
 
                     // strResp is set by ProcessBlock, and its values drive the loop.
-                    if (string.Compare("06", strResp) == 0)
+                    if (string.Compare(MsgType.CVFI_Instruction, strResp) == 0)
                     {
                         Set_CurrentInstruction = strInstruction;
                     }
-                    else if (string.Compare("I05", strResp) == 0)
+                    else if (string.Compare(MsgType.CVFI_Imd_RptFile, strResp) == 0)
                     {
                         // strCustData and SeqType are instance fields, presumably filled by
                         // ProcessBlock.
@@ -862,9 +862,9 @@ namespace LANTEREX
                     // returns 0.
                     if (
                         (string.Compare(msgType, strMsgType) == 0 |
-                        string.Compare(msgType, "06") == 0 |
-                        string.Compare(msgType.Substring(0, 1), "I05".Substring(0, 1)) == 0 |
-                        string.Compare(strMsgType.Substring(0,1), "I05".Substring(0,1)) == 0
+                        string.Compare(msgType, MsgType.CVFI_Instruction) == 0 |
+                        string.Compare(msgType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1)) == 0 |
+                        string.Compare(strMsgType.Substring(0,1), MsgType.CVFI_Imd_RptFile.Substring(0, 1)) == 0
                         ) & byTxPkt == RxPkt[i])
                     {
 
@@ -907,7 +907,7 @@ namespace LANTEREX
 
                         }
 
-                        if (string.Compare(msgType, "06") == 0)
+                        if (string.Compare(msgType, MsgType.CVFI_Instruction) == 0)
                         {
                             Trace("LRC Cal :" + byTxPkt.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);
                             // A "06" frame with a bad LRC is answered on the serial port, not on
@@ -919,8 +919,8 @@ namespace LANTEREX
                             // An unexpected message type is fatal with no NAK. Only a bad LRC on
                             // an accepted type gets a NAK.
                             if (strMsgType != msgType &&
-                                string.Compare(msgType.Substring(0, 1), "I05".Substring(0, 1)) != 0 &&
-                                string.Compare(msgType, "06") != 0)
+                                string.Compare(msgType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1)) != 0 &&
+                                string.Compare(msgType, MsgType.CVFI_Instruction) != 0)
                             {
                                 clsMem.VFI_RespCode = "99";
                                 clsMem.VFI_RespMess = "Invalid Response(" + msgType + "-" + strMsgType + ") from Device";
@@ -929,7 +929,7 @@ namespace LANTEREX
                                 goto EndOfMethod;
 
                             }
-                            if (string.Compare(msgType, "06") != 0 )
+                            if (string.Compare(msgType, MsgType.CVFI_Instruction) != 0 )
                             {
 
                                 Trace("LRC Cal :" + byTxPkt.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);

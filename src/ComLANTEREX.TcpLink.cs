@@ -359,7 +359,7 @@ namespace LANTEREX
         /// </summary>
         private bool SendReqPkt(ref Socket Tcp_Socket, string strData, ref clsMembers clsMem, bool flgDelay = true)
         {
-            bool TCP_TxPkt = false;
+            bool flgExchange = false;
             byte[] TxPkt = new byte[1024];
 
             int i = 0;
@@ -409,9 +409,9 @@ namespace LANTEREX
                 i = i + 1;
 
                 // Llen is a short. The cast is fine for this 1024-byte buffer.
-                TCP_TxPkt = ExchangePkt(ref Tcp_Socket, TxPkt, (short)i, ref clsMem);
+                flgExchange = ExchangePkt(ref Tcp_Socket, TxPkt, (short)i, ref clsMem);
 
-                if (TCP_TxPkt == false)
+                if (flgExchange == false)
                 {
                     Trace("SendReqPkt Exchange pos error.", clsMem.VFI_TID);
                     goto EndOfMethod;
@@ -428,7 +428,7 @@ namespace LANTEREX
             }
 
         EndOfMethod:
-            if (TCP_TxPkt == false)
+            if (flgExchange == false)
             {
                 SetError(ref clsMem);
             }
@@ -441,7 +441,7 @@ namespace LANTEREX
         /// </summary>
         private bool SendReqPkt(ref Socket Tcp_Socket, string strData, ref clsMembers clsMem, bool flgDelay = true, bool flgMac = true)
         {
-            bool TCP_TxPkt = false;
+            bool flgExchange = false;
             byte[] TxPkt = new byte[1024];
 
             int i = 0;
@@ -490,9 +490,9 @@ namespace LANTEREX
                 TxPkt[i] = GetLrc(TxPkt, i);
                 i = i + 1;
 
-                TCP_TxPkt = ExchangePkt(ref Tcp_Socket, TxPkt, (short)i, ref clsMem);
+                flgExchange = ExchangePkt(ref Tcp_Socket, TxPkt, (short)i, ref clsMem);
 
-                if (TCP_TxPkt == false)
+                if (flgExchange == false)
                 {
                     Trace("SendReqPkt Exchange pos error.", clsMem.VFI_TID);
                     goto EndOfMethod;

@@ -738,12 +738,12 @@ namespace LANTEREX
         /// </summary>
         private short RxBlock(ref Socket Tcp_Socket, ref byte[] RxPkt, ref DateTime dtTimeout, string strMsgType, ref clsMembers clsMem)
         {
-            // flgSTX means an STX has been seen and bytes are being collected. flgRepeatMode means
+            // flgSTX means an STX has been seen and bytes are being collected. flgETX means
             // ETX has been seen, so the next byte read is the LRC and reading stops.
-            bool flgRepeatMode = false;
+            bool flgETX = false;
             bool flgSTX = false;
 
-            byte byTxPkt;
+            byte byLrc;
 
             string msgType = "";
 
@@ -809,22 +809,22 @@ namespace LANTEREX
 
                         // An STX inside the body also sets flgSTX, but it is harmless once
                         // collection has started.
-                        if (RxPkt[i] == STX[0] && flgRepeatMode == false)
+                        if (RxPkt[i] == STX[0] && flgETX == false)
                         {
-                            flgRepeatMode = false;
+                            flgETX = false;
                             flgSTX = true;
                         }
 
                         // This byte is the LRC that follows ETX. Leaving here keeps i pointing at
                         // it, so RxPkt[i] is the received LRC.
-                        if (flgRepeatMode == true)
+                        if (flgETX == true)
                         {
                             break;
                         }
 
                         if (flgSTX == true && RxPkt[i] == ETX[0])
                         {
-                            flgRepeatMode = true;
+                            flgETX = true;
                         }
 
                         i += 1;
@@ -844,11 +844,11 @@ namespace LANTEREX
                     }
 
                     flgSTX = false;
-                    flgRepeatMode = false;
+                    flgETX = false;
 
                     // The LRC is computed over bytes 0..i-1 (STX through ETX) and compared with
                     // the received byte at RxPkt[i].
-                    byTxPkt = GetLrc(RxPkt, i);
+                    byLrc = GetLrc(RxPkt, i);
 
                     // The message type starts right after STX, at offset 1, and is as long as the
                     // expected type string.
@@ -865,7 +865,7 @@ namespace LANTEREX
                         string.Compare(msgType, MsgType.CVFI_Instruction) == 0 |
                         string.Compare(msgType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1)) == 0 |
                         string.Compare(strMsgType.Substring(0,1), MsgType.CVFI_Imd_RptFile.Substring(0, 1)) == 0
-                        ) & byTxPkt == RxPkt[i])
+                        ) & byLrc == RxPkt[i])
                     {
 
                         // An ACK is sent only when the type is accepted and the LRC matches. The
@@ -909,7 +909,7 @@ namespace LANTEREX
 
                         if (string.Compare(msgType, MsgType.CVFI_Instruction) == 0)
                         {
-                            Trace("LRC Cal :" + byTxPkt.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);
+                            Trace("LRC Cal :" + byLrc.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);
                             // A "06" frame with a bad LRC is answered on the serial port, not on
                             // this socket.
                             Sendpkt(ref Serial_Port, ACK, clsMem);
@@ -932,7 +932,7 @@ namespace LANTEREX
                             if (string.Compare(msgType, MsgType.CVFI_Instruction) != 0 )
                             {
 
-                                Trace("LRC Cal :" + byTxPkt.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);
+                                Trace("LRC Cal :" + byLrc.ToString() + "," + Conversions.ToString(RxPkt[i]), clsMem.VFI_TID);
                                 Tcp_Socket.Send(NAK, 0, 1, SocketFlags.None);
 
                                 System.Threading.Thread.Sleep(10);

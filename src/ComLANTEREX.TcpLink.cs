@@ -561,9 +561,7 @@ namespace LANTEREX
 
                     // Settings.Timeout is seconds per attempt. The worst case is about 3 ×
                     // Timeout.
-                    int intTimeOut = Settings.Timeout;
-
-                    DateTime dtTimeout = Microsoft.VisualBasic.DateAndTime.Now.AddSeconds(intTimeOut);
+                    DateTime dtTimeout = Microsoft.VisualBasic.DateAndTime.Now.AddSeconds(Settings.Timeout);
 
                     while (Microsoft.VisualBasic.DateAndTime.DateDiff(Microsoft.VisualBasic.DateInterval.Second, dtTimeout, Microsoft.VisualBasic.DateAndTime.Now, Microsoft.VisualBasic.FirstDayOfWeek.System, Microsoft.VisualBasic.FirstWeekOfYear.System) < 0)
                     {

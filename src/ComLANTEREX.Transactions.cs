@@ -165,7 +165,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     // The check runs before the terminal-ID, amount and receipt checks. A
                     // non-numeric trans type makes Conversions.ToInteger throw, which the outer
                     // catch reports as "99" with the exception message.
-                    if (Conversions.ToInteger(clsMem.VFI_TransType) < 1 | Conversions.ToInteger(clsMem.VFI_TransType) > 14)
+                    if (Conversions.ToInteger(clsMem.VFI_TransType) < 1 | Conversions.ToInteger(clsMem.VFI_TransType) > TxnType.Len)
                     {
                         clsMem.VFI_RespCode = "Z1";
                         clsMem.VFI_RespMess = "Invalid Trans Type";
@@ -272,7 +272,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     // For trans type "11", VFI_VASRefId is sent in the surcharge field. This is an
                     // exact string match, so "11" matches and " 11" would not, though the trim
                     // above has already removed spaces.
-                    if (Operators.CompareString("11", clsMem.VFI_TransType, false) == 0)
+                    if (Operators.CompareString(TxnType.VASReedem, clsMem.VFI_TransType, false) == 0)
                     {
                         clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
                     }
@@ -388,7 +388,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = "03";
+            var VFI_TransKey = MsgType.CVFI_VoidTrans;
             try
             {
                 do
@@ -554,7 +554,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = "04";
+            var VFI_TransKey = MsgType.CVFI_Settle;
             try
             {
                 do
@@ -692,7 +692,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = "05";
+            var VFI_TransKey = MsgType.CVFI_Report;
             try
             {
                 do
@@ -849,7 +849,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             // Conversions.ToString(false) and ToBoolean round-trip through the runtime's own bool
             // text, so the value always converts back cleanly.
             string isRspOK = Conversions.ToString(false);
-            var VFI_TransKey = "11";
+            var VFI_TransKey = MsgType.CVFI_TxnStatus;
             try
             {
                 do

@@ -63,8 +63,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             // The exception is logged and swallowed, so callers see only the false result and
             // never the exception.
             ProjectData.SetProjectError(ex);
-            var exception = ex;
-            Trace("Sendpkt Err-" + exception.Message, clsMem.VFI_TID);
+            Trace("Sendpkt Err-" + ex.Message, clsMem.VFI_TID);
             ProjectData.ClearProjectError();
         }
 
@@ -244,7 +243,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
 
                         // The IIf gives the minimum amount: 1 when the trans type is 4, otherwise
                         // 0.
-                        if (Conversions.ToInteger(VFI_TxnAmt) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, (object)1, (object)0)))
+                        if (Conversions.ToInteger(VFI_TxnAmt) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, 1, 0)))
                         {
                             clsMem.VFI_RespCode = "99";
                             clsMem.VFI_RespMess = "Zero Amount not allowed for Txn Completion";
@@ -339,11 +338,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var exception = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = exception.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 SetError(ref clsMem);
-                Trace("VFI_GetAuth Err:" + exception.ToString(), clsMem.VFI_TID);
+                Trace("VFI_GetAuth Err:" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
@@ -507,11 +505,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var exception = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = exception.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 SetError(ref clsMem);
-                Trace("VFI_VoidTrans Err:" + exception.ToString(), clsMem.VFI_TID);
+                Trace("VFI_VoidTrans Err:" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
@@ -645,11 +642,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var exception = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = exception.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 SetError(ref clsMem);
-                Trace("VFI_Settle :" + exception.ToString(), clsMem.VFI_TID);
+                Trace("VFI_Settle :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
@@ -801,10 +797,9 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var exception = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = exception.Message;
-                Trace("VFI_Report :" + exception.ToString(), clsMem.VFI_TID);
+                clsMem.VFI_RespMess = ex.Message;
+                Trace("VFI_Report :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
@@ -943,11 +938,10 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                var exception = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = exception.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 SetError(ref clsMem);
-                Trace("VFI_TxnStatus :" + exception.ToString(), clsMem.VFI_TID);
+                Trace("VFI_TxnStatus :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally

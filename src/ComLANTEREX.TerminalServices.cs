@@ -40,7 +40,7 @@ namespace LANTEREX
                 // Stays false unless the exchange and Close_Port both succeed. It is copied into
                 // clsMem.Result only after the finally block.
                 bool Result = false;
-                string VFI_ID = "20";
+                string VFI_ID = MsgType.CVFI_KeyLogOn;
                 try
                 {
                 Trace("VFI_POSLogOn Starts", clsMem.VFI_TID);
@@ -182,7 +182,7 @@ namespace LANTEREX
                 return clsMem;
                 }
 
-            string VFI_ID = "22";
+            string VFI_ID = MsgType.CVFI_GetTidMid;
 
             try
                 {
@@ -302,7 +302,7 @@ namespace LANTEREX
                 }
 
             bool Result = false;
-                string VFI_ID = "21";
+                string VFI_ID = MsgType.CVFI_Reprint;
 
                 try
                 {
@@ -433,7 +433,7 @@ namespace LANTEREX
             // Assigned only in the branch where the port opened, so it is never read unassigned.
             string ReqPkt;
                 bool Result = false;
-                string VFI_ID = "I01";  
+                string VFI_ID = MsgType.CVFI_Imd_DCC;  
                 try
                 {
                 Trace("VFI_GetDCCOffer Starts", clsMem.VFI_TID);
@@ -558,7 +558,7 @@ namespace LANTEREX
 
             string ReqPkt;
                 bool Result = false;
-                string VFI_ID = "I02";
+                string VFI_ID = MsgType.CVFI_Imd_EPP;
 
                 try
                 {
@@ -684,7 +684,7 @@ namespace LANTEREX
 
             string ReqPkt;
                 bool Result = false;
-                string VFI_ID = "I03";
+                string VFI_ID = MsgType.CVFI_Imd_EPPSelection;
 
                 try
                 {
@@ -805,7 +805,7 @@ namespace LANTEREX
 
                string ReqPkt;
                 bool Result = false;
-                string VFI_ID = "I04";
+                string VFI_ID = MsgType.CVFI_Imd_MerchantInvoice;
                 try
                 {
                 Trace("VFI_EPPMerchantInvoice Starts", clsMem.VFI_TID);
@@ -925,7 +925,7 @@ namespace LANTEREX
             // Starts empty because the packet is built only after VFI_InitTrans succeeds.
             string ReqPkt="";
                 bool Result = false;
-                string VFI_ID = "23";
+                string VFI_ID = MsgType.CVFI_TerminalInfo;
 
                 try
                 {

@@ -15,32 +15,32 @@ namespace LANTEREX
 		/// </summary>
 		public bool VFI_GetReversal()
 		{
-			bool VFI_GetReversal_Err;
+			bool flgOk;
 			// When flgWaitRes is set, the request goes through TCP_GetReversal and the serial
 			// sequence below is skipped. Any exception on that route returns false with code "99".
 			if (Settings.flgWaitRes)
 			{
 				try
 				{
-					clsMembers Msg = new clsMembers();
-					Msg.VFI_TID = this.VFI_TID;
-					Msg = this.TCP_GetReversal(Msg);
-					this.SetResData(Msg);
-					VFI_GetReversal_Err = Msg.Result;
+					clsMembers clsMem = new clsMembers();
+					clsMem.VFI_TID = this.VFI_TID;
+					clsMem = this.TCP_GetReversal(clsMem);
+					this.SetResData(clsMem);
+					flgOk = clsMem.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					VFI_GetReversal_Err = false;
+					flgOk = false;
 					VFI_RespCode = "99";
 					VFI_RespMess = ex.Message;
 					Trace("VFI_GetReversal :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
-				return VFI_GetReversal_Err;
+				return flgOk;
 			}
-			VFI_GetReversal_Err = false;
-			string Instruction = "08";
+			flgOk = false;
+			string strMsgType = "08";
 			try
 			{
 				Trace("VFI_GetReversal Starts", VFI_TID);
@@ -110,34 +110,34 @@ namespace LANTEREX
 					{
 						// "{0}" is left as a placeholder. SendReqPkt replaces it with the MAC, so
 						// the MAC must be computed after VFI_TID is final.
-						string strData = Instruction + "," + VFI_TID + ",{0},";
+						string strData = strMsgType + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
 							VFI_RespCode = "Z7";
 							VFI_RespMess = "Send Error";
 							Trace("VFI_GetReversal Exchange pos error.", VFI_TID);
-							VFI_GetReversal_Err = false;
+							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
 						{
 							Trace("VFI_GetReversal process error.", VFI_TID);
-							VFI_GetReversal_Err = false;
+							flgOk = false;
 						}
 						else
 						{
-							VFI_GetReversal_Err = true;
+							flgOk = true;
 						}
 					}
 				}
 				// After the port stage, the return value is true only when the reply was processed
 				// and Close_Port succeeds. The terminal's outcome is carried in VFI_RespCode and
 				// VFI_RespMess.
-				if (!Close_Port(ref Serial_Port, VFI_GetReversal_Err))
+				if (!Close_Port(ref Serial_Port, flgOk))
 				{
 					Trace("VFI_GetReversal Disconnect Err", VFI_TID);
 					return false;
 				}
-				if (VFI_GetReversal_Err)
+				if (flgOk)
 					Trace("VFI_GetReversal Success", VFI_TID);
 			}
 			catch (Exception ex)
@@ -149,37 +149,37 @@ namespace LANTEREX
 				Trace("VFI_GetReversal :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetReversal_Err;
+			return flgOk;
 		}
 
 		public bool VFI_GetRefund()
 		{
-			bool VFI_GetRefund_Err;
+			bool flgOk;
 			// This works like VFI_GetReversal, with instruction "09" and the TCP_GetRefund
 			// route.
 			if (Settings.flgWaitRes)
 			{
 				try
 				{
-					clsMembers Msg = new clsMembers();
-					Msg.VFI_TID = this.VFI_TID;
-					Msg = this.TCP_GetRefund(Msg);
-					this.SetResData(Msg);
-					VFI_GetRefund_Err = Msg.Result;
+					clsMembers clsMem = new clsMembers();
+					clsMem.VFI_TID = this.VFI_TID;
+					clsMem = this.TCP_GetRefund(clsMem);
+					this.SetResData(clsMem);
+					flgOk = clsMem.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					VFI_GetRefund_Err = false;
+					flgOk = false;
 					VFI_RespCode = "99";
 					VFI_RespMess = ex.Message;
 					Trace("VFI_GetRefund :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
-				return VFI_GetRefund_Err;
+				return flgOk;
 			}
-			VFI_GetRefund_Err = false;
-			string Instruction = "09";
+			flgOk = false;
+			string strMsgType = "09";
 			try
 			{
 				Trace("VFI_GetRefund Starts", VFI_TID);
@@ -236,31 +236,31 @@ namespace LANTEREX
 					if (VFI_InitTrans(ref Serial_Port, ref VFI_RespCode, ref VFI_RespMess))
 					{
 						// The "{0}" slot receives the MAC inside SendReqPkt.
-						string strData = Instruction + "," + VFI_TID + ",{0},";
+						string strData = strMsgType + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
 							VFI_RespCode = "Z7";
 							VFI_RespMess = "Send Error";
 							Trace("VFI_GetRefund Exchange pos error.", VFI_TID);
-							VFI_GetRefund_Err = false;
+							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
 						{
 							Trace("VFI_GetRefund process error.", VFI_TID);
-							VFI_GetRefund_Err = false;
+							flgOk = false;
 						}
 						else
 						{
-							VFI_GetRefund_Err = true;
+							flgOk = true;
 						}
 					}
 				}
-				if (!Close_Port(ref Serial_Port, VFI_GetRefund_Err))
+				if (!Close_Port(ref Serial_Port, flgOk))
 				{
 					Trace("VFI_GetRefund Disconnect Err", VFI_TID);
 					return false;
 				}
-				if (VFI_GetRefund_Err)
+				if (flgOk)
 					Trace("VFI_GetRefund Success", VFI_TID);
 			}
 			catch (Exception ex)
@@ -272,37 +272,37 @@ namespace LANTEREX
 				Trace("VFI_GetRefund :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetRefund_Err;
+			return flgOk;
 		}
 
 		public bool VFI_GetCardData()
 		{
-			bool VFI_GetCardData_Err;
+			bool flgOk;
 			// This works like VFI_GetReversal, with instruction "10" and the TCP_GetCardData
 			// route.
 			if (Settings.flgWaitRes)
 			{
 				try
 				{
-					clsMembers Msg = new clsMembers();
-					Msg.VFI_TID = this.VFI_TID;
-					Msg = this.TCP_GetCardData(Msg);
-					this.SetResData(Msg);
-					VFI_GetCardData_Err = Msg.Result;
+					clsMembers clsMem = new clsMembers();
+					clsMem.VFI_TID = this.VFI_TID;
+					clsMem = this.TCP_GetCardData(clsMem);
+					this.SetResData(clsMem);
+					flgOk = clsMem.Result;
 				}
 				catch (Exception ex)
 				{
 					ProjectData.SetProjectError(ex);
-					VFI_GetCardData_Err = false;
+					flgOk = false;
 					VFI_RespCode = "99";
 					VFI_RespMess = ex.Message;
 					Trace("VFI_GetCardData :" + ex.ToString(), VFI_TID);
 					ProjectData.ClearProjectError();
 				}
-				return VFI_GetCardData_Err;
+				return flgOk;
 			}
-			VFI_GetCardData_Err = false;
-			string Instruction = "10";
+			flgOk = false;
+			string strMsgType = "10";
 			try
 			{
 				Trace("VFI_GetCardData Starts", VFI_TID);
@@ -359,31 +359,31 @@ namespace LANTEREX
 					if (VFI_InitTrans(ref Serial_Port, ref VFI_RespCode, ref VFI_RespMess))
 					{
 						// The "{0}" slot receives the MAC inside SendReqPkt.
-						string strData = Instruction + "," + VFI_TID + ",{0},";
+						string strData = strMsgType + "," + VFI_TID + ",{0},";
 						if (!SendReqPkt(ref Serial_Port, strData, Settings.Delay))
 						{
 							VFI_RespCode = "Z7";
 							VFI_RespMess = "Send Error";
 							Trace("VFI_GetCardData Exchange pos error.", VFI_TID);
-							VFI_GetCardData_Err = false;
+							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
 						{
 							Trace("VFI_GetCardData process error.", VFI_TID);
-							VFI_GetCardData_Err = false;
+							flgOk = false;
 						}
 						else
 						{
-							VFI_GetCardData_Err = true;
+							flgOk = true;
 						}
 					}
 				}
-				if (!Close_Port(ref Serial_Port, VFI_GetCardData_Err))
+				if (!Close_Port(ref Serial_Port, flgOk))
 				{
 					Trace("VFI_GetCardData Disconnect Err", VFI_TID);
 					return false;
 				}
-				if (VFI_GetCardData_Err)
+				if (flgOk)
 					Trace("VFI_GetCardData Success", VFI_TID);
 			}
 			catch (Exception ex)
@@ -395,7 +395,7 @@ namespace LANTEREX
 				Trace("VFI_GetCardData :" + exception2.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetCardData_Err;
+			return flgOk;
 		}
 
 		/// <summary>
@@ -414,12 +414,12 @@ namespace LANTEREX
 		{
 			// This wraps the message-based overload. An exception from it is traced and turned
 			// into false.
-			clsMembers objMsg = new clsMembers();
+			clsMembers clsMem = new clsMembers();
 			try
 			{
-				objMsg.VFI_TID = Terminalid;
-				objMsg.VFI_ECRRcptNum = ECRRcptNum;
-				bool result = VFI_TxnCancel(objMsg);
+				clsMem.VFI_TID = Terminalid;
+				clsMem.VFI_ECRRcptNum = ECRRcptNum;
+				bool result = VFI_TxnCancel(clsMem);
 				return result;
 			}
 			catch (Exception ex)
@@ -440,9 +440,9 @@ namespace LANTEREX
 			// The frame is STX, then the ASCII payload, then ETX, then one LRC byte, built in a
 			// fixed 1024-byte buffer. A payload of more than 1021 characters does not fit; the
 			// write throws, is caught, and the method returns false.
-			bool SendReqPkt_Err = false;
-			byte[] tmpData = new byte[1024];
-			int tmpIndex = 0;
+			bool flgOk = false;
+			byte[] TxData = new byte[1024];
+			int iPos = 0;
 			try
 			{
 				if (flgDelay)
@@ -456,8 +456,8 @@ namespace LANTEREX
 						Application.DoEvents();
 					}
 				}
-				tmpData[tmpIndex] = STX[0];
-				int tmpIndex2 = checked(tmpIndex + 1);
+				TxData[iPos] = STX[0];
+				int iPayload = checked(iPos + 1);
 				// The MAC is computed from the instance's current fields at send time, so those
 				// fields must already hold the values for this request. Only its first 8
 				// characters are placed in the frame.
@@ -473,23 +473,23 @@ namespace LANTEREX
 				{
 					strData = EncryPkt(strData);
 				}
-				Encoding.ASCII.GetBytes(strData, 0, strData.Length, tmpData, tmpIndex2);
-				int tmpIndex3 = checked(tmpIndex2 + strData.Length);
-				tmpData[tmpIndex3] = ETX[0];
-				int tmpIndex4 = checked(tmpIndex3 + 1);
-				// The LRC is computed over the bytes before index tmpIndex4, meaning STX, the
+				Encoding.ASCII.GetBytes(strData, 0, strData.Length, TxData, iPayload);
+				int iEtx = checked(iPayload + strData.Length);
+				TxData[iEtx] = ETX[0];
+				int iLrc = checked(iEtx + 1);
+				// The LRC is computed over the bytes before index iLrc, meaning STX, the
 				// payload and ETX, and is stored just after ETX.
-				tmpData[tmpIndex4] = GetLrc(tmpData, tmpIndex4);
-				tmpIndex = checked(tmpIndex4 + 1);
+				TxData[iLrc] = GetLrc(TxData, iLrc);
+				iPos = checked(iLrc + 1);
 				// The frame length is converted to short with a checked cast. The 1024-byte buffer
 				// keeps it far below the short limit.
-				if (!ExchangePkt(ref Serial_Port, tmpData, checked((short)tmpIndex)))
+				if (!ExchangePkt(ref Serial_Port, TxData, checked((short)iPos)))
 				{
 					Trace("SendReqPkt Exchange pos error.", VFI_TID);
 				}
 				else
 				{
-					SendReqPkt_Err = true;
+					flgOk = true;
 				}
 			}
 			catch (Exception ex)
@@ -500,7 +500,7 @@ namespace LANTEREX
 				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return SendReqPkt_Err;
+			return flgOk;
 		}
 
 		/// <summary>
@@ -509,9 +509,9 @@ namespace LANTEREX
 		/// </summary>
 		private bool SendReqPkt(ref SerialPort Serial_Port, string strData, ref string RespCode, ref string RespMess, bool flgDelay = true)
 		{
-			bool SendReqPkt_Err = false;
-			byte[] tmpData = new byte[1024];
-			int tmpIndex = 0;
+			bool flgOk = false;
+			byte[] TxData = new byte[1024];
+			int iPos = 0;
 			try
 			{
 				if (flgDelay)
@@ -522,8 +522,8 @@ namespace LANTEREX
 						Application.DoEvents();
 					}
 				}
-				tmpData[tmpIndex] = STX[0];
-				int tmpIndex2 = checked(tmpIndex + 1);
+				TxData[iPos] = STX[0];
+				int iPayload = checked(iPos + 1);
 				VFI_MAC = CalculateMAC();
 				if (VFI_MAC.Length >= 8)
 				{
@@ -534,20 +534,20 @@ namespace LANTEREX
 				{
 					strData = EncryPkt(strData);
 				}
-				Encoding.ASCII.GetBytes(strData, 0, strData.Length, tmpData, tmpIndex2);
-				int tmpIndex3 = checked(tmpIndex2 + strData.Length);
-				tmpData[tmpIndex3] = ETX[0];
-				int tmpIndex4 = checked(tmpIndex3 + 1);
+				Encoding.ASCII.GetBytes(strData, 0, strData.Length, TxData, iPayload);
+				int iEtx = checked(iPayload + strData.Length);
+				TxData[iEtx] = ETX[0];
+				int iLrc = checked(iEtx + 1);
 				// The LRC covers STX, the payload and ETX, as in the other overload.
-				tmpData[tmpIndex4] = GetLrc(tmpData, tmpIndex4);
-				tmpIndex = checked(tmpIndex4 + 1);
-				if (!ExchangePkt(ref Serial_Port, tmpData, checked((short)tmpIndex), ref RespCode, ref RespMess))
+				TxData[iLrc] = GetLrc(TxData, iLrc);
+				iPos = checked(iLrc + 1);
+				if (!ExchangePkt(ref Serial_Port, TxData, checked((short)iPos), ref RespCode, ref RespMess))
 				{
 					Trace("SendReqPkt Exchange pos error.", VFI_TID);
 				}
 				else
 				{
-					SendReqPkt_Err = true;
+					flgOk = true;
 				}
 			}
 			catch (Exception ex)
@@ -558,7 +558,7 @@ namespace LANTEREX
 				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return SendReqPkt_Err;
+			return flgOk;
 		}
 
 		/// <summary>
@@ -566,26 +566,26 @@ namespace LANTEREX
 		/// </summary>
 		private bool ResPktProcess(SerialPort Serial_Port, string strMsgType, int tTimeout)
 		{
-			string DataType = "";
-			bool ResPktProcess_Err = false;
+			string strRxDataType = "";
+			bool flgOk = false;
 			try
 			{
 				// One deadline covers the whole exchange, including acknowledgements and
 				// intermediate reports. It is passed by reference so that RxBlock works against
 				// the same end time on every block.
-				DateTime EndTime = DateAndTime.Now.AddSeconds(tTimeout);
-				byte[] RxData = new byte[0];
+				DateTime dtTimeout = DateAndTime.Now.AddSeconds(tTimeout);
+				byte[] RxPkt = new byte[0];
 				while (true)
 				{
-					int size;
-					// A size below 1 means no block was received. The code is set to "99", and
+					int iLen;
+					// An iLen below 1 means no block was received. The code is set to "99", and
 					// RxBlock leaves its message in VFI_RespMess.
-					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref VFI_RespMess, strMsgType)) < 1)
+					if ((iLen = RxBlock(ref Serial_Port, ref RxPkt, ref dtTimeout, ref VFI_RespMess, strMsgType)) < 1)
 					{
 						VFI_RespCode = "99";
 						break;
 					}
-					if (!ProcessBlock(RxData, size, ref DataType))
+					if (!ProcessBlock(RxPkt, iLen, ref strRxDataType))
 					{
 						VFI_RespCode = "97";
 						VFI_RespMess = "Process Error";
@@ -594,14 +594,14 @@ namespace LANTEREX
 					}
 					// A "06" block does not end the exchange. It records the current instruction
 					// and the loop keeps waiting for the reply.
-					if (Operators.CompareString("06", DataType, false) == 0)
+					if (Operators.CompareString("06", strRxDataType, false) == 0)
 					{
 						Set_CurrentInstruction = strInstruction;
 						continue;
 					}
 					// For an "I05" block, SplitImdRpt handles the intermediate report data. The
 					// loop keeps reading only while that call returns true.
-					if (Operators.CompareString("I05", DataType, false) == 0)
+					if (Operators.CompareString("I05", strRxDataType, false) == 0)
 					{
 						if (SplitImdRpt(ref Serial_Port, strCustData, SeqType))
 						{
@@ -610,11 +610,11 @@ namespace LANTEREX
 						break;
 					}
 					// The exchange succeeds when the block type equals the requested type, or when
-					// the type starts with "I". An empty DataType makes Substring throw, and the
+					// the type starts with "I". An empty strRxDataType makes Substring throw, and the
 					// catch below turns that into false.
-					if (Operators.CompareString(strMsgType, DataType, false) == 0 || Operators.CompareString(DataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
+					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
 					{
-						ResPktProcess_Err = true;
+						flgOk = true;
 						break;
 					}
 				}
@@ -627,7 +627,7 @@ namespace LANTEREX
 				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return ResPktProcess_Err;
+			return flgOk;
 		}
 
 		/// <summary>
@@ -635,33 +635,33 @@ namespace LANTEREX
 		/// </summary>
 		private bool ResPktProcess1(SerialPort Serial_Port, string strMsgType, int tTimeout)
 		{
-			string DataType = "";
-			bool ResPktProcess_Err = false;
+			string strRxDataType = "";
+			bool flgOk = false;
 			try
 			{
-				DateTime EndTime = DateAndTime.Now.AddSeconds(tTimeout);
-				byte[] RxData = new byte[0];
+				DateTime dtTimeout = DateAndTime.Now.AddSeconds(tTimeout);
+				byte[] RxPkt = new byte[0];
 				while (true)
 				{
-					int size;
-					if ((size = RxBlock(ref Serial_Port, ref RxData, ref EndTime, ref VFI_RespMess, strMsgType)) < 1)
+					int iLen;
+					if ((iLen = RxBlock(ref Serial_Port, ref RxPkt, ref dtTimeout, ref VFI_RespMess, strMsgType)) < 1)
 					{
 						VFI_RespCode = "99";
 						break;
 					}
-					if (!ProcessBlock(RxData, size, ref DataType))
+					if (!ProcessBlock(RxPkt, iLen, ref strRxDataType))
 					{
 						VFI_RespCode = "97";
 						VFI_RespMess = "Process Error";
 						Trace("ProcessBlock Error.", VFI_TID);
 						break;
 					}
-					if (Operators.CompareString("06", DataType, false) == 0)
+					if (Operators.CompareString("06", strRxDataType, false) == 0)
 					{
 						Set_CurrentInstruction = strInstruction;
 						continue;
 					}
-					if (Operators.CompareString("I05", DataType, false) == 0)
+					if (Operators.CompareString("I05", strRxDataType, false) == 0)
 					{
 						if (SplitImdRpt(ref Serial_Port, strCustData, SeqType))
 						{
@@ -669,9 +669,9 @@ namespace LANTEREX
 						}
 						break;
 					}
-					if (Operators.CompareString(strMsgType, DataType, false) == 0 || Operators.CompareString(DataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
+					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
 					{
-						ResPktProcess_Err = true;
+						flgOk = true;
 						break;
 					}
 				}
@@ -684,7 +684,7 @@ namespace LANTEREX
 				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return ResPktProcess_Err;
+			return flgOk;
 		}
 
 		/// <summary>
@@ -694,16 +694,16 @@ namespace LANTEREX
 		{
 			// The init request is built from CVFI_Imd_RptType1, the terminal id and the timestamp.
 			// It is sent without the pre-send delay.
-			string Instruction = CVFI_Imd_RptType1;
+			string strMsgType = CVFI_Imd_RptType1;
 			try
 			{
 				Trace("InitTrans starts.", VFI_TID);
-				string strData = Instruction + "," + VFI_TID + "," + VFI_TxnDateTime + ",";
+				string strData = strMsgType + "," + VFI_TID + "," + VFI_TxnDateTime + ",";
 				if (!SendReqPkt(ref Serial_Port, strData, false))
 				{
 					Trace("InitTrans Exchange pos error.", VFI_TID);
 				}
-				else if (!ResPktProcess(Serial_Port, Instruction, checked((int)Settings.TxnTimeout)))
+				else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
 				{
 					Trace("VFI_GetAuth process error.", VFI_TID);
 				}
@@ -760,30 +760,30 @@ namespace LANTEREX
 		/// </exam>
 		public bool VFI_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string OrgionalRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
 		{
-			clsMembers Msg = new clsMembers();
-			// When flwNow is true, the finally block writes the default XML with code "02" whether
+			clsMembers clsMem = new clsMembers();
+			// When flgXml is true, the finally block writes the default XML with code "02" whether
 			// or not the call threw.
-			bool flwNow = false;
+			bool flgXml = false;
 			try
 			{
-				Msg.VFI_TransType = TransType;
-				Msg.VFI_TID = TerminalID;
-				Msg.VFI_Amount = Amount;
-				Msg.VFI_TIPAmount = VFI_TIPAmount;
-				Msg.VFI_CompAmount = TxnComplitionAmount;
-				Msg.VFI_PreauthComplAmount = TxnComplitionAmount;
-				Msg.VFI_OrgionalRcptNum = OrgionalRcptNum;
-				Msg.VFI_ECRRcptNum = ECRRcptNum;
-				Msg.VFI_AddInInfo1 = VFI_AddInInfo1;
-				Msg.VFI_AddInInfo2 = VFI_AddInInfo2;
-				Msg.VFI_AddInInfo3 = VFI_AddInInfo3;
-				Msg.VFI_AddInInfo4 = VFI_AddInInfo4;
-				Msg.VFI_AddInInfo5 = VFI_AddInInfo5;
-				Msg.VFI_VASRefId = VFI_VASRefId;
+				clsMem.VFI_TransType = TransType;
+				clsMem.VFI_TID = TerminalID;
+				clsMem.VFI_Amount = Amount;
+				clsMem.VFI_TIPAmount = VFI_TIPAmount;
+				clsMem.VFI_CompAmount = TxnComplitionAmount;
+				clsMem.VFI_PreauthComplAmount = TxnComplitionAmount;
+				clsMem.VFI_OrgionalRcptNum = OrgionalRcptNum;
+				clsMem.VFI_ECRRcptNum = ECRRcptNum;
+				clsMem.VFI_AddInInfo1 = VFI_AddInInfo1;
+				clsMem.VFI_AddInInfo2 = VFI_AddInInfo2;
+				clsMem.VFI_AddInInfo3 = VFI_AddInInfo3;
+				clsMem.VFI_AddInInfo4 = VFI_AddInInfo4;
+				clsMem.VFI_AddInInfo5 = VFI_AddInInfo5;
+				clsMem.VFI_VASRefId = VFI_VASRefId;
 				// The message-based overload returns a new message object. SetResData copies its
 				// results onto this instance before the codes are read back.
-				Msg = VFI_GetAuth(Msg, flwNow);
-				SetResData(Msg);
+				clsMem = VFI_GetAuth(clsMem, flgXml);
+				SetResData(clsMem);
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -792,21 +792,21 @@ namespace LANTEREX
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
 				// An exception is reported as "99" with the exception text, both on the message
-				// and on the instance fields. The return value is then Msg.Result as it stands.
-				Msg.VFI_RespCode = "99";
-				Msg.VFI_RespMess = exception.Message;
-				VFI_RespCode = Msg.VFI_RespCode;
-				VFI_RespMess = Msg.VFI_RespMess;
+				// and on the instance fields. The return value is then clsMem.Result as it stands.
+				clsMem.VFI_RespCode = "99";
+				clsMem.VFI_RespMess = exception.Message;
+				VFI_RespCode = clsMem.VFI_RespCode;
+				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
 			{
-				if (flwNow)
+				if (flgXml)
 				{
-					GenerateDefaultXml("02", Msg);
+					GenerateDefaultXml("02", clsMem);
 				}
 			}
-			return Msg.Result;
+			return clsMem.Result;
 		}
 
 		/// <summary>
@@ -814,50 +814,50 @@ namespace LANTEREX
 		/// </summary>
 		public bool VFI_GetAuth(string TransType, string TerminalID, string Amount, string TxnComplitionAmount, string TxnTIPAmount, string OrgionalRcptNum, string ECRRcptNum, string RetRefNo, string VoucherNo, string Surcharge, string AddInInfo1, string AddInInfo2, string AddInInfo3, string AddInInfo4, string AddInInfo5)
 		{
-			clsMembers Msg = new clsMembers();
-			// When flwNow is true, the finally block writes the default XML with code "02" whether
+			clsMembers clsMem = new clsMembers();
+			// When flgXml is true, the finally block writes the default XML with code "02" whether
 			// or not the call threw.
-			bool flwNow = false;
+			bool flgXml = false;
 			try
 			{
-				Msg.VFI_TransType = TransType;
-				Msg.VFI_TID = TerminalID;
-				Msg.VFI_Amount = Amount;
-				Msg.VFI_CompAmount = TxnComplitionAmount;
-				Msg.VFI_OrgionalRcptNum = OrgionalRcptNum;
-				Msg.VFI_PreauthComplAmount = TxnComplitionAmount;
-				Msg.VFI_TIPAmount = TxnTIPAmount;
-				Msg.VFI_ECRRcptNum = ECRRcptNum;
-				Msg.VFI_RetRefNo = RetRefNo;
-				Msg.VFI_VoucherNo = VoucherNo;
-				Msg.VFI_Surcharge = Surcharge;
-				Msg.VFI_AddInInfo1 = AddInInfo1;
-				Msg.VFI_AddInInfo2 = AddInInfo2;
-				Msg.VFI_AddInInfo3 = AddInInfo3;
-				Msg.VFI_AddInInfo4 = AddInInfo4;
-				Msg.VFI_AddInInfo5 = AddInInfo5;
-				Msg.VFI_VASRefId = VFI_VASRefId;
-				Msg = VFI_GetAuth(Msg, flwNow);
-				SetResData(Msg);
+				clsMem.VFI_TransType = TransType;
+				clsMem.VFI_TID = TerminalID;
+				clsMem.VFI_Amount = Amount;
+				clsMem.VFI_CompAmount = TxnComplitionAmount;
+				clsMem.VFI_OrgionalRcptNum = OrgionalRcptNum;
+				clsMem.VFI_PreauthComplAmount = TxnComplitionAmount;
+				clsMem.VFI_TIPAmount = TxnTIPAmount;
+				clsMem.VFI_ECRRcptNum = ECRRcptNum;
+				clsMem.VFI_RetRefNo = RetRefNo;
+				clsMem.VFI_VoucherNo = VoucherNo;
+				clsMem.VFI_Surcharge = Surcharge;
+				clsMem.VFI_AddInInfo1 = AddInInfo1;
+				clsMem.VFI_AddInInfo2 = AddInInfo2;
+				clsMem.VFI_AddInInfo3 = AddInInfo3;
+				clsMem.VFI_AddInInfo4 = AddInInfo4;
+				clsMem.VFI_AddInInfo5 = AddInInfo5;
+				clsMem.VFI_VASRefId = VFI_VASRefId;
+				clsMem = VFI_GetAuth(clsMem, flgXml);
+				SetResData(clsMem);
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.VFI_RespCode = "99";
-				Msg.VFI_RespMess = exception.Message;
-				VFI_RespCode = Msg.VFI_RespCode;
-				VFI_RespMess = Msg.VFI_RespMess;
+				clsMem.VFI_RespCode = "99";
+				clsMem.VFI_RespMess = exception.Message;
+				VFI_RespCode = clsMem.VFI_RespCode;
+				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
 			{
-				if (flwNow)
+				if (flgXml)
 				{
-					GenerateDefaultXml("02", Msg);
+					GenerateDefaultXml("02", clsMem);
 				}
 			}
-			return Msg.Result;
+			return clsMem.Result;
 		}
 
 		/// <summary>
@@ -865,17 +865,17 @@ namespace LANTEREX
 		/// </summary>
 		public bool VFI_VoidTrans(string TerminalID, string Amount, string VoidRcptNum, string ECRRcptNum, ref string RespCode, ref string RespMess)
 		{
-			clsMembers Msg = new clsMembers();
-			// When flwNow is true, the finally block writes the default XML with code "03".
-			bool flwNow = false;
+			clsMembers clsMem = new clsMembers();
+			// When flgXml is true, the finally block writes the default XML with code "03".
+			bool flgXml = false;
 			try
 			{
-				Msg.VFI_TID = TerminalID;
-				Msg.VFI_Amount = Amount;
-				Msg.VFI_VoidReceiptNum = VoidRcptNum;
-				Msg.VFI_ECRRcptNum = ECRRcptNum;
-				Msg = VFI_VoidTrans(Msg, flwNow);
-				SetResData(Msg);
+				clsMem.VFI_TID = TerminalID;
+				clsMem.VFI_Amount = Amount;
+				clsMem.VFI_VoidReceiptNum = VoidRcptNum;
+				clsMem.VFI_ECRRcptNum = ECRRcptNum;
+				clsMem = VFI_VoidTrans(clsMem, flgXml);
+				SetResData(clsMem);
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -883,32 +883,32 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.VFI_RespCode = "99";
-				Msg.VFI_RespMess = exception.Message;
-				VFI_RespCode = Msg.VFI_RespCode;
-				VFI_RespMess = Msg.VFI_RespMess;
+				clsMem.VFI_RespCode = "99";
+				clsMem.VFI_RespMess = exception.Message;
+				VFI_RespCode = clsMem.VFI_RespCode;
+				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
 			{
-				if (flwNow)
+				if (flgXml)
 				{
-					GenerateDefaultXml("03", Msg);
+					GenerateDefaultXml("03", clsMem);
 				}
 			}
-			return Msg.Result;
+			return clsMem.Result;
 		}
 
 		public bool VFI_Settle(string TerminalID, ref string RespCode, ref string RespMess)
 		{
-			clsMembers Msg = new clsMembers();
-			// When flwNow is true, the finally block writes the default XML with code "04".
-			bool flwNow = false;
+			clsMembers clsMem = new clsMembers();
+			// When flgXml is true, the finally block writes the default XML with code "04".
+			bool flgXml = false;
 			try
 			{
-				Msg.VFI_TID = TerminalID;
-				Msg = VFI_Settle(Msg, flwNow);
-				SetResData(Msg);
+				clsMem.VFI_TID = TerminalID;
+				clsMem = VFI_Settle(clsMem, flgXml);
+				SetResData(clsMem);
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -916,20 +916,20 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.VFI_RespCode = "99";
-				Msg.VFI_RespMess = exception.Message;
-				VFI_RespCode = Msg.VFI_RespCode;
-				VFI_RespMess = Msg.VFI_RespMess;
+				clsMem.VFI_RespCode = "99";
+				clsMem.VFI_RespMess = exception.Message;
+				VFI_RespCode = clsMem.VFI_RespCode;
+				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
 			{
-				if (flwNow)
+				if (flgXml)
 				{
-					GenerateDefaultXml("04", Msg);
+					GenerateDefaultXml("04", clsMem);
 				}
 			}
-			return Msg.Result;
+			return clsMem.Result;
 		}
 
 		/// <summary>
@@ -937,15 +937,15 @@ namespace LANTEREX
 		/// </summary>
 		public bool VFI_Report(string TerminalID, string ReportType, ref string RespCode, ref string RespMess)
 		{
-			clsMembers Msg = new clsMembers();
-			// When flwNow is true, the finally block writes the default XML with code "05".
-			bool flwNow = false;
+			clsMembers clsMem = new clsMembers();
+			// When flgXml is true, the finally block writes the default XML with code "05".
+			bool flgXml = false;
 			try
 			{
-				Msg.VFI_TID = TerminalID;
-				Msg.VFI_ReportType = ReportType;
-				Msg = VFI_Report(Msg, flwNow);
-				SetResData(Msg);
+				clsMem.VFI_TID = TerminalID;
+				clsMem.VFI_ReportType = ReportType;
+				clsMem = VFI_Report(clsMem, flgXml);
+				SetResData(clsMem);
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -953,32 +953,32 @@ namespace LANTEREX
 			{
 				ProjectData.SetProjectError(ex);
 				Exception exception = ex;
-				Msg.VFI_RespCode = "99";
-				Msg.VFI_RespMess = exception.Message;
-				VFI_RespCode = Msg.VFI_RespCode;
-				VFI_RespMess = Msg.VFI_RespMess;
+				clsMem.VFI_RespCode = "99";
+				clsMem.VFI_RespMess = exception.Message;
+				VFI_RespCode = clsMem.VFI_RespCode;
+				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
 			}
 			finally
 			{
-				if (flwNow)
+				if (flgXml)
 				{
-					GenerateDefaultXml("05", Msg);
+					GenerateDefaultXml("05", clsMem);
 				}
 			}
-			return Msg.Result;
+			return clsMem.Result;
 		}
 
 		public bool VFI_GetWaitTime(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool VFI_GetWaitTime_Err = false;
+			bool flgOk = false;
 			try
 			{
 				// The terminal id is stored on the instance because the parameterless call reads
 				// VFI_TID. The caller's response parameters are filled from the instance
 				// fields afterwards.
 				VFI_TID = TID;
-				VFI_GetWaitTime_Err = VFI_GetWaitTime();
+				flgOk = VFI_GetWaitTime();
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -991,18 +991,18 @@ namespace LANTEREX
 				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetWaitTime_Err;
+			return flgOk;
 		}
 
 		public bool VFI_GetReversal(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool VFI_GetReversal_Err = false;
+			bool flgOk = false;
 			try
 			{
 				// VFI_GetReversal reads VFI_TID from the instance and normalizes it to 8
 				// characters, so this field keeps the padded value after the call.
 				VFI_TID = TID;
-				VFI_GetReversal_Err = VFI_GetReversal();
+				flgOk = VFI_GetReversal();
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -1015,18 +1015,18 @@ namespace LANTEREX
 				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetReversal_Err;
+			return flgOk;
 		}
 
 		public bool VFI_GetRefund(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool VFI_GetRefund_Err = false;
+			bool flgOk = false;
 			try
 			{
 				// The terminal id is stored on the instance, which the parameterless refund call
 				// reads and normalizes.
 				VFI_TID = TID;
-				VFI_GetRefund_Err = VFI_GetRefund();
+				flgOk = VFI_GetRefund();
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -1039,18 +1039,18 @@ namespace LANTEREX
 				Trace("VFI_GetRefund1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetRefund_Err;
+			return flgOk;
 		}
 
 		public bool VFI_GetCardData(string TID, ref string RespCode, ref string RespMess)
 		{
-			bool VFI_GetCardData_Err = false;
+			bool flgOk = false;
 			try
 			{
 				// The terminal id is stored on the instance, which the parameterless card-data
 				// call reads and normalizes.
 				VFI_TID = TID;
-				VFI_GetCardData_Err = VFI_GetCardData();
+				flgOk = VFI_GetCardData();
 				RespCode = VFI_RespCode;
 				RespMess = VFI_RespMess;
 			}
@@ -1063,7 +1063,7 @@ namespace LANTEREX
 				Trace("VFI_GetCardData1 Err:" + exception.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
-			return VFI_GetCardData_Err;
+			return flgOk;
 		}
 	}
 }

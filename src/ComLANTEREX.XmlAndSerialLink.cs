@@ -380,7 +380,7 @@ namespace LANTEREX
         /// </summary>
         bool VFI_InitTrans(ref System.IO.Ports.SerialPort Serial_Port, ref clsMembers clsMem)
         {
-            bool func = false;
+            bool flgOk = false;
             string strMsgType = CVFI_Imd_RptType1;
             try
             {
@@ -399,7 +399,7 @@ namespace LANTEREX
                     Trace("InitTrans success.", clsMem.VFI_TID);
                     clsMem.VFI_RespCode = "99";
                     clsMem.VFI_RespMess = "System Error";
-                    func = true;
+                    flgOk = true;
                 }
             }
             catch (System.Exception ex)
@@ -408,8 +408,8 @@ namespace LANTEREX
                 clsMem.VFI_RespMess = ex.Message;
                 Trace(" InitTrans Err:" + ex.ToString(), clsMem.VFI_TID);
             }
-            if (!func) SetError(ref clsMem);
-            return func;
+            if (!flgOk) SetError(ref clsMem);
+            return flgOk;
         }
 
         bool ResPktProcess(System.IO.Ports.SerialPort Serial_Port, string strMsgType, int tTimeout, ref clsMembers clsMem)
@@ -424,18 +424,18 @@ namespace LANTEREX
         /// </summary>
         bool ResPktProcess(System.IO.Ports.SerialPort Serial_Port, string strMsgType, int tTimeout, ref clsMembers clsMem, bool flgXml)
         {
-            string strXmlType = "";
-            bool func = false;
+            string strRxDataType = "";
+            bool flgOk = false;
             try
             {
-                int iRet;
+                int iLen;
                 System.DateTime dtTimeout = DateAndTime.Now.AddSeconds(tTimeout);
                 byte[] RxPkt = new byte[] { };
 
                 while (true)
                 {
-                    iRet = RxBlock(ref Serial_Port, ref RxPkt, ref dtTimeout, strMsgType, ref clsMem);
-                    if (iRet < 1)
+                    iLen = RxBlock(ref Serial_Port, ref RxPkt, ref dtTimeout, strMsgType, ref clsMem);
+                    if (iLen < 1)
                     {
                         clsMem.VFI_RespCode = "Z8";
                         // An earlier message from RxBlock, such as "Invalid Response", is kept.
@@ -443,24 +443,24 @@ namespace LANTEREX
                         if (clsMem.VFI_RespMess.Length <= 0) clsMem.VFI_RespMess = "No Response / Timeout ";
                         break;
                     }
-                    if (ProcessBlock(RxPkt, iRet, ref strXmlType, ref clsMem, strMsgType, flgXml) == false)
+                    if (ProcessBlock(RxPkt, iLen, ref strRxDataType, ref clsMem, strMsgType, flgXml) == false)
                     {
                         clsMem.VFI_RespCode = "Z7";
                         clsMem.VFI_RespMess = "Process Error";
                         Trace("ProcessBlock Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         break;
                     }
-                    if (Operators.CompareString("06", strXmlType, false) == 0)
+                    if (Operators.CompareString("06", strRxDataType, false) == 0)
                     {
                         Set_CurrentInstruction = strInstruction;
                     }
-                    else if (Operators.CompareString("I05", strXmlType, false) == 0)
+                    else if (Operators.CompareString("I05", strRxDataType, false) == 0)
                     {
                         if (SplitImdRpt(ref Serial_Port, strCustData, SeqType, ref clsMem) == false) break;
                     }
                     else
                     {
-                        func = true;
+                        flgOk = true;
                         break;
                     }
                 }
@@ -472,8 +472,8 @@ namespace LANTEREX
                 Trace("ResPktProcess error :" + ex.Message, clsMem.VFI_TID);
                 Trace("ResPktProcess error :" + ex.ToString(), clsMem.VFI_TID);
             }
-            if (!func) SetError(ref clsMem);
-            return func;
+            if (!flgOk) SetError(ref clsMem);
+            return flgOk;
         }
 
         /// <summary>
@@ -483,7 +483,7 @@ namespace LANTEREX
         /// </summary>
         bool SendReqPkt(ref System.IO.Ports.SerialPort Serial_Port, string strData, ref clsMembers clsMem, bool flgDelay = true)
         {
-            bool func = false;
+            bool flgOk = false;
             byte[] TxData = new byte[1024];
             int Pos = 0;
             try
@@ -497,12 +497,12 @@ namespace LANTEREX
                 }
                 TxData[Pos] = STX[0];
                 Pos = Pos + 1;
-                string strMAc = CalculateMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo);
-                if (strMAc.Length >= MacLen) strMAc = strMAc.Substring(0, MacLen);
+                string strMac = CalculateMAC(clsMem.VFI_TID, clsMem.VFI_TxnDateTime, clsMem.VFI_TslNo);
+                if (strMac.Length >= MacLen) strMac = strMac.Substring(0, MacLen);
                 // strData may contain a "{0}" placeholder. It is filled with the MAC, cut to
                 // MacLen characters, before encryption, so the MAC is encrypted together with the
                 // data.
-                strData = string.Format(strData, strMAc);
+                strData = string.Format(strData, strMac);
                 if (flgEnc) strData = EncryPkt(strData);
                 System.Text.Encoding.ASCII.GetBytes(strData, 0, strData.Length, TxData, Pos);
                 Pos = Pos + strData.Length;
@@ -516,15 +516,15 @@ namespace LANTEREX
                 {
                     Trace("SendReqPkt Exchange pos error.", clsMem.VFI_TID);
                 }
-                else func = true;
+                else flgOk = true;
             }
             catch (System.Exception ex)
             {
                 Trace("SendReqPkt error :" + ex.Message, clsMem.VFI_TID);
                 Trace("SendReqPkt error :" + ex.ToString(), clsMem.VFI_TID);
             }
-            if (!func) SetError(ref clsMem);
-            return func;
+            if (!flgOk) SetError(ref clsMem);
+            return flgOk;
         }
         /// <summary>
         /// Sends the frame up to 3 times. On each try it waits Settings.Timeout seconds for an ACK.
@@ -533,11 +533,11 @@ namespace LANTEREX
         /// </summary>
         bool ExchangePkt(ref System.IO.Ports.SerialPort Serial_Port, byte[] TxPkt, short Llen, ref clsMembers clsMem)
         {
-            bool func = false;
+            bool flgOk = false;
             try
             {
                 short i = 0;
-                int Tout = Settings.Timeout;
+                int iTimeout = Settings.Timeout;
                 byte rxd = 0;
                 Trace("Exchange Pkt Starts", clsMem.VFI_TID);
                 for (i = 0; i <= 2; i++)
@@ -554,8 +554,8 @@ namespace LANTEREX
                     if (Settings.flgDoEvent) System.Windows.Forms.Application.DoEvents();
                     Trace("Exchange Pkt ", TxPkt, Llen, clsMem.VFI_TID);
 
-                    Tout = Settings.Timeout;
-                    System.DateTime dtTimeout = DateAndTime.Now.AddSeconds(Tout);
+                    iTimeout = Settings.Timeout;
+                    System.DateTime dtTimeout = DateAndTime.Now.AddSeconds(iTimeout);
                     while (DateAndTime.DateDiff(DateInterval.Second, dtTimeout,
                         DateAndTime.Now, Microsoft.VisualBasic.FirstDayOfWeek.Sunday,
                         Microsoft.VisualBasic.FirstWeekOfYear.Jan1) < 0)
@@ -584,7 +584,7 @@ namespace LANTEREX
                 else
                 {
                     Trace("Exchange Pkt Ends", clsMem.VFI_TID);
-                    func = true;
+                    flgOk = true;
                 }
             }
             catch (System.Exception ex)
@@ -593,8 +593,8 @@ namespace LANTEREX
                 clsMem.VFI_RespMess = ex.Message;
                 Trace("Exchange Pkt Err - " + clsMem.VFI_RespMess, clsMem.VFI_TID);
             }
-            if (!func) SetError(ref clsMem);
-            return func;
+            if (!flgOk) SetError(ref clsMem);
+            return flgOk;
         }
 
         /// <summary>
@@ -696,8 +696,8 @@ namespace LANTEREX
                             {
                                 // Leftover bytes are flushed after a frame is rejected, so the
                                 // next attempt starts from a clean buffer.
-                                string Ignore = Serial_port.ReadExisting();
-                                Trace("Junk : " + Ignore, clsMem.VFI_TID);
+                                string strJunk = Serial_port.ReadExisting();
+                                Trace("Junk : " + strJunk, clsMem.VFI_TID);
                             }
                         }
                         catch (System.Exception ex)

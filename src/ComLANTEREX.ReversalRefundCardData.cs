@@ -40,7 +40,7 @@ namespace LANTEREX
 				return flgOk;
 			}
 			flgOk = false;
-			string strMsgType = "08";
+			string strMsgType = MsgType.CVFI_Reversal;
 			try
 			{
 				Trace("VFI_GetReversal Starts", VFI_TID);
@@ -155,7 +155,7 @@ namespace LANTEREX
 		public bool VFI_GetRefund()
 		{
 			bool flgOk;
-			// This works like VFI_GetReversal, with instruction "09" and the TCP_GetRefund
+			// This works like VFI_GetReversal, with message type "09" and the TCP_GetRefund
 			// route.
 			if (Settings.flgWaitRes)
 			{
@@ -179,7 +179,7 @@ namespace LANTEREX
 				return flgOk;
 			}
 			flgOk = false;
-			string strMsgType = "09";
+			string strMsgType = MsgType.CVFI_Refund;
 			try
 			{
 				Trace("VFI_GetRefund Starts", VFI_TID);
@@ -278,7 +278,7 @@ namespace LANTEREX
 		public bool VFI_GetCardData()
 		{
 			bool flgOk;
-			// This works like VFI_GetReversal, with instruction "10" and the TCP_GetCardData
+			// This works like VFI_GetReversal, with message type "10" and the TCP_GetCardData
 			// route.
 			if (Settings.flgWaitRes)
 			{
@@ -302,7 +302,7 @@ namespace LANTEREX
 				return flgOk;
 			}
 			flgOk = false;
-			string strMsgType = "10";
+			string strMsgType = MsgType.CVFI_CardData;
 			try
 			{
 				Trace("VFI_GetCardData Starts", VFI_TID);
@@ -594,14 +594,14 @@ namespace LANTEREX
 					}
 					// A "06" block does not end the exchange. It records the current instruction
 					// and the loop keeps waiting for the reply.
-					if (Operators.CompareString("06", strRxDataType, false) == 0)
+					if (Operators.CompareString(MsgType.CVFI_Instruction, strRxDataType, false) == 0)
 					{
 						Set_CurrentInstruction = strInstruction;
 						continue;
 					}
 					// For an "I05" block, SplitImdRpt handles the intermediate report data. The
 					// loop keeps reading only while that call returns true.
-					if (Operators.CompareString("I05", strRxDataType, false) == 0)
+					if (Operators.CompareString(MsgType.CVFI_Imd_RptFile, strRxDataType, false) == 0)
 					{
 						if (SplitImdRpt(ref Serial_Port, strCustData, SeqType))
 						{
@@ -612,7 +612,7 @@ namespace LANTEREX
 					// The exchange succeeds when the block type equals the requested type, or when
 					// the type starts with "I". An empty strRxDataType makes Substring throw, and the
 					// catch below turns that into false.
-					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
+					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1), false) == 0)
 					{
 						flgOk = true;
 						break;
@@ -656,12 +656,12 @@ namespace LANTEREX
 						Trace("ProcessBlock Error.", VFI_TID);
 						break;
 					}
-					if (Operators.CompareString("06", strRxDataType, false) == 0)
+					if (Operators.CompareString(MsgType.CVFI_Instruction, strRxDataType, false) == 0)
 					{
 						Set_CurrentInstruction = strInstruction;
 						continue;
 					}
-					if (Operators.CompareString("I05", strRxDataType, false) == 0)
+					if (Operators.CompareString(MsgType.CVFI_Imd_RptFile, strRxDataType, false) == 0)
 					{
 						if (SplitImdRpt(ref Serial_Port, strCustData, SeqType))
 						{
@@ -669,7 +669,7 @@ namespace LANTEREX
 						}
 						break;
 					}
-					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0)
+					if (Operators.CompareString(strMsgType, strRxDataType, false) == 0 || Operators.CompareString(strRxDataType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1), false) == 0)
 					{
 						flgOk = true;
 						break;
@@ -803,7 +803,7 @@ namespace LANTEREX
 			{
 				if (flgXml)
 				{
-					GenerateDefaultXml("02", clsMem);
+					GenerateDefaultXml(MsgType.CVFI_GetAuth, clsMem);
 				}
 			}
 			return clsMem.Result;
@@ -854,7 +854,7 @@ namespace LANTEREX
 			{
 				if (flgXml)
 				{
-					GenerateDefaultXml("02", clsMem);
+					GenerateDefaultXml(MsgType.CVFI_GetAuth, clsMem);
 				}
 			}
 			return clsMem.Result;
@@ -893,7 +893,7 @@ namespace LANTEREX
 			{
 				if (flgXml)
 				{
-					GenerateDefaultXml("03", clsMem);
+					GenerateDefaultXml(MsgType.CVFI_VoidTrans, clsMem);
 				}
 			}
 			return clsMem.Result;
@@ -926,7 +926,7 @@ namespace LANTEREX
 			{
 				if (flgXml)
 				{
-					GenerateDefaultXml("04", clsMem);
+					GenerateDefaultXml(MsgType.CVFI_Settle, clsMem);
 				}
 			}
 			return clsMem.Result;
@@ -963,7 +963,7 @@ namespace LANTEREX
 			{
 				if (flgXml)
 				{
-					GenerateDefaultXml("05", clsMem);
+					GenerateDefaultXml(MsgType.CVFI_Report, clsMem);
 				}
 			}
 			return clsMem.Result;

@@ -13,7 +13,7 @@ namespace LANTEREX
         /// Each _Xml wrapper copies its arguments, together with the instance's TslNo and
         /// TxnDateTime, into a new clsMembers. It runs the operation and then builds the XML reply.
         /// Because the XML is built in finally, a reply is returned even when an exception is
-        /// thrown. The string passed to SetxmlResData is the report type code.
+        /// thrown. The string passed to SetxmlResData is the message type code.
         /// </summary>
         public string VFI_VoidTrans_Xml(string TerminalID, string Amount, string VoidReceiptNum, string ECRRcptNum)
         {
@@ -36,7 +36,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("03", ref clsMem);
+                SetxmlResData(MsgType.CVFI_VoidTrans, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -58,7 +58,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("04", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Settle, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -81,7 +81,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("05", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Report, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -107,7 +107,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("05", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Report, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -133,7 +133,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("05", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Report, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -156,7 +156,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("11", ref clsMem);
+                SetxmlResData(MsgType.CVFI_TxnStatus, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -179,7 +179,7 @@ namespace LANTEREX
             }
             finally
             {
-                SetxmlResData("21", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Reprint, ref clsMem);
             }
             return clsMem.VFI_XmlRespData;
         }
@@ -350,7 +350,7 @@ namespace LANTEREX
                 clsMem.VFI_TxnDateTime = this.VFI_TxnDateTime;
                 clsMem = VFI_KeyLogOn(clsMem, true);//true-Xml
                 SetResData(clsMem);
-                SetxmlResData("20", ref clsMem);
+                SetxmlResData(MsgType.CVFI_KeyLogOn, ref clsMem);
             }
             catch (System.Exception ex)
             {
@@ -367,7 +367,7 @@ namespace LANTEREX
                 clsMem.VFI_TxnDateTime = this.VFI_TxnDateTime;
                 clsMem = VFI_GetTidMid(clsMem);
                 SetResData(clsMem);
-                SetxmlResData("22", ref clsMem);
+                SetxmlResData(MsgType.CVFI_GetTidMid, ref clsMem);
             }
             catch (System.Exception ex)
             {
@@ -450,11 +450,11 @@ namespace LANTEREX
                         Trace("ProcessBlock Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                         break;
                     }
-                    if (Operators.CompareString("06", strRxDataType, false) == 0)
+                    if (Operators.CompareString(MsgType.CVFI_Instruction, strRxDataType, false) == 0)
                     {
                         Set_CurrentInstruction = strInstruction;
                     }
-                    else if (Operators.CompareString("I05", strRxDataType, false) == 0)
+                    else if (Operators.CompareString(MsgType.CVFI_Imd_RptFile, strRxDataType, false) == 0)
                     {
                         if (SplitImdRpt(ref Serial_Port, strCustData, SeqType, ref clsMem) == false) break;
                     }
@@ -677,9 +677,9 @@ namespace LANTEREX
                     // holds: its type equals the request type, its type is "06", its type starts
                     // with "I", or the request type itself starts with "I".
                     if ((Operators.CompareString(strRxDataType, strMsgType, false) == 0 |
-                        Operators.CompareString(strRxDataType, "06", false) == 0 |
-                        Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) == 0 |
-                        Operators.CompareString(strMsgType.Substring(0, 1), "I05".Substring(0, 1), false) == 0) &
+                        Operators.CompareString(strRxDataType, MsgType.CVFI_Instruction, false) == 0 |
+                        Operators.CompareString(strRxDataType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1), false) == 0 |
+                        Operators.CompareString(strMsgType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1), false) == 0) &
                         Lrc == RxPkt[iPos])
                     {
                         Serial_port.Write(ACK, 0, 1);
@@ -706,14 +706,14 @@ namespace LANTEREX
                         // An instruction frame ("06") that fails the LRC check is still ACKed, and
                         // the loop goes on reading. A frame of any other unexpected type ends the
                         // read with code 99.
-                        if (Operators.CompareString(strRxDataType, "06", false) == 0)
+                        if (Operators.CompareString(strRxDataType, MsgType.CVFI_Instruction, false) == 0)
                         {
                             Trace("LRC Cal :" + Lrc.ToString() + "," + Conversions.ToString(RxPkt[iPos]), clsMem.VFI_TID);
                             Sendpkt(ref Serial_port, ACK, clsMem);
                         }
                         else if (Operators.CompareString(strMsgType, strRxDataType, false) != 0 &
-                            Operators.CompareString(strRxDataType.Substring(0, 1), "I05".Substring(0, 1), false) != 0 &
-                            Operators.CompareString(strRxDataType, "06", false) != 0)
+                            Operators.CompareString(strRxDataType.Substring(0, 1), MsgType.CVFI_Imd_RptFile.Substring(0, 1), false) != 0 &
+                            Operators.CompareString(strRxDataType, MsgType.CVFI_Instruction, false) != 0)
                         {
                             clsMem.VFI_RespCode = "99";
                             clsMem.VFI_RespMess = "Invalid Response(" + strRxDataType + "-" + strMsgType + ") from Device";

@@ -143,10 +143,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception2 = ex;
 				VFI_RespCode = "99";
-				VFI_RespMess = exception2.Message;
-				Trace("VFI_GetReversal :" + exception2.ToString(), VFI_TID);
+				VFI_RespMess = ex.Message;
+				Trace("VFI_GetReversal :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -266,10 +265,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception2 = ex;
 				VFI_RespCode = "99";
-				VFI_RespMess = exception2.Message;
-				Trace("VFI_GetRefund :" + exception2.ToString(), VFI_TID);
+				VFI_RespMess = ex.Message;
+				Trace("VFI_GetRefund :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -389,10 +387,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception2 = ex;
 				VFI_RespCode = "99";
-				VFI_RespMess = exception2.Message;
-				Trace("VFI_GetCardData :" + exception2.ToString(), VFI_TID);
+				VFI_RespMess = ex.Message;
+				Trace("VFI_GetCardData :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -419,8 +416,7 @@ namespace LANTEREX
 			{
 				clsMem.VFI_TID = Terminalid;
 				clsMem.VFI_ECRRcptNum = ECRRcptNum;
-				bool result = VFI_TxnCancel(clsMem);
-				return result;
+				return VFI_TxnCancel(clsMem);
 			}
 			catch (Exception ex)
 			{

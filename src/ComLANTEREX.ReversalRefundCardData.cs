@@ -458,9 +458,9 @@ namespace LANTEREX
 				// fields must already hold the values for this request. Only its first 8
 				// characters are placed in the frame.
 				VFI_MAC = CalculateMAC();
-				if (VFI_MAC.Length >= 8)
+				if (VFI_MAC.Length >= MacLen)
 				{
-					VFI_MAC = VFI_MAC.Substring(0, 8);
+					VFI_MAC = VFI_MAC.Substring(0, MacLen);
 				}
 				// The MAC is substituted before any encryption, so when flgEnc is on the MAC
 				// travels inside the encrypted payload.
@@ -521,9 +521,9 @@ namespace LANTEREX
 				TxData[iPos] = STX[0];
 				int iPayload = checked(iPos + 1);
 				VFI_MAC = CalculateMAC();
-				if (VFI_MAC.Length >= 8)
+				if (VFI_MAC.Length >= MacLen)
 				{
-					VFI_MAC = VFI_MAC.Substring(0, 8);
+					VFI_MAC = VFI_MAC.Substring(0, MacLen);
 				}
 				strData = string.Format(strData, VFI_MAC);
 				if (flgEnc)

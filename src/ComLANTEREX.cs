@@ -387,7 +387,7 @@ namespace LANTEREX
 			{
 				if (flgRpt)
 				{
-					this.GenerateDefaultXml("03", clsMem);
+					this.GenerateDefaultXml(MsgType.CVFI_VoidTrans, clsMem);
 				}
 			}
 
@@ -420,7 +420,7 @@ namespace LANTEREX
 
 				if (flgRpt)
 				{
-					this.GenerateDefaultXml("04", clsMem);
+					this.GenerateDefaultXml(MsgType.CVFI_Settle, clsMem);
 				}
 
 			}
@@ -455,7 +455,7 @@ namespace LANTEREX
 
 				if (flgRpt)
 				{
-					this.GenerateDefaultXml("05", clsMem);
+					this.GenerateDefaultXml(MsgType.CVFI_Report, clsMem);
 				}
 
 			}
@@ -489,7 +489,7 @@ namespace LANTEREX
 			{
 				if (flgRpt)
 				{
-					this.GenerateDefaultXml("11", clsMem);
+					this.GenerateDefaultXml(MsgType.CVFI_TxnStatus, clsMem);
 				}
 			}
 
@@ -581,7 +581,7 @@ namespace LANTEREX
 			{
 				{
 					bool WaitTimeRet = default;
-					string CVFI_Imd_CancleTrans = "07";
+					string strMsgType = MsgType.CVFI_Timeout;
 					WaitTimeRet = false;
 					try
 					{
@@ -657,7 +657,7 @@ namespace LANTEREX
 								// Request code "07" is sent for the wait-time query.
 								// Settings.Delay is passed to SendReqPkt, and the reply is read
 								// within Settings.TxnTimeout.
-								if (!SendReqPkt(ref Serial_Port, CVFI_Imd_CancleTrans, Settings.Delay))
+								if (!SendReqPkt(ref Serial_Port, strMsgType, Settings.Delay))
 								{
 									// "Z7" marks a send failure, as distinct from the "99" codes
 									// set elsewhere.
@@ -666,7 +666,7 @@ namespace LANTEREX
 									Trace("VFI_GetWaitTime Exchange pos error.", VFI_TID);
 									WaitTimeRet = false;
 								}
-								else if (!ResPktProcess(Serial_Port, CVFI_Imd_CancleTrans, (int)Settings.TxnTimeout))
+								else if (!ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout))
 								{
 									Trace("VFI_GetWaitTime process error.", VFI_TID);
 									WaitTimeRet = false;

@@ -345,7 +345,7 @@ namespace LANTEREX
 			{
 				if (flgRpt)
 				{
-					this.GenerateDefaultXml(CVFI_Imd_RptType2, clsMem);
+					this.GenerateDefaultXml(MsgType.CVFI_GetAuth, clsMem);
 				}
 			}
 

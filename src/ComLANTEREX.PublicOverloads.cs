@@ -104,26 +104,26 @@ namespace LANTEREX
         /// Runs a clsMembers job as VFI_SelectedDCCOffer(string, string, string) does: with the
         /// component's TslNo and TxnDateTime, then publishes the reply; an exception gives "99".
         /// </summary>
-        private bool RunOfferJob(clsMembers clsMembers, Func<clsMembers, bool, clsMembers> job)
+        private bool RunOfferJob(clsMembers clsMem, Func<clsMembers, bool, clsMembers> job)
         {
             try
             {
-                clsMembers.VFI_TxnDateTime = VFI_TxnDateTime;
-                clsMembers.VFI_TslNo = VFI_TslNo;
-                clsMembers = job(clsMembers, false);
-                SetxmlResData(CVFI_Imd_RptType2, ref clsMembers);
-                SetResData(clsMembers);
+                clsMem.VFI_TxnDateTime = VFI_TxnDateTime;
+                clsMem.VFI_TslNo = VFI_TslNo;
+                clsMem = job(clsMem, false);
+                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                SetResData(clsMem);
             }
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                clsMembers.VFI_RespCode = "99";
-                clsMembers.VFI_RespMess = ex.Message;
-                VFI_RespCode = clsMembers.VFI_RespCode;
-                VFI_RespMess = clsMembers.VFI_RespMess;
+                clsMem.VFI_RespCode = "99";
+                clsMem.VFI_RespMess = ex.Message;
+                VFI_RespCode = clsMem.VFI_RespCode;
+                VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
             }
-            return clsMembers.Result;
+            return clsMem.Result;
         }
     }
 }

@@ -297,9 +297,9 @@ namespace LANTEREX
 
                 // The caller's Llen is overwritten. If the first byte is 'I', three characters are
                 // read. Otherwise the length is that of CVFI_Imd_RptType2.
-                if (RxPkt[StartingIndex] == Strings.Asc("I05".Substring(0, 1)))
+                if (RxPkt[StartingIndex] == Strings.Asc(MsgType.CVFI_Imd_RptFile.Substring(0, 1)))
                 {
-                    Llen = "I05".Length;
+                    Llen = MsgType.CVFI_Imd_RptFile.Length;
                 }
                 else
                 {
@@ -473,7 +473,7 @@ namespace LANTEREX
 
 
                 // No MAC for "I05" reqests
-                if ((strReqType.Substring(0, 1) ?? "") == ("I05".Substring(0, 1) ?? ""))
+                if ((strReqType.Substring(0, 1) ?? "") == (MsgType.CVFI_Imd_RptFile.Substring(0, 1) ?? ""))
                 {
                     VerifyMACRet = true;
                 }

@@ -263,14 +263,14 @@ namespace LANTEREX
             }
             return ByteToBytestrRet;
         }
-        private string ByteToBytestr(byte[] Data, int inte, int llen)
+        private string ByteToBytestr(byte[] Data, int iStart, int iLen)
         {
             string ByteToBytestrRet = "";
             try
             {
                 // BitConverter gives "0A-1F-FF". Removing the dashes yields "0A1FFF", which is two
                 // hex digits per byte. An invalid offset or length returns "".
-                ByteToBytestrRet = BitConverter.ToString(Data, inte, llen).Replace("-", "");
+                ByteToBytestrRet = BitConverter.ToString(Data, iStart, iLen).Replace("-", "");
             }
             catch (Exception exc)
             {
@@ -398,12 +398,12 @@ namespace LANTEREX
         /// the locally computed MAC. Every rejection calls ClearData, so the parsed transaction
         /// fields are wiped.
         /// </summary>
-        private bool VerifyMAC(string TerminalId, string MacData, string POSSN, string strCalMAC)
+        private bool VerifyMAC(string TerminalId, string MacData, string POSSN, string strRecvMAC)
         {
             bool VerifyMACRet = default;
             try
             {
-                if (strCalMAC.Length != MacLen)
+                if (strRecvMAC.Length != MacLen)
                 {
                     Trace("MAC Failed.", TerminalId);
                     ClearData();
@@ -412,23 +412,23 @@ namespace LANTEREX
 
                 // Rejects a MAC made only of '0' characters, such as "00000000". Trimming it
                 // leaves nothing.
-                if (strCalMAC.TrimEnd('0').Length < 1)
+                if (strRecvMAC.TrimEnd('0').Length < 1)
                 {
                     Trace("MAC Failed 0.", TerminalId);
                     ClearData();
                     return VerifyMACRet;
                 }
 
-                string TMac = CalculateMAC(TerminalId, MacData, POSSN);
-                if ((TMac ?? "") == "")
+                string strCalcMAC = CalculateMAC(TerminalId, MacData, POSSN);
+                if ((strCalcMAC ?? "") == "")
                 {
-                    TMac = "00";
+                    strCalcMAC = "00";
                 }
 
                 // The computed MAC is padded to the received length and then cut to it. Only the
-                // first strCalMAC.Length characters are compared.
-                TMac = TMac.PadRight(strCalMAC.Length, '0');
-                if (!MacEquals(TMac.Substring(0, strCalMAC.Length), strCalMAC))
+                // first strRecvMAC.Length characters are compared.
+                strCalcMAC = strCalcMAC.PadRight(strRecvMAC.Length, '0');
+                if (!MacEquals(strCalcMAC.Substring(0, strRecvMAC.Length), strRecvMAC))
                 {
                     Trace("MAC Verification Failed.", TerminalId);
                     ClearData();
@@ -452,19 +452,19 @@ namespace LANTEREX
         /// 'I' skips the MAC computation. The length and all-zero checks still apply to those
         /// requests. An empty strReqType throws in Substring, and the method returns false.
         /// </summary>
-        private bool VerifyMAC(string TerminalId, string MacData, string POSSN, string strCalMAC, string strReqType)
+        private bool VerifyMAC(string TerminalId, string MacData, string POSSN, string strRecvMAC, string strReqType)
         {
             bool VerifyMACRet = default;
             try
             {
-                if (strCalMAC.Length != MacLen)
+                if (strRecvMAC.Length != MacLen)
                 {
                     Trace("MAC Failed.", TerminalId);
                     ClearData();
                     return VerifyMACRet;
                 }
 
-                if (strCalMAC.TrimEnd('0').Length < 1)
+                if (strRecvMAC.TrimEnd('0').Length < 1)
                 {
                     Trace("MAC Failed 0.", TerminalId);
                     ClearData();
@@ -479,14 +479,14 @@ namespace LANTEREX
                 }
                 else
                 {
-                    string TMac = CalculateMAC(TerminalId, MacData, POSSN);
-                    if ((TMac ?? "") == "")
+                    string strCalcMAC = CalculateMAC(TerminalId, MacData, POSSN);
+                    if ((strCalcMAC ?? "") == "")
                     {
-                        TMac = "00";
+                        strCalcMAC = "00";
                     }
 
-                    TMac = TMac.PadRight(strCalMAC.Length, '0');
-                    if (!MacEquals(TMac.Substring(0, strCalMAC.Length), strCalMAC))
+                    strCalcMAC = strCalcMAC.PadRight(strRecvMAC.Length, '0');
+                    if (!MacEquals(strCalcMAC.Substring(0, strRecvMAC.Length), strRecvMAC))
                     {
                         Trace("MAC Verification Failed.", TerminalId);
                         ClearData();
@@ -551,12 +551,12 @@ namespace LANTEREX
         /// Returns true without writing when tracing is disabled. Returns false if the directory or
         /// file cannot be written.
         /// </summary>
-        private bool Trace(string strMesage, string ID)
+        private bool Trace(string strMessage, string ID)
         {
             bool TraceRet = default;
 
             // Trace data exchanged with Host
-            StreamWriter f = null;
+            StreamWriter objWriter = null;
             try
             {
                 if (!Settings.Trace)
@@ -571,10 +571,10 @@ namespace LANTEREX
 
                 // The second argument, true, opens the file for append, so repeated calls within a
                 // day add to the same file.
-                f = new StreamWriter(Settings.TracePath + @"\" + DateAndTime.Now.ToString("yyyyMMdd") + ID + ".tlf", true);
-                f.WriteLine(Strings.Format(DateAndTime.Now, "HH:mm:ss.fff") + " " + strMesage ?? "");
-                f.Flush();
-                f.Close();
+                objWriter = new StreamWriter(Settings.TracePath + @"\" + DateAndTime.Now.ToString("yyyyMMdd") + ID + ".tlf", true);
+                objWriter.WriteLine(Strings.Format(DateAndTime.Now, "HH:mm:ss.fff") + " " + strMessage ?? "");
+                objWriter.Flush();
+                objWriter.Close();
                 TraceRet = true;
             }
             catch (Exception exc)
@@ -590,7 +590,7 @@ namespace LANTEREX
                 {
                     // Covers the path where an exception is thrown before Close. Disposing an
                     // already closed writer has no further effect.
-                    f?.Dispose();
+                    objWriter?.Dispose();
                 }
                 catch (Exception exc1)
                 {

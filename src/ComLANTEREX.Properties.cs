@@ -145,7 +145,6 @@ namespace LANTEREX
                                     catch (Exception exc)
                                     {
                                         ProjectData.SetProjectError(exc);
-                                        Exception ex = exc;
                                         ProjectData.ClearProjectError();
                                     }
                                     if (TFields.Length > i + 1)
@@ -227,7 +226,6 @@ namespace LANTEREX
                 catch (Exception exc1)
                 {
                     ProjectData.SetProjectError(exc1);
-                    Exception ex1 = exc1;
                     ProjectData.ClearProjectError();
                 }
 
@@ -237,9 +235,8 @@ namespace LANTEREX
             catch (Exception exc2)
             {
                 ProjectData.SetProjectError(exc2);
-                Exception ex2 = exc2;
                 VFI_RespCode = "99";
-                VFI_RespMess = ex2.Message;
+                VFI_RespMess = exc2.Message;
                 Trace("Process Block Err - " + VFI_RespMess, VFI_TID);
                 ProjectData.ClearProjectError();
             }
@@ -258,7 +255,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 ProjectData.ClearProjectError();
             }
             return ByteToBytestrRet;
@@ -275,7 +271,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 ProjectData.ClearProjectError();
             }
             return ByteToBytestrRet;
@@ -312,7 +307,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 ProjectData.ClearProjectError();
             }
             return GetMsgTypeRet;
@@ -343,7 +337,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 Trace("MAC Calculation Error: " + Information.Err().Description, VFI_TID);
                 ProjectData.ClearProjectError();
             }
@@ -362,7 +355,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 Trace("MAC Verify Error: " + Information.Err().Description, VFI_TID);
                 ProjectData.ClearProjectError();
                 VerifyMACRet = false;
@@ -387,7 +379,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 Trace("MAC Calculation Error: " + Information.Err().Description, TerminalId);
                 ProjectData.ClearProjectError();
             }
@@ -440,7 +431,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 Trace("MAC Verify Error: " + Information.Err().Description, TerminalId);
                 ProjectData.ClearProjectError();
                 VerifyMACRet = false;
@@ -499,7 +489,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 Trace("MAC Verify Error: " + Information.Err().Description, TerminalId);
                 ProjectData.ClearProjectError();
                 VerifyMACRet = false;
@@ -539,7 +528,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 ProjectData.ClearProjectError();
                 TraceRet = false;
             }
@@ -580,7 +568,6 @@ namespace LANTEREX
             catch (Exception exc)
             {
                 ProjectData.SetProjectError(exc);
-                Exception ex = exc;
                 ProjectData.ClearProjectError();
                 TraceRet = false;
             }
@@ -595,7 +582,6 @@ namespace LANTEREX
                 catch (Exception exc1)
                 {
                     ProjectData.SetProjectError(exc1);
-                    Exception ex1 = exc1;
                     ProjectData.ClearProjectError();
                 }
             }

@@ -594,8 +594,7 @@ namespace LANTEREX
         /// </summary>
         private bool LogTrace(string msg)
         {
-            bool LogTraceRet = true;
-            return LogTraceRet;
+            return true;
         }
 
         public string GetSet_VFI_ECRRcptNum

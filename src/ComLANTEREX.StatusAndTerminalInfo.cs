@@ -140,12 +140,12 @@ namespace LANTEREX
                     clsMem = TCP_TxnCancel(clsMem);
                     return clsMem.Result;
                 }
-                catch (Exception Ex)
+                catch (Exception ex)
                 {
                     clsMem.VFI_RespCode = "99";
-                    clsMem.VFI_RespMess = Ex.Message;
+                    clsMem.VFI_RespMess = ex.Message;
                     SetError(ref clsMem);
-                    Trace("VFI_TxnCancel :" + Ex.ToString(), clsMem.VFI_TID);
+                    Trace("VFI_TxnCancel :" + ex.ToString(), clsMem.VFI_TID);
                 }
                 return false;
             }
@@ -234,7 +234,7 @@ namespace LANTEREX
 
         private bool GetTerminalInfo(ref string MerchantName, ref string MerchantAddressLine1, ref string MerchantAddressLine2, ref string MerchantAddressLine3, ref string APPVersion)
         {
-            bool functionReturnValue = false;
+            bool blnRes = false;
             string strFilePath;
             DataSet objDSSetup = new DataSet();
 
@@ -264,7 +264,7 @@ namespace LANTEREX
                     MerchantAddressLine3 = Conversions.ToString(objDR_Setup["MerchantAddressLine3"]);
                     APPVersion = Conversions.ToString(objDR_Setup["APPVersion"]);
                 }
-                functionReturnValue = true;
+                blnRes = true;
             }
             catch (Exception ex)
             {
@@ -272,7 +272,7 @@ namespace LANTEREX
                 Trace("GetTerminalInfo" + ex.ToString(), VFI_TID);
             }
 
-            return functionReturnValue;
+            return blnRes;
         }
         private void SaveTermInfo(string MerchantName, string MerchantAddressLine1, string MerchantAddressLine2, string MerchantAddressLine3, string APPVersion)
         {

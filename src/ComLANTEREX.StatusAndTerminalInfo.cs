@@ -156,7 +156,7 @@ namespace LANTEREX
                 bool blnProceed = true;
                 string strCmdCode;
 
-                strCmdCode = "12";
+                strCmdCode = MsgType.CVFI_TxnCancel;
 
                 try
                 {

@@ -15,10 +15,10 @@ namespace LANTEREX
 		{
 			// The same message type goes into the request and to ResPktProcess, which is given it
 			// alongside the reply. It equals MsgType.CVFI_GetAuth.
-			string text = "02";
+			string strMsgType = "02";
 			TcpClient tcpClient = null;
 			Socket socket = null;
-			bool disableTcpKeepAlive = false;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -105,18 +105,18 @@ namespace LANTEREX
 									// Picks the amount for the sixth packet field. Type 4 uses the
 									// pre-auth completion amount, types 5 and 6 use the tip
 									// amount, and every other type uses CompAmount.
-									string text2 = "0";
+									string strAmt = "0";
 									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("4"))
 									{
-										text2 = clsMem.VFI_PreauthComplAmount;
+										strAmt = clsMem.VFI_PreauthComplAmount;
 									}
 									else if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("6") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("5"))
 									{
-										text2 = clsMem.VFI_TIPAmount;
+										strAmt = clsMem.VFI_TIPAmount;
 									}
 									else
 									{
-										text2 = clsMem.VFI_CompAmount;
+										strAmt = clsMem.VFI_CompAmount;
 									}
 									if (Operators.CompareString(clsMem.VFI_OrgionalRcptNum, "", false) == 0)
 									{
@@ -124,21 +124,21 @@ namespace LANTEREX
 									}
 									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("4") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("6"))
 									{
-										if (Operators.CompareString(text2, "", false) == 0)
+										if (Operators.CompareString(strAmt, "", false) == 0)
 										{
-											text2 = "00";
+											strAmt = "00";
 										}
-										text2 = text2.Trim();
-										if (text2.Length <= 0)
+										strAmt = strAmt.Trim();
+										if (strAmt.Length <= 0)
 										{
-											text2 = "00";
+											strAmt = "00";
 										}
 										// The IIf sets the lowest allowed amount: 1 for type 4, 0
 										// for type 6. So a tip completion may carry a zero amount
 										// but not a negative one. An empty amount becomes "00"
 										// first, so for type 4 it is rejected rather than
 										// throwing.
-										if (Conversions.ToInteger(text2) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, 1, 0)))
+										if (Conversions.ToInteger(strAmt) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, 1, 0)))
 										{
 											clsMem.VFI_RespCode = "99";
 											clsMem.VFI_RespMess = "Zero Amount not allowed for Txn Completion";
@@ -169,9 +169,9 @@ namespace LANTEREX
 									{
 										clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
 									}
-									// socket, tcpClient and the keep-alive flag are passed by ref
+									// socket, tcpClient and flgClient are passed by ref
 									// so that TCP_Close later receives whatever GetSocket set up.
-									if (!this.GetSocket(ref clsMem, ref socket, ref tcpClient, ref disableTcpKeepAlive))
+									if (!this.GetSocket(ref clsMem, ref socket, ref tcpClient, ref flgClient))
 									{
 										Trace("TCP_GetAuth Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 									}
@@ -186,9 +186,9 @@ namespace LANTEREX
 										// Each field is followed by a comma. For example, code "1"
 										// is sent as "01". The "{0}" is handed to SendReqPkt
 										// unformatted.
-										string text3 = string.Concat(new string[]
+										string strData = string.Concat(new string[]
 										{
-											text,
+											strMsgType,
 											",",
 											clsMem.VFI_TransType.PadLeft(2, '0'),
 											",",
@@ -198,7 +198,7 @@ namespace LANTEREX
 											",",
 											clsMem.VFI_TID,
 											",",
-											text2,
+											strAmt,
 											",",
 											clsMem.VFI_OrgionalRcptNum,
 											",{0},",
@@ -217,9 +217,9 @@ namespace LANTEREX
 										// position.
 										if (Operators.CompareString(clsMem.VFI_AddInInfo1, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo2, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo3, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo4, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo5, "", false) != 0)
 										{
-											text3 = string.Concat(new string[]
+											strData = string.Concat(new string[]
 											{
-												text3,
+												strData,
 												clsMem.VFI_AddInInfo1,
 												",",
 												clsMem.VFI_AddInInfo2,
@@ -232,12 +232,12 @@ namespace LANTEREX
 												","
 											});
 										}
-										if (!this.SendReqPkt(ref socket, text3, ref clsMem, this.Settings.Delay))
+										if (!this.SendReqPkt(ref socket, strData, ref clsMem, this.Settings.Delay))
 										{
 											Trace("TCP_GetAuth Exchange pos error.", clsMem.VFI_TID);
 											clsMem.Result = false;
 										}
-										else if (!this.ResPktProcess(ref socket, text, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
+										else if (!this.ResPktProcess(ref socket, strMsgType, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
 										{
 											Trace("TCP_GetAuth process error.", clsMem.VFI_TID);
 											clsMem.Result = false;
@@ -250,7 +250,7 @@ namespace LANTEREX
 									// This runs whether or not the connection or exchange
 									// succeeded, so a socket opened by GetSocket is always passed
 									// to TCP_Close.
-									if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, disableTcpKeepAlive))
+									if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, flgClient))
 									{
 										Trace("TCP_GetAuth disconnect Error.", clsMem.VFI_TID);
 										clsMem.Result = false;
@@ -270,11 +270,10 @@ namespace LANTEREX
 				// Sets and then clears the Visual Basic Err state, so Err stays consistent for
 				// VB-style callers.
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = ex2.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				this.SetError(ref clsMem);
-				this.Trace("TCP_GetAuth Err:" + ex2.ToString(), clsMem.VFI_TID);
+				this.Trace("TCP_GetAuth Err:" + ex.ToString(), clsMem.VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return clsMem;
@@ -282,11 +281,11 @@ namespace LANTEREX
 		private clsMembers TCP_SettleTest(clsMembers clsMem, bool flgXml)
 		{
 			// Equals MsgType.CVFI_Settle.
-			string text = "04";
+			string strMsgType = "04";
 			// Created here but passed by ref to GetSocket, which may replace it.
 			TcpClient tcpClient = new TcpClient();
 			Socket socket = null;
-			bool disableTcpKeepAlive = false;
+			bool flgClient = false;
 			try
 			{
 				clsMem.Result = false;
@@ -325,7 +324,7 @@ namespace LANTEREX
 					}
 					else
 					{
-						if (!this.GetSocket(ref clsMem, ref socket, ref tcpClient, ref disableTcpKeepAlive))
+						if (!this.GetSocket(ref clsMem, ref socket, ref tcpClient, ref flgClient))
 						{
 							Trace("TCP_Settle Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 						}
@@ -333,13 +332,13 @@ namespace LANTEREX
 						{
 							clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 							// A settlement packet carries only the TID, e.g. "04,<TID>,{0},".
-							string text2 = text + "," + clsMem.VFI_TID + ",{0},";
-							if (!this.SendReqPkt(ref socket, text2, ref clsMem, this.Settings.Delay))
+							string strData = strMsgType + "," + clsMem.VFI_TID + ",{0},";
+							if (!this.SendReqPkt(ref socket, strData, ref clsMem, this.Settings.Delay))
 							{
 								Trace("TCP_Settle Exchange pos error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
-							else if (!this.ResPktProcess(ref socket, text, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
+							else if (!this.ResPktProcess(ref socket, strMsgType, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								Trace("TCP_Settle process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -349,7 +348,7 @@ namespace LANTEREX
 								clsMem.Result = true;
 							}
 						}
-						if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, disableTcpKeepAlive))
+						if (!this.TCP_Close(ref tcpClient, ref socket, ref clsMem, flgClient))
 						{
 							Trace("TCP_Settle Disconnect Err", clsMem.VFI_TID);
 							clsMem.Result = false;
@@ -364,11 +363,10 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = ex2.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				this.SetError(ref clsMem);
-				this.Trace("TCP_Settle :" + ex2.ToString(), clsMem.VFI_TID);
+				this.Trace("TCP_Settle :" + ex.ToString(), clsMem.VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return clsMem;

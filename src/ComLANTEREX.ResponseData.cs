@@ -329,7 +329,7 @@ namespace LANTEREX
 						clsMem.VFI_TransType = "00";
 					}
 					// Only transaction types 1 through 14 are accepted.
-					if (ToInteger(clsMem.VFI_TransType) < 1 | ToInteger(clsMem.VFI_TransType) > 14)
+					if (ToInteger(clsMem.VFI_TransType) < 1 | ToInteger(clsMem.VFI_TransType) > TxnType.Len)
 					{
 						clsMem.VFI_RespCode = "99";
 						clsMem.VFI_RespMess = "Invalid Trans Type";
@@ -365,11 +365,11 @@ namespace LANTEREX
 					// Type 4 sends the pre-auth completion amount, types 5 and 6 send the tip
 					// amount, and every other type sends the completion amount.
 					string amt = "0";
-					if (ToInteger(clsMem.VFI_TransType) == ToInteger("4"))
+					if (ToInteger(clsMem.VFI_TransType) == ToInteger(TxnType.AuthComp))
 					{
 						amt = clsMem.VFI_PreauthComplAmount;
 					}
-					else if (ToInteger(clsMem.VFI_TransType) == ToInteger("6") | ToInteger(clsMem.VFI_TransType) == ToInteger("5"))
+					else if (ToInteger(clsMem.VFI_TransType) == ToInteger(TxnType.TipComp) | ToInteger(clsMem.VFI_TransType) == ToInteger(TxnType.Tip))
 					{
 						amt = clsMem.VFI_TIPAmount;
 					}
@@ -385,7 +385,7 @@ namespace LANTEREX
 
 					// Types 4 and 6 also need a positive original receipt number. An empty one is
 					// normalised to "00" so that it fails the check below.
-					if (ToInteger(clsMem.VFI_TransType) == ToInteger("4") | ToInteger(clsMem.VFI_TransType) == ToInteger("6"))
+					if (ToInteger(clsMem.VFI_TransType) == ToInteger(TxnType.AuthComp) | ToInteger(clsMem.VFI_TransType) == ToInteger(TxnType.TipComp))
 					{
 						if (CompareString(amt, "", false) == 0)
 						{
@@ -422,7 +422,7 @@ namespace LANTEREX
 					}
 
 					// For type 11 the VAS reference id travels in the surcharge field.
-					if ("11" == clsMem.VFI_TransType)
+					if (TxnType.VASReedem == clsMem.VFI_TransType)
 					{
 						clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
 					}
@@ -521,9 +521,8 @@ namespace LANTEREX
 			else
 			{
 				bool ret = false;
-				// "04" is the settlement message type, which is also passed to ResPktProcess and
-				// the default XML.
-				var strMsgType = "04";
+				// The settlement message type is also passed to ResPktProcess and the default XML.
+				var strMsgType = MsgType.CVFI_Settle;
 				try
 				{
 					Trace("VFI_Settle Starts", clsMem.VFI_TID);

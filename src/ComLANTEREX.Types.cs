@@ -14,8 +14,8 @@ namespace LANTEREX
 		private clsMembers TCP_GetAuthTest(clsMembers clsMem, bool flgXml)
 		{
 			// The same message type goes into the request and to ResPktProcess, which is given it
-			// alongside the reply. It equals MsgType.CVFI_GetAuth.
-			string strMsgType = "02";
+			// alongside the reply.
+			string strMsgType = MsgType.CVFI_GetAuth;
 			TcpClient tcpClient = null;
 			Socket socket = null;
 			bool flgClient = false;
@@ -66,7 +66,7 @@ namespace LANTEREX
 					// empty or blank value is turned into "00" above, so it fails here as 0
 					// instead of throwing. Text that is not a number makes Conversions.ToInteger
 					// throw, and the catch block reports that as code "99".
-					if (Conversions.ToInteger(clsMem.VFI_TransType) < Conversions.ToInteger("1") | Conversions.ToInteger(clsMem.VFI_TransType) > 14)
+					if (Conversions.ToInteger(clsMem.VFI_TransType) < Conversions.ToInteger("1") | Conversions.ToInteger(clsMem.VFI_TransType) > TxnType.Len)
 					{
 						clsMem.VFI_RespCode = "99";
 						clsMem.VFI_RespMess = "Invalid Trans Type";
@@ -106,11 +106,11 @@ namespace LANTEREX
 									// pre-auth completion amount, types 5 and 6 use the tip
 									// amount, and every other type uses CompAmount.
 									string strAmt = "0";
-									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("4"))
+									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger(TxnType.AuthComp))
 									{
 										strAmt = clsMem.VFI_PreauthComplAmount;
 									}
-									else if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("6") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("5"))
+									else if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger(TxnType.TipComp) | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger(TxnType.Tip))
 									{
 										strAmt = clsMem.VFI_TIPAmount;
 									}
@@ -122,7 +122,7 @@ namespace LANTEREX
 									{
 										clsMem.VFI_OrgionalRcptNum = "00";
 									}
-									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("4") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("6"))
+									if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger(TxnType.AuthComp) | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger(TxnType.TipComp))
 									{
 										if (Operators.CompareString(strAmt, "", false) == 0)
 										{
@@ -165,7 +165,7 @@ namespace LANTEREX
 									}
 									// For type 11 the VAS reference id travels in the surcharge
 									// field, replacing any surcharge the caller set.
-									if (Operators.CompareString("11", clsMem.VFI_TransType, false) == 0)
+									if (Operators.CompareString(TxnType.VASReedem, clsMem.VFI_TransType, false) == 0)
 									{
 										clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
 									}
@@ -280,8 +280,7 @@ namespace LANTEREX
 		}
 		private clsMembers TCP_SettleTest(clsMembers clsMem, bool flgXml)
 		{
-			// Equals MsgType.CVFI_Settle.
-			string strMsgType = "04";
+			string strMsgType = MsgType.CVFI_Settle;
 			// Created here but passed by ref to GetSocket, which may replace it.
 			TcpClient tcpClient = new TcpClient();
 			Socket socket = null;

@@ -274,14 +274,14 @@ namespace LANTEREX
 				finally
 				{
 					// Runs before the return takes effect, so the caller always gets response XML.
-					SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+					SetxmlResData(MsgType.CVFI_GetAuth, ref clsMem);
 				}
 				return clsMem;
 			}
 			else
 			{
 				bool ret = false;
-				var strMsgType = CVFI_Imd_RptType2;
+				var strMsgType = MsgType.CVFI_GetAuth;
 				try
 				{
 					Trace("VFI_GetAuth starts.", clsMem.VFI_TID);

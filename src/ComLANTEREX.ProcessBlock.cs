@@ -39,7 +39,7 @@ namespace LANTEREX
                     // the split, or an I-type packet comes apart at the wrong places. A
                     // one-character text throws here and is reported through the catch.
                     char separator = FieldFs;
-                    if ("I05".Substring(0, 1) == strBlock.Substring(1, 1))
+                    if (MsgType.CVFI_Imd_RptFile.Substring(0, 1) == strBlock.Substring(1, 1))
                     {
                         separator = MessageFs;
                     }
@@ -67,9 +67,9 @@ namespace LANTEREX
                                     {
                                         if (!(strMsg == MsgType.CVFI_Imd_MerchantInvoice))
                                         {
-                                            if (!(strMsg == CVFI_Imd_RptType1))
+                                            if (!(strMsg == MsgType.CVFI_InitTrans))
                                             {
-                                                if (!(strMsg == CVFI_Imd_RptType2))
+                                                if (!(strMsg == MsgType.CVFI_GetAuth))
                                                 {
                                                     if (!(strMsg == MsgType.CVFI_VoidTrans))
                                                     {
@@ -144,7 +144,7 @@ namespace LANTEREX
                                                                                     else
                                                                                     {
                                                                                         // Type "11" is parsed as authorisation data, the
-                                                                                        // same as CVFI_Imd_RptType2, and also produces XML.
+                                                                                        // same as MsgType.CVFI_GetAuth, and also produces XML.
                                                                                         result = SplitAuthData(TFields);
                                                                                         VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
                                                                                     }
@@ -209,7 +209,7 @@ namespace LANTEREX
                                                 }
                                                 else
                                                 {
-                                                    // CVFI_Imd_RptType2 is parsed as authorisation data
+                                                    // MsgType.CVFI_GetAuth is parsed as authorisation data
                                                     // and also produces XML.
                                                     result = SplitAuthData(TFields);
                                                     VFI_XmlRespData = GenerateXml(TFields, iIndex, strMsg);
@@ -217,7 +217,7 @@ namespace LANTEREX
                                             }
                                             else
                                             {
-                                                // For CVFI_Imd_RptType1, fields 1 to 3 are the TID,
+                                                // For MsgType.CVFI_InitTrans, fields 1 to 3 are the TID,
                                                 // transaction serial number and MAC. They are stored
                                                 // before VerifyMAC runs, so they remain set even
                                                 // when the check fails. The method's result is the
@@ -320,7 +320,7 @@ namespace LANTEREX
                     char separator = FieldFs;
                     // I-type packets are split on MessageFs and all others on FieldFs. A
                     // one-character text throws and is reported through the catch.
-                    if ("I05".Substring(0, 1) == strBlock.Substring(1, 1))
+                    if (MsgType.CVFI_Imd_RptFile.Substring(0, 1) == strBlock.Substring(1, 1))
                     {
                         separator = MessageFs;
                     }
@@ -342,9 +342,9 @@ namespace LANTEREX
                                     {
                                         if (!(strMsg == MsgType.CVFI_Imd_MerchantInvoice))
                                         {
-                                            if (!(strMsg == CVFI_Imd_RptType1))
+                                            if (!(strMsg == MsgType.CVFI_InitTrans))
                                             {
-                                                if (!(strMsg == CVFI_Imd_RptType2))
+                                                if (!(strMsg == MsgType.CVFI_GetAuth))
                                                 {
                                                     if (!(strMsg == MsgType.CVFI_VoidTrans))
                                                     {
@@ -491,7 +491,7 @@ namespace LANTEREX
                                             }
                                             else
                                             {
-                                                // CVFI_Imd_RptType1: TID, serial number and MAC are
+                                                // MsgType.CVFI_InitTrans: TID, serial number and MAC are
                                                 // stored before the check. The result is the
                                                 // VerifyMAC outcome.
                                                 VFI_TID = TFields[1];
@@ -591,7 +591,7 @@ namespace LANTEREX
                     string[] TFields = strBlock.Split(FieldFs);
                     strMsg = TFields[0].Substring(1, 2);
                     bool flgTRes = false;
-                    if ("I05".Substring(0, 1) == strMsg.Substring(0, 1))
+                    if (MsgType.CVFI_Imd_RptFile.Substring(0, 1) == strMsg.Substring(0, 1))
                     {
                         // The I-type packet is re-split because its fields are separated by
                         // MessageFs. Using the FieldFs split here would misplace fields 1 to 3.
@@ -628,9 +628,9 @@ namespace LANTEREX
                     {
                         // strMsg holds exactly two characters here, so only two-character type
                         // codes can match in this chain.
-                        if (!(strMsg == CVFI_Imd_RptType1))
+                        if (!(strMsg == MsgType.CVFI_InitTrans))
                         {
-                            if (!(strMsg == CVFI_Imd_RptType2))
+                            if (!(strMsg == MsgType.CVFI_GetAuth))
                             {
                                 if (!(strMsg == MsgType.CVFI_VoidTrans))
                                 {
@@ -737,7 +737,7 @@ namespace LANTEREX
                         }
                         else
                         {
-                            // CVFI_Imd_RptType1 also goes through MAC verification, with the same
+                            // MsgType.CVFI_InitTrans also goes through MAC verification, with the same
                             // field order as the "I05" branch.
                             VFI_TID = TFields[1];
                             VFI_TslNo = TFields[2];
@@ -810,7 +810,7 @@ namespace LANTEREX
             {
                 if (flgXml)
                 {
-                    GenerateDefaultXml("20", clsMem);
+                    GenerateDefaultXml(MsgType.CVFI_KeyLogOn, clsMem);
                 }
             }
             return result;
@@ -841,7 +841,7 @@ namespace LANTEREX
             {
                 // The default XML for type "22" is produced in finally. It is built even after an
                 // exception, from the "99" values set in the catch.
-                GenerateDefaultXml("22", clsMem);
+                GenerateDefaultXml(MsgType.CVFI_GetTidMid, clsMem);
             }
             return clsMem.Result;
         }
@@ -868,7 +868,7 @@ namespace LANTEREX
                 clsMem = VFI_GetReprint(clsMem, flgXml);
                 // The XML response data is set before SetResData, so that it is copied together
                 // with the other response fields.
-                SetxmlResData("21", ref clsMem);
+                SetxmlResData(MsgType.CVFI_Reprint, ref clsMem);
                 SetResData(clsMem);
                 result = clsMem.Result;
             }
@@ -889,7 +889,7 @@ namespace LANTEREX
             {
                 if (flgXml)
                 {
-                    GenerateDefaultXml("21", clsMem);
+                    GenerateDefaultXml(MsgType.CVFI_Reprint, clsMem);
                 }
             }
             return result;
@@ -930,7 +930,7 @@ namespace LANTEREX
             {
                 if (flgXml)
                 {
-                    GenerateDefaultXml("21", clsMem);
+                    GenerateDefaultXml(MsgType.CVFI_Reprint, clsMem);
                 }
             }
             return result;

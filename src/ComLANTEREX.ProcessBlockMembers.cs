@@ -42,7 +42,7 @@ namespace LANTEREX
                     // MessageFs; every other message is split on FieldFs. A block shorter than two
                     // characters throws here, and the catch below turns that into response code
                     // "99".
-                    if (BlkStr.Substring(1, 1) == ("I05").Substring(0, 1))        // QPS
+                    if (BlkStr.Substring(1, 1) == MsgType.CVFI_Imd_RptFile.Substring(0, 1))        // QPS
                     {
                         RecFs = MessageFs;
                     }
@@ -60,7 +60,7 @@ namespace LANTEREX
                     // an exception, a failed MAC check and "I04" all return false.
                     switch (strMsg)
                     {
-                        case "I05": // EMV Signature
+                        case MsgType.CVFI_Imd_RptFile: // EMV Signature
 
                             nxt = 1;
                             SeqType = TFields[nxt];
@@ -70,30 +70,30 @@ namespace LANTEREX
                             flgTRes = true;
                             break;
 
-                        case "I01": // IMD
+                        case MsgType.CVFI_Imd_DCC: // IMD
                             clsMem.VFI_XmlRespData = GenerateXml(clsMem, TFields, nxt, strMsg);
                             flgTRes = true;
                             break;
 
-                        case "I02": // Card Table Upd
+                        case MsgType.CVFI_Imd_EPP: // Card Table Upd
                             clsMem.VFI_XmlRespData = GenerateXml(clsMem, TFields, nxt, strMsg);
                             flgTRes = true;
                             break;
 
-                        case "I03": // Problem card
+                        case MsgType.CVFI_Imd_EPPSelection: // Problem card
                             clsMem.VFI_XmlRespData = GenerateXml(clsMem, TFields, nxt, strMsg);
                             flgTRes = true;
                             break;
 
                         // Unlike I01 to I03, this branch builds the XML but leaves flgTRes false,
                         // so the caller gets false here.
-                        case "I04": // EMV params
+                        case MsgType.CVFI_Imd_MerchantInvoice: // EMV params
                             clsMem.VFI_XmlRespData = GenerateXml(clsMem, TFields, nxt, strMsg);
                             break;
 
                         // The reply carries TID, sequence number and MAC at indexes 1, 2 and 3.
                         // TFields[3] is the field just after the sequence number.
-                        case CVFI_Imd_RptType1: // Terminal Information. Xml Response not to be generated.
+                        case MsgType.CVFI_InitTrans: // Terminal Information. Xml Response not to be generated.
                             clsMem.VFI_TID = TFields[nxt];
                             nxt = nxt + 1;
                             clsMem.VFI_TslNo = TFields[nxt];
@@ -114,7 +114,7 @@ namespace LANTEREX
                             flgTRes = true;
                             break;
 
-                        case CVFI_Imd_RptType2: // Card Info Update
+                        case MsgType.CVFI_GetAuth: // Card Info Update
                             // The authorisation layout is shared with "11", so both go through
                             // SplitAuthData with the caller's request type.
                             flgTRes = SplitAuthData(TFields, ref clsMem, strReqType);
@@ -126,7 +126,7 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "03": // Void Data
+                        case MsgType.CVFI_VoidTrans: // Void Data
                             flgTRes = SplitVoidData(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -135,7 +135,7 @@ namespace LANTEREX
 
                             break;
 
-                        case "04": // Settlement Data
+                        case MsgType.CVFI_Settle: // Settlement Data
                             flgTRes = SplitSettleData(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -143,7 +143,7 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "05": // Batch Report Data
+                        case MsgType.CVFI_Report: // Batch Report Data
                             flgTRes = SplitReportData(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -151,7 +151,7 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "06": // EMV response from Crypto engine
+                        case MsgType.CVFI_Instruction: // EMV response from Crypto engine
                             strInstruction = TFields[nxt];
                             // Both the instance field and the property are set from the same
                             // field.
@@ -160,29 +160,29 @@ namespace LANTEREX
                             flgTRes = true;
                             break;
 
-                        case "07": // Idle Display Area
+                        case MsgType.CVFI_Timeout: // Idle Display Area
                             clsMem.VFI_AdditionalInfo = TFields[nxt];
                             nxt = nxt + 1;  // display data
                             flgTRes = true;
                             break;
 
-                        case "08":    // display line 1
+                        case MsgType.CVFI_Reversal:    // display line 1
                             clsMem.VFI_AdditionalInfo = TFields[nxt];
                             nxt = nxt + 1;  // display data
                             flgTRes = true;
                             break;
 
-                        case "09":    // display line 2
+                        case MsgType.CVFI_Refund:    // display line 2
                             clsMem.VFI_AdditionalInfo = TFields[nxt];
                             nxt = nxt + 1;  // display data
                             flgTRes = true;
                             break;
 
-                        case "10": // Card Data
+                        case MsgType.CVFI_CardData: // Card Data
                             flgTRes = SplitCardData(TFields, ref clsMem);
                             break;
 
-                        case "11": // Authorisation
+                        case MsgType.CVFI_TxnStatus: // Authorisation
                             flgTRes = SplitAuthData(TFields, ref clsMem, strReqType);
                             if (flgXml == true)
                             {
@@ -190,7 +190,7 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "23":
+                        case MsgType.CVFI_TerminalInfo:
                             flgTRes = SplitTerminalInfo(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -198,7 +198,7 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "20":
+                        case MsgType.CVFI_KeyLogOn:
                             flgTRes = SplitLogOn(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -206,11 +206,11 @@ namespace LANTEREX
                             }
                             break;
 
-                        case "22": // TID MID
+                        case MsgType.CVFI_GetTidMid: // TID MID
                             flgTRes = SplitTidMid(TFields, ref clsMem);
                             break;
 
-                        case "21": // Reprint For Any Receipt
+                        case MsgType.CVFI_Reprint: // Reprint For Any Receipt
                             flgTRes = SplitReprint(TFields, ref clsMem);
                             if (flgXml == true)
                             {
@@ -220,7 +220,7 @@ namespace LANTEREX
 
                         // An acknowledgement has only a response code and a message, and no MAC is
                         // checked.
-                        case "99": // Ack from PMT
+                        case MsgType.CVFI_Error: // Ack from PMT
                             clsMem.VFI_RespCode = TFields[nxt];
                             nxt = nxt + 1;
                             clsMem.VFI_RespMess = TFields[nxt];

@@ -373,7 +373,7 @@ namespace LANTEREX
             clsMem.VFI_Surcharge = Surcharge;
             clsMem.VFI_VASRefId = VASRefId;
             clsMem = RunJob(clsMem, m => VFI_GetAuth(m, true), "VFI_GetAuth_Xml");
-            SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            SetxmlResData(MsgType.CVFI_GetAuth, ref clsMem);
             return clsMem.VFI_XmlRespData;
         }
 
@@ -381,7 +381,7 @@ namespace LANTEREX
         {
             clsMembers clsMem = NewAuthMembers(TransType, TerminalID, Amount, "", "", OrgionalRcptNum, ECRRcptNum, RetRefNo);
             clsMem = RunJob(clsMem, m => VFI_GetAuth(m, true), "VFI_Refund_Xml");
-            SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+            SetxmlResData(MsgType.CVFI_GetAuth, ref clsMem);
             return clsMem.VFI_XmlRespData;
         }
 

@@ -688,9 +688,9 @@ namespace LANTEREX
 		/// </summary>
 		private bool VFI_InitTrans(ref SerialPort Serial_Port, ref string RespCode, ref string RespMess)
 		{
-			// The init request is built from CVFI_Imd_RptType1, the terminal id and the timestamp.
+			// The init request is built from MsgType.CVFI_InitTrans, the terminal id and the timestamp.
 			// It is sent without the pre-send delay.
-			string strMsgType = CVFI_Imd_RptType1;
+			string strMsgType = MsgType.CVFI_InitTrans;
 			try
 			{
 				Trace("InitTrans starts.", VFI_TID);

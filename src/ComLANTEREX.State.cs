@@ -42,7 +42,6 @@ namespace LANTEREX
         internal volatile bool StopReceive;
         internal Thread SockTrd;
 
-        internal const string CVFI_Imd_RptType1 = "01";
         internal const string CVFI_Imd_RptType2 = "02";
         internal const int MacLen = 8;
         internal readonly char FieldFs = ',';

@@ -296,13 +296,13 @@ namespace LANTEREX
         }
 
         /// <summary>
-        /// Handshake sent before every request, using message type CVFI_Imd_RptType1 and the
+        /// Handshake sent before every request, using message type MsgType.CVFI_InitTrans and the
         /// current date-time. It is sent without the pre-send delay. Returns false and calls
         /// SetError on any failure.
         /// </summary>
         private bool TCP_InitTrans(ref Socket Tcp_Socket, ref clsMembers clsMem)
         {
-            string strMsgType = CVFI_Imd_RptType1;
+            string strMsgType = MsgType.CVFI_InitTrans;
 
             try
             {

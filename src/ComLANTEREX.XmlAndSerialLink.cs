@@ -375,13 +375,13 @@ namespace LANTEREX
             return clsMem.VFI_XmlRespData;
         }
         /// <summary>
-        /// Sends the initial request (RptType1), made of the terminal ID and the date-time, and
+        /// Sends the initial request (MsgType.CVFI_InitTrans), made of the terminal ID and the date-time, and
         /// waits for its reply. A failure at any stage sets the error fields through SetError.
         /// </summary>
         bool VFI_InitTrans(ref System.IO.Ports.SerialPort Serial_Port, ref clsMembers clsMem)
         {
             bool flgOk = false;
-            string strMsgType = CVFI_Imd_RptType1;
+            string strMsgType = MsgType.CVFI_InitTrans;
             try
             {
                 Trace("InitTrans starts.", clsMem.VFI_TID);

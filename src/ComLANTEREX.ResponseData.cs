@@ -422,7 +422,7 @@ namespace LANTEREX
 					}
 
 					// For type 11 the VAS reference id travels in the surcharge field.
-					if (TxnType.VASReedem == clsMem.VFI_TransType)
+					if (TxnType.VASRedeem == clsMem.VFI_TransType)
 					{
 						clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
 					}

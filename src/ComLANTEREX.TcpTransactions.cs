@@ -391,7 +391,7 @@ namespace LANTEREX
 
                 //surcharge for instatxn
 
-                if (TxnType.VASReedem == clsMem.VFI_TransType)
+                if (TxnType.VASRedeem == clsMem.VFI_TransType)
                 {
                     clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
                 }

@@ -96,7 +96,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             }
             finally
             {
-                SetxmlResData(CVFI_Imd_RptType2, ref clsMem);
+                SetxmlResData(MsgType.CVFI_GetAuth, ref clsMem);
             }
 
             return clsMem;
@@ -107,10 +107,9 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             // value becomes clsMem.Result.
             var isRspOK = false;
 
-            // The request key is taken from CVFI_Imd_RptType2, not a literal. The same key is
-            // passed to SetxmlResData in finally, so the request and the response formatting stay
-            // paired.
-            var VFI_TransKey = CVFI_Imd_RptType2;
+            // The request key is the auth message type. The same key is passed to SetxmlResData
+            // in finally, so the request and the response formatting stay paired.
+            var strMsgType = MsgType.CVFI_GetAuth;
             try
             {
                 // The do/while(false) runs once. Each validation failure uses break to skip
@@ -203,18 +202,18 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     // The second amount field depends on the trans type. Type 4 sends
                     // VFI_PreauthComplAmount, types 5 and 6 send VFI_TIPAmount, and every other
                     // type sends VFI_CompAmount.
-                    var VFI_TxnAmt = "0";
+                    var strTxnAmt = "0";
                     if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("04"))
                     {
-                        VFI_TxnAmt = clsMem.VFI_PreauthComplAmount;
+                        strTxnAmt = clsMem.VFI_PreauthComplAmount;
                     }
                     else if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("06") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("05"))
                     {
-                        VFI_TxnAmt = clsMem.VFI_TIPAmount;
+                        strTxnAmt = clsMem.VFI_TIPAmount;
                     }
                     else
                     {
-                        VFI_TxnAmt = clsMem.VFI_CompAmount;
+                        strTxnAmt = clsMem.VFI_CompAmount;
                     }
 
                     // A missing original receipt number is sent as "00", so the request always has
@@ -230,20 +229,20 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     // passes.
                     if (Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("04") | Conversions.ToInteger(clsMem.VFI_TransType) == Conversions.ToInteger("06"))
                     {
-                        if (Operators.CompareString(VFI_TxnAmt, "", false) == 0)
+                        if (Operators.CompareString(strTxnAmt, "", false) == 0)
                         {
-                            VFI_TxnAmt = "00";
+                            strTxnAmt = "00";
                         }
 
-                        VFI_TxnAmt = VFI_TxnAmt.Trim();
-                        if (VFI_TxnAmt.Length <= 0)
+                        strTxnAmt = strTxnAmt.Trim();
+                        if (strTxnAmt.Length <= 0)
                         {
-                            VFI_TxnAmt = "00";
+                            strTxnAmt = "00";
                         }
 
                         // The IIf gives the minimum amount: 1 when the trans type is 4, otherwise
                         // 0.
-                        if (Conversions.ToInteger(VFI_TxnAmt) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, 1, 0)))
+                        if (Conversions.ToInteger(strTxnAmt) < Conversions.ToInteger(Interaction.IIf(Conversions.ToInteger(clsMem.VFI_TransType) == 4, 1, 0)))
                         {
                             clsMem.VFI_RespCode = "99";
                             clsMem.VFI_RespMess = "Zero Amount not allowed for Txn Completion";
@@ -271,7 +270,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     // For trans type "11", VFI_VASRefId is sent in the surcharge field. This is an
                     // exact string match, so "11" matches and " 11" would not, though the trim
                     // above has already removed spaces.
-                    if (Operators.CompareString(TxnType.VASReedem, clsMem.VFI_TransType, false) == 0)
+                    if (Operators.CompareString(TxnType.VASRedeem, clsMem.VFI_TransType, false) == 0)
                     {
                         clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
                     }
@@ -289,28 +288,28 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                         // The timestamp is taken only after the port opens, in MMddHHmm form, e.g.
                         // 0315 14:07 gives "03151407".
                         clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-                        string VFI_BitMap;
+                        string strReqPkt;
                         if (VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
                             // These are comma-separated positional fields, each ending with a
                             // comma, so an empty value keeps its position. The trans type is
                             // padded to two digits, e.g. "4" becomes "04". The literal "{0}" is
                             // left as a placeholder for SendReqPkt to fill.
-                            VFI_BitMap = VFI_TransKey + "," + clsMem.VFI_TransType.PadLeft(2, '0') + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_TID + "," + VFI_TxnAmt + "," + clsMem.VFI_OrgionalRcptNum + ",{0}," + clsMem.VFI_RetRefNo + "," + clsMem.VFI_VoucherNo + "," + clsMem.VFI_Surcharge + ",";
-                            VFI_BitMap = VFI_BitMap + clsMem.VFI_PaybyMerchantOrderNo + "," + clsMem.VFI_PaybyOrderNo + ",";
+                            strReqPkt = strMsgType + "," + clsMem.VFI_TransType.PadLeft(2, '0') + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_TID + "," + strTxnAmt + "," + clsMem.VFI_OrgionalRcptNum + ",{0}," + clsMem.VFI_RetRefNo + "," + clsMem.VFI_VoucherNo + "," + clsMem.VFI_Surcharge + ",";
+                            strReqPkt = strReqPkt + clsMem.VFI_PaybyMerchantOrderNo + "," + clsMem.VFI_PaybyOrderNo + ",";
                             // The five add-in fields are added only if at least one is non-empty.
                             // When all are empty, the request ends after the order-number fields.
                             if (Operators.CompareString(clsMem.VFI_AddInInfo1, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo2, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo3, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo4, "", false) != 0 | Operators.CompareString(clsMem.VFI_AddInInfo5, "", false) != 0)
                             {
-                                VFI_BitMap = VFI_BitMap + clsMem.VFI_AddInInfo1 + "," + clsMem.VFI_AddInInfo2 + "," + clsMem.VFI_AddInInfo3 + "," + clsMem.VFI_AddInInfo4 + "," + clsMem.VFI_AddInInfo5 + ",";
+                                strReqPkt = strReqPkt + clsMem.VFI_AddInInfo1 + "," + clsMem.VFI_AddInInfo2 + "," + clsMem.VFI_AddInInfo3 + "," + clsMem.VFI_AddInInfo4 + "," + clsMem.VFI_AddInInfo5 + ",";
                             }
 
-                            if (SendReqPkt(ref Serial_Port, VFI_BitMap, ref clsMem, Settings.Delay) == false)
+                            if (SendReqPkt(ref Serial_Port, strReqPkt, ref clsMem, Settings.Delay) == false)
                             {
                                 Trace("VFI_GetAuth Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, VFI_TransKey, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_GetAuth process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -348,7 +347,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             {
                 // This runs on every exit path, including validation breaks and exceptions, so the
                 // response data is always built under the same key.
-                SetxmlResData(VFI_TransKey, ref clsMem);
+                SetxmlResData(strMsgType, ref clsMem);
             }
 
             clsMem.Result = isRspOK;
@@ -386,7 +385,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = MsgType.CVFI_VoidTrans;
+            var strMsgType = MsgType.CVFI_VoidTrans;
             try
             {
                 do
@@ -465,18 +464,18 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     else
                     {
                         clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-                        string VFI_BitMap;
+                        string strReqPkt;
                         if (VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
                             // Field order: key, ECR receipt, amount, void receipt, terminal ID,
                             // the "{0}" placeholder, opt-out, retrieval reference number.
-                            VFI_BitMap = VFI_TransKey + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_VoidReceiptNum + "," + clsMem.VFI_TID + ",{0}," + clsMem.VFI_OptOut + "," + clsMem.VFI_RetRefNo + ",";
-                            if (SendReqPkt(ref Serial_Port, VFI_BitMap, ref clsMem, Settings.Delay) == false)
+                            strReqPkt = strMsgType + "," + clsMem.VFI_ECRRcptNum + "," + clsMem.VFI_Amount + "," + clsMem.VFI_VoidReceiptNum + "," + clsMem.VFI_TID + ",{0}," + clsMem.VFI_OptOut + "," + clsMem.VFI_RetRefNo + ",";
+                            if (SendReqPkt(ref Serial_Port, strReqPkt, ref clsMem, Settings.Delay) == false)
                             {
                                 Trace("VFI_VoidTrans Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, VFI_TransKey, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_VoidTrans process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -513,7 +512,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             }
             finally
             {
-                SetxmlResData(VFI_TransKey, ref clsMem);
+                SetxmlResData(strMsgType, ref clsMem);
             }
 
             clsMem.Result = isRspOK;
@@ -551,7 +550,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = MsgType.CVFI_Settle;
+            var strMsgType = MsgType.CVFI_Settle;
             try
             {
                 do
@@ -601,11 +600,11 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     else
                     {
                         clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-                        string VFI_BitMap;
+                        string strReqPkt;
                         if (VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
-                            VFI_BitMap = VFI_TransKey + "," + clsMem.VFI_TID + ",{0},";
-                            if (SendReqPkt(ref Serial_Port, VFI_BitMap, ref clsMem, Settings.Delay) == false)
+                            strReqPkt = strMsgType + "," + clsMem.VFI_TID + ",{0},";
+                            if (SendReqPkt(ref Serial_Port, strReqPkt, ref clsMem, Settings.Delay) == false)
                             {
                                 // A send failure here sets its own "Z7" code, which the void and
                                 // sale paths do not do.
@@ -615,7 +614,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_Settle Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, VFI_TransKey, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_Settle process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -650,7 +649,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             }
             finally
             {
-                SetxmlResData(VFI_TransKey, ref clsMem);
+                SetxmlResData(strMsgType, ref clsMem);
             }
 
             clsMem.Result = isRspOK;
@@ -688,7 +687,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
         {
             var isRspOK = false;
 
-            var VFI_TransKey = MsgType.CVFI_Report;
+            var strMsgType = MsgType.CVFI_Report;
             try
             {
                 do
@@ -760,17 +759,17 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     else
                     {
                         clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-                        string VFI_BitMap;
+                        string strReqPkt;
                         if (VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
                             // Field order: key, terminal ID, report type, then the "{0}"
                             // placeholder.
-                            VFI_BitMap = VFI_TransKey + "," + clsMem.VFI_TID + "," + clsMem.VFI_ReportType + ",{0},";
-                            if (SendReqPkt(ref Serial_Port, VFI_BitMap, ref clsMem, Settings.Delay) == false)
+                            strReqPkt = strMsgType + "," + clsMem.VFI_TID + "," + clsMem.VFI_ReportType + ",{0},";
+                            if (SendReqPkt(ref Serial_Port, strReqPkt, ref clsMem, Settings.Delay) == false)
                             {
                                 Trace("VFI_Report Exchange pos error.", clsMem.VFI_TID);
                             }
-                            else if (ResPktProcess(Serial_Port, VFI_TransKey, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_Report process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -804,7 +803,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             }
             finally
             {
-                SetxmlResData(VFI_TransKey, ref clsMem);
+                SetxmlResData(strMsgType, ref clsMem);
             }
 
             clsMem.Result = isRspOK;
@@ -844,7 +843,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             // Conversions.ToString(false) and ToBoolean round-trip through the runtime's own bool
             // text, so the value always converts back cleanly.
             string isRspOK = Conversions.ToString(false);
-            var VFI_TransKey = MsgType.CVFI_TxnStatus;
+            var strMsgType = MsgType.CVFI_TxnStatus;
             try
             {
                 do
@@ -894,14 +893,14 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                     else
                     {
                         clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
-                        string VFI_BitMap;
+                        string strReqPkt;
                         if (VFI_InitTrans(ref Serial_Port, ref clsMem))
                         {
                             // Only the ECR receipt number and the placeholder are sent. No
                             // terminal ID is included in this request even though it was
                             // validated.
-                            VFI_BitMap = VFI_TransKey + "," + clsMem.VFI_ECRRcptNum + ",{0},";
-                            if (SendReqPkt(ref Serial_Port, VFI_BitMap, ref clsMem, Settings.Delay) == false)
+                            strReqPkt = strMsgType + "," + clsMem.VFI_ECRRcptNum + ",{0},";
+                            if (SendReqPkt(ref Serial_Port, strReqPkt, ref clsMem, Settings.Delay) == false)
                             {
                                 clsMem.VFI_RespCode = "Z7";
                                 clsMem.VFI_RespMess = "Send Error";
@@ -909,7 +908,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_TxnStatus Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = Conversions.ToString(false);
                             }
-                            else if (ResPktProcess(Serial_Port, VFI_TransKey, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_TxnStatus process error.", clsMem.VFI_TID);
                                 isRspOK = Conversions.ToString(false);
@@ -946,7 +945,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
             }
             finally
             {
-                SetxmlResData(VFI_TransKey, ref clsMem);
+                SetxmlResData(strMsgType, ref clsMem);
             }
 
             clsMem.Result = Conversions.ToBoolean(isRspOK);

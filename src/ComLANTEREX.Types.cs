@@ -165,7 +165,7 @@ namespace LANTEREX
 									}
 									// For type 11 the VAS reference id travels in the surcharge
 									// field, replacing any surcharge the caller set.
-									if (Operators.CompareString(TxnType.VASReedem, clsMem.VFI_TransType, false) == 0)
+									if (Operators.CompareString(TxnType.VASRedeem, clsMem.VFI_TransType, false) == 0)
 									{
 										clsMem.VFI_Surcharge = clsMem.VFI_VASRefId;
 									}
@@ -474,7 +474,7 @@ namespace LANTEREX
 			public const string AuthComp = "4";
 			public const string Tip = "5";
 			public const string TipComp = "6";
-			public const string VASReedem = "11";
+			public const string VASRedeem = "11";
 			public const string CUPQR = "12";
 			/// <summary>
 			/// Upper bound used when the transaction type is checked.

@@ -61,7 +61,7 @@ namespace LANTEREX
 
 					// The optional block is read only when at least ten elements remain from i, so
 					// the nine reads below never take the last element. For example, after the MAC
-					// i is 26, so this block needs a Length of 36 or more.
+					// i is 27, so this block needs a Length of 37 or more.
 					if (TFields.Length > (i + 9))
 					{
 						VFI_ExchRate = TFields[i]; i++;

@@ -286,12 +286,11 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 // Every failure in parsing reports code "99" with the exception message. Whatever
                 // result was set before the exception is kept.
                 VFI_RespCode = "99";
-                VFI_RespMess = ex2.Message;
-                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                VFI_RespMess = ex.Message;
+                Trace("Process Block Err - " + ex.Message, VFI_TID);
                 ProjectData.ClearProjectError();
             }
             return result;
@@ -557,10 +556,9 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 VFI_RespCode = "99";
-                VFI_RespMess = ex2.Message;
-                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                VFI_RespMess = ex.Message;
+                Trace("Process Block Err - " + ex.Message, VFI_TID);
                 ProjectData.ClearProjectError();
             }
             return result;
@@ -760,10 +758,9 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 VFI_RespCode = "99";
-                VFI_RespMess = ex2.Message;
-                Trace("Process Block Err - " + ex2.Message, VFI_TID);
+                VFI_RespMess = ex.Message;
+                Trace("Process Block Err - " + ex.Message, VFI_TID);
                 ProjectData.ClearProjectError();
                 // Unlike the public parsers, the catch here forces false even if a branch had
                 // already set flgTRes.
@@ -793,16 +790,15 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 // On an exception, code "99" and the message are set both on clsMem and on the
                 // component. The caller sees them even though SetResData was skipped.
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = ex2.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 VFI_RespCode = clsMem.VFI_RespCode;
                 VFI_RespMess = clsMem.VFI_RespMess;
                 // The full exception text, including the stack, goes to the trace under the
                 // terminal ID.
-                Trace("VFI_POSLogOn :" + ex2.ToString(), clsMem.VFI_TID);
+                Trace("VFI_POSLogOn :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
                 result = clsMem.Result;
             }
@@ -829,12 +825,11 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = ex2.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 VFI_RespCode = clsMem.VFI_RespCode;
                 VFI_RespMess = clsMem.VFI_RespMess;
-                Trace("VFI_GetTidMid :" + ex2.ToString(), clsMem.VFI_TID);
+                Trace("VFI_GetTidMid :" + ex.ToString(), clsMem.VFI_TID);
                 ProjectData.ClearProjectError();
             }
             finally
@@ -877,9 +872,8 @@ namespace LANTEREX
                 // This path does not trace the exception. Only the "99" code and message report
                 // it.
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = ex2.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 VFI_RespCode = clsMem.VFI_RespCode;
                 VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
@@ -918,9 +912,8 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = ex2.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 VFI_RespCode = clsMem.VFI_RespCode;
                 VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();
@@ -976,9 +969,8 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
-                Trace("ByteStrToByte Error : " + ex2.Message, VFI_TID);
-                Trace("ByteStrToByte Error : " + ex2.ToString(), VFI_TID);
+                Trace("ByteStrToByte Error : " + ex.Message, VFI_TID);
+                Trace("ByteStrToByte Error : " + ex.ToString(), VFI_TID);
                 ProjectData.ClearProjectError();
                 result = false;
             }
@@ -1014,11 +1006,10 @@ namespace LANTEREX
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
                 // Failures are reported only through code "99" and the exception message. Nothing
                 // is traced here.
                 clsMem.VFI_RespCode = "99";
-                clsMem.VFI_RespMess = ex2.Message;
+                clsMem.VFI_RespMess = ex.Message;
                 VFI_RespCode = clsMem.VFI_RespCode;
                 VFI_RespMess = clsMem.VFI_RespMess;
                 ProjectData.ClearProjectError();

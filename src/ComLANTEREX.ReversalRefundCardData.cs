@@ -421,8 +421,7 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
-				Trace("VFI_TxnCancel :" + exception.ToString(), VFI_TID);
+				Trace("VFI_TxnCancel :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return false;
@@ -491,9 +490,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
-				Trace("SendReqPkt error :" + exception.Message, VFI_TID);
-				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
+				Trace("SendReqPkt error :" + ex.Message, VFI_TID);
+				Trace("SendReqPkt error :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -549,9 +547,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
-				Trace("SendReqPkt error :" + exception.Message, VFI_TID);
-				Trace("SendReqPkt error :" + exception.ToString(), VFI_TID);
+				Trace("SendReqPkt error :" + ex.Message, VFI_TID);
+				Trace("SendReqPkt error :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -618,9 +615,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
-				Trace("ResPktProcess error :" + exception.Message, VFI_TID);
-				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
+				Trace("ResPktProcess error :" + ex.Message, VFI_TID);
+				Trace("ResPktProcess error :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -675,9 +671,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
-				Trace("ResPktProcess error :" + exception.Message, VFI_TID);
-				Trace("ResPktProcess error :" + exception.ToString(), VFI_TID);
+				Trace("ResPktProcess error :" + ex.Message, VFI_TID);
+				Trace("ResPktProcess error :" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -716,12 +711,11 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				// Only the exception path writes to the caller's RespCode and RespMess. The other
 				// failure paths leave them as they were and just return false.
 				RespCode = "99";
-				RespMess = exception.Message;
-				Trace(" InitTrans Err:" + exception.ToString(), VFI_TID);
+				RespMess = ex.Message;
+				Trace(" InitTrans Err:" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return false;
@@ -786,11 +780,10 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				// An exception is reported as "99" with the exception text, both on the message
 				// and on the instance fields. The return value is then clsMem.Result as it stands.
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = exception.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				VFI_RespCode = clsMem.VFI_RespCode;
 				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
@@ -839,9 +832,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = exception.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				VFI_RespCode = clsMem.VFI_RespCode;
 				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
@@ -878,9 +870,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = exception.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				VFI_RespCode = clsMem.VFI_RespCode;
 				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
@@ -911,9 +902,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = exception.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				VFI_RespCode = clsMem.VFI_RespCode;
 				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
@@ -948,9 +938,8 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				clsMem.VFI_RespCode = "99";
-				clsMem.VFI_RespMess = exception.Message;
+				clsMem.VFI_RespMess = ex.Message;
 				VFI_RespCode = clsMem.VFI_RespCode;
 				VFI_RespMess = clsMem.VFI_RespMess;
 				ProjectData.ClearProjectError();
@@ -981,10 +970,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				RespCode = "99";
-				RespMess = exception.Message;
-				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
+				RespMess = ex.Message;
+				Trace("VFI_GetReversal1 Err:" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -1005,10 +993,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				RespCode = "99";
-				RespMess = exception.Message;
-				Trace("VFI_GetReversal1 Err:" + exception.ToString(), VFI_TID);
+				RespMess = ex.Message;
+				Trace("VFI_GetReversal1 Err:" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -1029,10 +1016,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				RespCode = "99";
-				RespMess = exception.Message;
-				Trace("VFI_GetRefund1 Err:" + exception.ToString(), VFI_TID);
+				RespMess = ex.Message;
+				Trace("VFI_GetRefund1 Err:" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;
@@ -1053,10 +1039,9 @@ namespace LANTEREX
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception exception = ex;
 				RespCode = "99";
-				RespMess = exception.Message;
-				Trace("VFI_GetCardData1 Err:" + exception.ToString(), VFI_TID);
+				RespMess = ex.Message;
+				Trace("VFI_GetCardData1 Err:" + ex.ToString(), VFI_TID);
 				ProjectData.ClearProjectError();
 			}
 			return flgOk;

@@ -118,7 +118,7 @@ namespace LANTEREX
 							Trace("VFI_GetReversal Exchange pos error.", VFI_TID);
 							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout))
 						{
 							Trace("VFI_GetReversal process error.", VFI_TID);
 							flgOk = false;
@@ -243,7 +243,7 @@ namespace LANTEREX
 							Trace("VFI_GetRefund Exchange pos error.", VFI_TID);
 							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout))
 						{
 							Trace("VFI_GetRefund process error.", VFI_TID);
 							flgOk = false;
@@ -365,7 +365,7 @@ namespace LANTEREX
 							Trace("VFI_GetCardData Exchange pos error.", VFI_TID);
 							flgOk = false;
 						}
-						else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
+						else if (!ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout))
 						{
 							Trace("VFI_GetCardData process error.", VFI_TID);
 							flgOk = false;
@@ -694,7 +694,7 @@ namespace LANTEREX
 				{
 					Trace("InitTrans Exchange pos error.", VFI_TID);
 				}
-				else if (!ResPktProcess(Serial_Port, strMsgType, checked((int)Settings.TxnTimeout)))
+				else if (!ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout))
 				{
 					Trace("VFI_GetAuth process error.", VFI_TID);
 				}

@@ -64,7 +64,7 @@ namespace LANTEREX
                         }
                         else
                         {
-                            if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                            if (ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem) == false)
                             {
                                 Trace("TCP_GetReversal process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -157,7 +157,7 @@ namespace LANTEREX
                         }
                         else
                         {
-                            if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                            if (ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem) == false)
                             {
                                 Trace("TCP_GetRefund process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -246,7 +246,7 @@ namespace LANTEREX
                         }
                         else
                         {
-                                if (ResPktProcess(ref objSock, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                                if (ResPktProcess(ref objSock, strMsgType, Settings.TxnTimeout, ref clsMem) == false)
                                 {
                                 Trace("TCP_GetCardData process error.", clsMem.VFI_TID);
                                 clsMem.Result = false;
@@ -320,7 +320,7 @@ namespace LANTEREX
                     goto EndOfMethod;
                 }
 
-                if (!ResPktProcess(ref Tcp_Socket, strMsgType, (int)Settings.TxnTimeout, ref clsMem))
+                if (!ResPktProcess(ref Tcp_Socket, strMsgType, Settings.TxnTimeout, ref clsMem))
                 {
                    
                     Trace("InitTrans process error.", clsMem.VFI_TID);
@@ -943,7 +943,7 @@ namespace LANTEREX
                                 Trace("Rx Block - NAK sent", clsMem.VFI_TID);
                                 // The time limit is reset to TxnTimeout seconds after each NAK, so
                                 // the resend gets a full window.
-                                dtTimeout = Microsoft.VisualBasic.DateAndTime.Now.AddSeconds((int)Settings.TxnTimeout);
+                                dtTimeout = Microsoft.VisualBasic.DateAndTime.Now.AddSeconds(Settings.TxnTimeout);
 
                                 retry = (short)(retry + 1);
                             }

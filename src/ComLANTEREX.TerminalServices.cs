@@ -104,7 +104,7 @@ namespace LANTEREX
                                 Trace("VFI_POSLogOn Exchange pos error.", clsMem.VFI_TID);
                                 Result = false;
                             }
-                            else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                            else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                                 Trace("VFI_POSLogOn process error.", clsMem.VFI_TID);
                                 Result = false;
@@ -236,7 +236,7 @@ namespace LANTEREX
                             Trace("VFI_GetTidMid Exchange pos error.", clsMem.VFI_TID);
                             clsMem.Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem))
                         {
                             Trace("VFI_GetTidMid process error.", clsMem.VFI_TID);
                             clsMem.Result = false;
@@ -358,7 +358,7 @@ namespace LANTEREX
                             Trace("VFI_GetReprint Exchange pos error.", clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("VFI_GetReprint process error.", clsMem.VFI_TID);
                             Result = false;
@@ -487,7 +487,7 @@ namespace LANTEREX
                             Trace("VFI_GetDCCOffer Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("VFI_GetDCCOffer process error.", clsMem.VFI_TID);
                             Result = false;
@@ -612,7 +612,7 @@ namespace LANTEREX
                             Trace("VFI_GetEPPOffer Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("VFI_GetEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
@@ -737,7 +737,7 @@ namespace LANTEREX
                             Trace("VFI_ConfirmEPPOffer Exchange pos error.", clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("VFI_ConfirmEPPOffer process error.", clsMem.VFI_TID);
                             Result = false;
@@ -858,7 +858,7 @@ namespace LANTEREX
                             Trace("VFI_EPPMerchantInvoice Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem,flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem,flgXml))
                         {
                             Trace("VFI_EPPMerchantInvoice process error.", clsMem.VFI_TID);
                             Result = false;
@@ -997,7 +997,7 @@ namespace LANTEREX
                             Trace("VFI_GetTerminalInfo Exchange pos error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
                             Result = false;
                             }
-                        else if (!ResPktProcess(Serial_Port, VFI_ID, (int)Settings.TxnTimeout, ref clsMem, flgXml))
+                        else if (!ResPktProcess(Serial_Port, VFI_ID, Settings.TxnTimeout, ref clsMem, flgXml))
                         {
                             Trace("VFI_GetTerminalInfo process error.", clsMem.VFI_TID);
                             Result = false;

@@ -309,7 +309,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_GetAuth Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_GetAuth process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -475,7 +475,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_VoidTrans Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_VoidTrans process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -614,7 +614,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_Settle Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = false;
                             }
-                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, Settings.UploadTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_Settle process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -769,7 +769,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                             {
                                 Trace("VFI_Report Exchange pos error.", clsMem.VFI_TID);
                             }
-                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.UploadTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, Settings.UploadTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_Report process error.", clsMem.VFI_TID);
                                 isRspOK = false;
@@ -908,7 +908,7 @@ public partial class ComLANTEREX : ComLANTEREX._ComLANTEREX
                                 Trace("VFI_TxnStatus Exchange pos error.", clsMem.VFI_TID);
                                 isRspOK = Conversions.ToString(false);
                             }
-                            else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem, flgXml) == false)
+                            else if (ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout, ref clsMem, flgXml) == false)
                             {
                                 Trace("VFI_TxnStatus process error.", clsMem.VFI_TID);
                                 isRspOK = Conversions.ToString(false);

@@ -237,7 +237,7 @@ namespace LANTEREX
 											Trace("TCP_GetAuth Exchange pos error.", clsMem.VFI_TID);
 											clsMem.Result = false;
 										}
-										else if (!this.ResPktProcess(ref socket, strMsgType, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
+										else if (!this.ResPktProcess(ref socket, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 										{
 											Trace("TCP_GetAuth process error.", clsMem.VFI_TID);
 											clsMem.Result = false;
@@ -337,7 +337,7 @@ namespace LANTEREX
 								Trace("TCP_Settle Exchange pos error.", clsMem.VFI_TID);
 								clsMem.Result = false;
 							}
-							else if (!this.ResPktProcess(ref socket, strMsgType, (int)this.Settings.TxnTimeout, ref clsMem, flgXml))
+							else if (!this.ResPktProcess(ref socket, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								Trace("TCP_Settle process error.", clsMem.VFI_TID);
 								clsMem.Result = false;

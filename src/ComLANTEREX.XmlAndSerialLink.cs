@@ -390,7 +390,7 @@ namespace LANTEREX
                 {
                     Trace("InitTrans Exchange pos error.", clsMem.VFI_TID);
                 }
-                else if (ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout, ref clsMem) == false)
+                else if (ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout, ref clsMem) == false)
                 {
                     Trace("InitTrans process error.", clsMem.VFI_TID);
                 }

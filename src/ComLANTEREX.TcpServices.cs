@@ -27,8 +27,7 @@ namespace LANTEREX
 				this.Trace("TCP_TxnCancel Starts", clsMem.VFI_TID);
 				// Looks up the open connection by terminal ID. If no sale is connected, the method
 				// reports Z9 and sends nothing.
-				bool flgNoLiveSocket = !this.GetLiveSocket(clsMem.VFI_TID, ref objSock);
-				if (flgNoLiveSocket)
+				if (!this.GetLiveSocket(clsMem.VFI_TID, ref objSock))
 				{
 					clsMem.VFI_RespCode = "Z9";
 					clsMem.VFI_RespMess = "Terminal not Connected";
@@ -41,8 +40,7 @@ namespace LANTEREX
 					// joined by commas. The {0} is handed to SendReqPkt unfilled, so it must stay
 					// in the string.
 					string prefixStr = strMsgType + "," + clsMem.VFI_ECRRcptNum + ",{0},";
-					bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-					if (flgSendErr)
+					if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 					{
 						clsMem.VFI_RespCode = "Z7";
 						clsMem.VFI_RespMess = "Send Error";
@@ -91,15 +89,13 @@ namespace LANTEREX
 				this.Trace("TCP_TermStatus1 Starts", clsMem.VFI_TID);
 				// If this fails, GetSocket is expected to have filled the response code and
 				// message itself, because nothing is set here.
-				bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-				if (flgNoSocket)
+				if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 				{
 					this.Trace("TCP_TermStatus1 Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 				}
 				else
 				{
-					bool flgNotConnected = !this.chkConnection(ref objSock, clsMem.VFI_TID);
-					if (flgNotConnected)
+					if (!this.chkConnection(ref objSock, clsMem.VFI_TID))
 					{
 						clsMem.VFI_RespCode = "99";
 						clsMem.VFI_RespMess = "Terminal not Connected";
@@ -116,8 +112,7 @@ namespace LANTEREX
 				// Runs on every path that reaches it, including a failed connect. flgClient from
 				// GetSocket tells TCP_Close how to treat the connection. Result is true only when
 				// the link check passed and the close succeeds.
-				bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-				if (flgCloseErr)
+				if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 				{
 					this.Trace("TCP_TermStatus1 Disconnect Err", clsMem.VFI_TID);
 					clsMem.Result = false;
@@ -171,11 +166,9 @@ namespace LANTEREX
 				{
 					// Settings are loaded once per instance. flgSysConfig is set only after a
 					// successful load, so a failed load is tried again on the next call.
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -190,8 +183,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_POSLogOn Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -199,8 +191,7 @@ namespace LANTEREX
 					{
 						// The request is the code, then a {0} slot that SendReqPkt receives as is.
 						string prefixStr = strMsgType + ",{0},";
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -211,8 +202,7 @@ namespace LANTEREX
 						{
 							// The same code text is passed so the reply can be matched to the
 							// request. flgXml decides how ResPktProcess handles the reply.
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_POSLogOn process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -225,8 +215,7 @@ namespace LANTEREX
 					}
 					// Result is true only when the reply was processed and the close succeeds. A
 					// send error (Z7) or a failed reply leaves it false.
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_POSLogOn Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -274,11 +263,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -291,8 +278,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_GetTidMid Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -300,8 +286,7 @@ namespace LANTEREX
 					{
 						// The request is just the code followed by a comma, for example 22,.
 						string prefixStr = strMsgType + ",";
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -310,8 +295,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem))
 							{
 								this.Trace("TCP_GetTidMid process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -322,8 +306,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_GetTidMid Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -370,11 +353,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -387,8 +368,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_GetReprint Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -397,8 +377,7 @@ namespace LANTEREX
 						// The request is the code, then the original receipt number, each followed
 						// by a comma. There is no {0} slot.
 						string prefixStr = strMsgType + "," + clsMem.VFI_OrgionalRcptNum + ",";
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -407,8 +386,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_GetReprint process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -419,8 +397,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_GetReprint Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -471,11 +448,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -488,8 +463,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_SetSelectedDCCOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -507,8 +481,7 @@ namespace LANTEREX
 							clsMem.VFI_DCC_OptIn,
 							this.MessageFs.ToString()
 						});
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -517,8 +490,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_SetSelectedDCCOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -529,8 +501,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_SetSelectedDCCOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -578,11 +549,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -595,8 +564,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -611,8 +579,7 @@ namespace LANTEREX
 							clsMem.VFI_EPP_TenorIndex,
 							this.MessageFs.ToString()
 						});
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -621,8 +588,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -633,8 +599,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -684,11 +649,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -701,8 +664,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -717,8 +679,7 @@ namespace LANTEREX
 							clsMem.VFI_EPP_TenorIndex,
 							this.MessageFs.ToString()
 						});
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -727,8 +688,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -739,8 +699,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -789,11 +748,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -806,8 +763,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -822,8 +778,7 @@ namespace LANTEREX
 							clsMem.VFI_EPPMerchantInvoiceNo,
 							this.MessageFs.ToString()
 						});
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -832,8 +787,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 							{
 								this.Trace("TCP_SetSelectedEPPOffer process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -844,8 +798,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_SetSelectedEPPOffer Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -893,11 +846,9 @@ namespace LANTEREX
 				}
 				else
 				{
-					bool flgNoSysConfig = !this.flgSysConfig;
-					if (flgNoSysConfig)
+					if (!this.flgSysConfig)
 					{
-						bool flgSettingsLoaded = this.LoadSettings();
-						if (flgSettingsLoaded)
+						if (this.LoadSettings())
 						{
 							this.flgSysConfig = true;
 						}
@@ -910,8 +861,7 @@ namespace LANTEREX
 							return clsMem;
 						}
 					}
-					bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-					if (flgNoSocket)
+					if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 					{
 						this.Trace("TCP_GetTerminalInfo Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 					}
@@ -924,14 +874,12 @@ namespace LANTEREX
 						string prefixStr;
 						// If TCP_InitTrans returns false, nothing is sent and no response code is
 						// set here, and the flow goes straight to the close.
-						bool flgInitTrans = this.TCP_InitTrans(ref objSock, ref clsMem);
-						if (flgInitTrans)
+						if (this.TCP_InitTrans(ref objSock, ref clsMem))
 						{
 							// The request is the code, then the terminal's own TID, then a {0}
 							// slot, all joined by commas.
 							prefixStr = strMsgType + "," + clsMem.VFI_TID + ",{0},";
-							bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-							if (flgSendErr)
+							if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 							{
 								clsMem.VFI_RespCode = "Z7";
 								clsMem.VFI_RespMess = "Send Error";
@@ -940,8 +888,7 @@ namespace LANTEREX
 							}
 							else
 							{
-								bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml);
-								if (flgProcessErr)
+								if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem, flgXml))
 								{
 									this.Trace("TCP_GetTerminalInfo process error.", clsMem.VFI_TID);
 									clsMem.Result = false;
@@ -953,8 +900,7 @@ namespace LANTEREX
 							}
 						}
 					}
-					bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-					if (flgCloseErr)
+					if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 					{
 						this.Trace("TCP_GetTerminalInfo Disconnect Err", clsMem.VFI_TID);
 						clsMem.Result = false;
@@ -992,8 +938,7 @@ namespace LANTEREX
 				clsMem.Result = false;
 				this.ClearResData(ref clsMem);
 				this.Trace("TCP_GetWaitTime Starts", clsMem.VFI_TID);
-				bool flgNoSocket = !this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient);
-				if (flgNoSocket)
+				if (!this.GetSocket(ref clsMem, ref objSock, ref objClient, ref flgClient))
 				{
 					this.Trace("TCP_GetWaitTime Connect Error." + clsMem.VFI_RespMess, clsMem.VFI_TID);
 				}
@@ -1001,14 +946,12 @@ namespace LANTEREX
 				{
 					clsMem.VFI_TxnDateTime = DateAndTime.Now.ToString("MMddHHmm");
 					string prefixStr;
-					bool flgInitTrans = this.TCP_InitTrans(ref objSock, ref clsMem);
-					if (flgInitTrans)
+					if (this.TCP_InitTrans(ref objSock, ref clsMem))
 					{
 						// Framed like code 23: the code, then the TID, then a {0} slot.
 						prefixStr = strMsgType + "," + clsMem.VFI_TID + ",{0},";
 						// A send failure writes Z7, as the other requests do.
-						bool flgSendErr = !this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay);
-						if (flgSendErr)
+						if (!this.SendReqPkt(ref objSock, prefixStr, ref clsMem, this.Settings.Delay))
 						{
 							clsMem.VFI_RespCode = "Z7";
 							clsMem.VFI_RespMess = "Send Error";
@@ -1017,8 +960,7 @@ namespace LANTEREX
 						}
 						else
 						{
-							bool flgProcessErr = !this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem);
-							if (flgProcessErr)
+							if (!this.ResPktProcess(ref objSock, strMsgType, this.Settings.TxnTimeout, ref clsMem))
 							{
 								this.Trace("TCP_GetWaitTime process error.", clsMem.VFI_TID);
 								clsMem.Result = false;
@@ -1030,8 +972,7 @@ namespace LANTEREX
 						}
 					}
 				}
-				bool flgCloseErr = !this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient);
-				if (flgCloseErr)
+				if (!this.TCP_Close(ref objClient, ref objSock, ref clsMem, flgClient))
 				{
 					this.Trace("TCP_GetWaitTime Disconnect Err", clsMem.VFI_TID);
 					clsMem.Result = false;

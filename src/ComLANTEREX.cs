@@ -666,7 +666,7 @@ namespace LANTEREX
 									Trace("VFI_GetWaitTime Exchange pos error.", VFI_TID);
 									WaitTimeRet = false;
 								}
-								else if (!ResPktProcess(Serial_Port, strMsgType, (int)Settings.TxnTimeout))
+								else if (!ResPktProcess(Serial_Port, strMsgType, Settings.TxnTimeout))
 								{
 									Trace("VFI_GetWaitTime process error.", VFI_TID);
 									WaitTimeRet = false;
